@@ -1,0 +1,21 @@
+// Stand-in for the Unity engine's Android Java bridge: calls do nothing; a call that returns a Java object
+// returns a new empty one, any other returns the default value.
+using System;
+
+namespace UnityEngine {
+	public class AndroidJavaObject : IDisposable {
+		public AndroidJavaObject(string className, params object[] args) { }
+		static T Result<T>() => typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject("") : default;
+		public void Call(string methodName, params object[] args) { }
+		public T Call<T>(string methodName, params object[] args) => Result<T>();
+		public void CallStatic(string methodName, params object[] args) { }
+		public T CallStatic<T>(string methodName, params object[] args) => Result<T>();
+		public T Get<T>(string fieldName) => Result<T>();
+		public T GetStatic<T>(string fieldName) => Result<T>();
+		public void Dispose() { }
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject {
+		public AndroidJavaClass(string className) : base(className) { }
+	}
+}
