@@ -224,6 +224,38 @@ public static class Resourcer {
 		UnityEngine.Object.Destroy(holder);
 	}
 	
+	/// <summary>
+	/// Returns null when the sheet is missing or index is past its end.
+	/// </summary>
+	public static UnityEngine.Sprite GetSprite(string resource_name, uint index)  {
+		UnityEngine.Sprite[] sprites = GetAllSprites(resource_name);
+		if (sprites == null || index >= sprites.Length) return null;
+		return sprites[index];
+	}
+	
+	/// <summary>
+	/// All sprites of a sheet, or null. A "#" name comes from the packed library, read on first
+	/// use; "pkg|item" is the sheet's sprites in bundle pkg; any other name is loaded from Resources.
+	/// </summary>
+	public static UnityEngine.Sprite[] GetAllSprites(string resource_name)  {
+		if (resource_name.StartsWith("#")) {
+			if (!SpritePackageLoaded) LoadSpritePackage();
+			return SpriteLibrary.ContainsKey(resource_name) ? SpriteLibrary[resource_name] : null;
+		}
+		
+		string package = string.Empty;
+		string[] parts = resource_name.Split("|"[0]);
+		
+		if (parts.Length == 2) {
+			package = parts[0];
+			if (!AssetExists(package)) return null;
+			resource_name = "Assets/Packages/" + package + "/" + parts[1] + "." + PackageReservedExtension_Sprite;
+		}
+		
+		if (package == string.Empty) return UnityEngine.Resources.LoadAll<UnityEngine.Sprite>(resource_name);
+		return Assets[package].LoadAssetWithSubAssets<UnityEngine.Sprite>(resource_name);
+	}
+	
 	private static void ResetAudioLibrary()  {
 		AudioLibrary = new Dictionary<string, List<UnityEngine.AudioClip>>();
 	}
