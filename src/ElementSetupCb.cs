@@ -1,0 +1,4 @@
+/// <summary>
+/// Called by SpriteZone for each element it makes, level children included.
+/// </summary>
+public delegate void ElementSetupCb(ZoneElement element);

@@ -1,0 +1,137 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The play field. Elements are pooled GameObjects (Resourcer.GetGameObject with the cache) under
+/// the content root, found by name; only the zone removes them, so the zone returns them to the
+/// pool. The level is one plain instance whose children are elements of their own name's kind.
+/// The view is a rectangle around the focus, UnitsPerPixel zone units for each screen pixel.
+/// </summary>
+public class SpriteZone : MonoBehaviour {
+	/// <summary>Zone units shown per screen pixel: 1280x720 sees 10240x5760 units.</summary>
+	public const float UnitsPerPixel = 8;
+	/// <summary>A following view closes this share of the gap to its target per second.</summary>
+	const float FollowSpeed = 5;
+	/// <summary>Names are shown only outside this circle (zone units).</summary>
+	public Vector2 overlay_position = Vector2.zero;
+	public float overlay_radius = 0;
+
+	Transform content = null;
+	ElementSetupCb setup = null;
+	Dictionary<string, ZoneElement> elements = new Dictionary<string, ZoneElement>();
+	GameObject level = null;
+	Vector2 size = Vector2.zero;
+	Vector2 focus = Vector2.zero;
+	Vector2 target = Vector2.zero;
+
+	/// <summary>The content root: the child "Content", made when missing.</summary>
+	public Transform _25221842 {
+		get {
+			if(!content) content = transform.Find("Content");
+			if(!content) {
+				content = new GameObject("Content").transform;
+				content.SetParent(transform);
+				content.localPosition = Vector3.zero;
+			}
+			return content;
+		}
+	}
+
+	public void _35082620(ElementSetupCb cb) { setup = cb; }
+
+	/// <summary>
+	/// Makes the element "name" from the prefab, replacing any of that name; null when the prefab
+	/// is missing.
+	/// </summary>
+	public ZoneElement _41517650(string name, string resource, string kind) {
+		_70329845(name);
+		GameObject instance = Resourcer.GetGameObject(resource, true);
+		if(!instance) return null;
+		instance.name = name;
+		instance.transform.SetParent(_25221842);
+		instance.transform.localPosition = Vector3.zero;
+		ZoneElement element = Register(instance.transform, kind);
+		element._85733656 = (Rigidbody2D)instance.GetComponent(typeof(Rigidbody2D));
+		elements[name] = element;
+		if(setup != null) setup(element);
+		return element;
+	}
+
+	ZoneElement Register(Transform root, string kind) {
+		ZoneElement element = new ZoneElement();
+		element._74143820 = root;
+		element._96202092 = kind;
+		element._15057619 = (SpriteRenderer)root.gameObject.GetComponent(typeof(SpriteRenderer));
+		element._86312923 = this;
+		return element;
+	}
+
+	public void _70329845(string name) {
+		if(elements.ContainsKey(name)) _70329845(elements[name]);
+	}
+
+	public void _70329845(ZoneElement e) {
+		if(!_64778585(e)) return;
+		elements.Remove(e._74143820.gameObject.name);
+		Resourcer.CacheGameObject(e._74143820.gameObject);
+	}
+
+	public bool _64778585(ZoneElement e) {
+		return e != null && e._74143820 && elements.ContainsKey(e._74143820.gameObject.name) && elements[e._74143820.gameObject.name] == e;
+	}
+
+	public void _87857949() {
+		foreach(ZoneElement e in new List<ZoneElement>(elements.Values)) _70329845(e);
+	}
+
+	/// <summary>Instantiates the level under the content root; its children reach the setup callback.</summary>
+	public GameObject _26332685(string resource) {
+		level = Resourcer.GetGameObject(resource, false);
+		if(!level) return null;
+		level.transform.SetParent(_25221842);
+		int count = level.transform.childCount;
+		for(int i = 0; i < count; i ++) {
+			Transform child = level.transform.GetChild(i);
+			ZoneElement element = Register(child, child.name);
+			if(setup != null) setup(element);
+		}
+		return level;
+	}
+
+	public void _77935142() {
+		if(level) Destroy(level);
+		level = null;
+	}
+
+	public void _95691478(Vector2 levelSize) { size = levelSize; }
+
+	/// <summary>Sets the view focus; snap jumps there, otherwise Update follows it.</summary>
+	public void _72066808(Vector2 pos, bool snap) {
+		target = Clamp(pos);
+		if(snap) focus = target;
+	}
+
+	public Vector2 _08658303() { return focus; }
+
+	public bool _47987479(Vector2 pos) {
+		return Mathf.Abs(pos.x - focus.x) <= Screen.width * UnitsPerPixel * 0.5f && Mathf.Abs(pos.y - focus.y) <= Screen.height * UnitsPerPixel * 0.5f;
+	}
+
+	public void _90926405() {
+		focus = Vector2.zero;
+		target = Vector2.zero;
+	}
+
+	Vector2 Clamp(Vector2 pos) {
+		if(size.x <= 0 || size.y <= 0) return pos;
+		if(pos.x < 0) pos.x = 0;
+		if(pos.y < 0) pos.y = 0;
+		if(pos.x > size.x) pos.x = size.x;
+		if(pos.y > size.y) pos.y = size.y;
+		return pos;
+	}
+
+	public virtual void Update() {
+		focus = Vector2.Lerp(focus, target, Time.deltaTime * FollowSpeed);
+	}
+}

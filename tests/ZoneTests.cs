@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class ZoneTests {
+	static SpriteZone NewZone(List<ZoneElement> seen) {
+		EngineLoop.Reset();
+		Resourcer.UnloadAll();
+		GameObject unit = new GameObject("Character");
+		unit.AddComponent(typeof(SpriteRenderer));
+		Resources.Register("Character", unit);
+		SpriteZone zone = (SpriteZone)new GameObject("SpriteZone").AddComponent(typeof(SpriteZone));
+		zone._35082620(e => seen.Add(e));
+		return zone;
+	}
+
+	[Fact]
+	public void ElementsAreReplacedByNameAndRemovedByNameOrReference() {
+		List<ZoneElement> seen = new List<ZoneElement>();
+		SpriteZone zone = NewZone(seen);
+
+		ZoneElement first = zone._41517650("ASO5", "Character", "RASO");
+		Assert.Same(first, seen[0]);
+		Assert.Equal("RASO", first._96202092);
+		Assert.Same(zone._25221842, first._74143820.parent);
+		Assert.Equal("ASO5", first._74143820.gameObject.name);
+		Assert.True(first._15057619);
+
+		// The same name replaces: the old element is no longer held, one object stays.
+		ZoneElement second = zone._41517650("ASO5", "Character", "RASO");
+		Assert.False(zone._64778585(first));
+		Assert.True(zone._64778585(second));
+		Assert.Equal(1, zone._25221842.childCount);
+
+		// Removing the old element again leaves the new one alone.
+		zone._70329845(first);
+		Assert.True(zone._64778585(second));
+
+		zone._70329845("ASO5");
+		Assert.False(zone._64778585(second));
+		Assert.Equal(0, zone._25221842.childCount);
+
+		ZoneElement body = zone._41517650("KILL1", "Character", "KILL");
+		zone._70329845(body);
+		Assert.False(zone._64778585(body));
+
+		Assert.Null(zone._41517650("GPO1", "Library/Missing", "GPO"));
+
+		ZoneElement a = zone._41517650("A", "Character", "TWG");
+		ZoneElement b = zone._41517650("B", "Character", "TWG");
+		zone._87857949();
+		Assert.False(zone._64778585(a));
+		Assert.False(zone._64778585(b));
+		Assert.Equal(0, zone._25221842.childCount);
+	}
+
+	[Fact]
+	public void LevelChildrenReachTheSetupCallbackWithTheirNamesAsKinds() {
+		List<ZoneElement> seen = new List<ZoneElement>();
+		SpriteZone zone = NewZone(seen);
+		GameObject levelPrefab = new GameObject("Level");
+		new GameObject("0_Floor").transform.SetParent(levelPrefab.transform);
+		GameObject wall = new GameObject("12_Wall");
+		wall.AddComponent(typeof(SpriteRenderer));
+		wall.transform.SetParent(levelPrefab.transform);
+		Resources.Register("Levels/Level_1", levelPrefab);
+
+		GameObject level = zone._26332685("Levels/Level_1");
+		Assert.Same(zone._25221842, level.transform.parent);
+		Assert.Equal(new[] { "0_Floor", "12_Wall" }, seen.ConvertAll(e => e._96202092));
+		Assert.Same(level.transform, seen[1]._74143820.parent);
+		Assert.Null(seen[0]._15057619);
+		Assert.True(seen[1]._15057619);
+		Assert.Same(zone, seen[1]._86312923);
+
+		Assert.Null(zone._26332685("Levels/Level_404"));
+	}
+
+	[Fact]
+	public void AnimatorEndsOneShotClipsLoopsAndHolds() {
+		EngineLoop.Reset();
+		GameObject unit = new GameObject("Character");
+		unit.AddComponent(typeof(SpriteRenderer));
+		SpriteAnimator animator = (SpriteAnimator)unit.AddComponent(typeof(SpriteAnimator));
+		animator.FrameRate = 10;
+
+		// Once: 8 frames at 10 per second end after 0.8 s.
+		animator.PlayAnimation("Death_3", 0, 1);
+		EngineLoop.RunSeconds(0.5f);
+		Assert.Equal("Death_3", animator.GetCurrentState());
+		EngineLoop.RunSeconds(0.5f);
+		Assert.Equal("", animator.GetCurrentState());
+
+		// Loop: still running after twice its length, and the frame wraps.
+		animator.PlayAnimation("Walk_2", 3, 0);
+		EngineLoop.RunSeconds(1.65f);
+		Assert.Equal("Walk_2", animator.GetCurrentState());
+		Assert.True(animator.GetCurrentFrame() < 8);
+
+		// Hold: the frame stays where GoTo put it.
+		animator.PlayAnimation("Idle", 0, -1);
+		animator.GoTo(17);
+		EngineLoop.RunSeconds(1f);
+		Assert.Equal("Idle", animator.GetCurrentState());
+		Assert.Equal(17u, animator.GetCurrentFrame());
+	}
+}
