@@ -33,7 +33,8 @@ namespace UnityEngine {
 		static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
 
 		/// <summary>Folder of the text assets; default &lt;AppContext.BaseDirectory&gt;/Resources.</summary>
-		public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+		public static string Root { get; set; } = DefaultRoot;
+		static string DefaultRoot => Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		/// <summary>Makes an asset loadable at a path. A GameObject becomes a prefab: it leaves the scene
 		/// (no updates, not found by GameObject.Find) and is only copied by Instantiate.</summary>
@@ -50,6 +51,7 @@ namespace UnityEngine {
 			foreach (Object o in registered.Values) if (o is GameObject g) g.Kill(false);
 			registered.Clear();
 			loaded.Clear();
+			Root = DefaultRoot;
 		}
 
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
