@@ -889,9 +889,9 @@ public partial class GameController : MonoBehaviour
 				// Class stats are packed into one byte each: base value plus 12 or 15 times the
 				// second field. They must stay at or below 255 to survive the byte cast in
 				// WriteNetworkState.
-				ClassStats[0] = SelectedClassInfo._76990115 + 12 * SelectedClassInfo._55677116;
-				ClassStats[1] = SelectedClassInfo._42200021 + 15 * SelectedClassInfo._42200081;
-				ClassStats[2] = SelectedClassInfo._98100021 + 15 * SelectedClassInfo._98100081;
+				ClassStats[0] = SelectedClassInfo.profile + 12 * SelectedClassInfo.enable;
+				ClassStats[1] = SelectedClassInfo.primary_weaperon + 15 * SelectedClassInfo.primary_mode;
+				ClassStats[2] = SelectedClassInfo.secondary_weaperon + 15 * SelectedClassInfo.secondary_mode;
 				CloseClasses();
 				AudioSystem._99494378("Audio/weapon", 1f, 0.1f);
 			}
@@ -932,8 +932,8 @@ public partial class GameController : MonoBehaviour
 				string className = string.Empty;
 				if (info != null)
 				{
-					className = info._22728501;
-					UIETCAlphaComponent.SetSprite(classImages["GameClassWeapon_" + slot], Resourcer.GetSprite(("#FullRect/Classes/ClassWeapon_" + slot) + "W" + (info._42200021 + 1) + ".png", (uint) 0));
+					className = info.name;
+					UIETCAlphaComponent.SetSprite(classImages["GameClassWeapon_" + slot], Resourcer.GetSprite(("#FullRect/Classes/ClassWeapon_" + slot) + "W" + (info.primary_weaperon + 1) + ".png", (uint) 0));
 				}
 				if (className.Length < 1)
 				{
@@ -1264,6 +1264,50 @@ public partial class GameController : MonoBehaviour
 		{
 			AudioSystem._99494378("Audio/music_game_over", 1f, 3f);
 		}
+	}
+	
+	/// <summary>
+	/// A stat row, as GameStream and the game server send it (tag 8), is int[] { playerId, score,
+	/// kills, deaths }. The item id is the row index "0".."n-1"; any other id ("X1".."X12" of the
+	/// layout pass in RunStartup) gives a blank row.
+	/// </summary>
+	private void SetupOneTeamStatItem (string itemId, GameObject item)
+	{
+		SetupStatRow(item, team1Stats, itemId);
+	}
+	
+	/// <summary>
+	/// The item's child "Team1" shows the row of team1Stats, "Team2" that of team2Stats.
+	/// </summary>
+	private void SetupTwoTeamsStatItem (string itemId, GameObject item)
+	{
+		SetupStatRow(Stage.FindChild(item, "Team1"), team1Stats, itemId);
+		SetupStatRow(Stage.FindChild(item, "Team2"), team2Stats, itemId);
+	}
+	
+	/// <summary>
+	/// Texts "Name" and "Rank" (playerNames[playerId][1] and [0], else "Player" and ""), "Score",
+	/// "Kills" and "Deaths"; the own row is coloured statColorA, the others alternate statColorB and
+	/// statColorC.
+	/// </summary>
+	private void SetupStatRow (GameObject rowObject, List<int[]> rows, string itemId)
+	{
+		int index;
+		string[] texts = {string.Empty, string.Empty, string.Empty, string.Empty, string.Empty};
+		Color32 color = statColorB;
+		if (rows != null && int.TryParse(itemId, out index) && index < rows.Count)
+		{
+			int[] row = rows[index];
+			string[] names = playerNames.ContainsKey(row[0]) ? playerNames[row[0]] : new string[] {string.Empty, "Player"};
+			texts = new string[] {names[1], names[0], string.Empty + row[1], string.Empty + row[2], string.Empty + row[3]};
+			color = (row[0] == gameStream._96900986) ? statColorA : ((index % 2 == 0) ? statColorB : statColorC);
+		}
+		string[] fields = {"Name", "Rank", "Score", "Kills", "Deaths"};
+		for (int field = 0; field < fields.Length; field++)
+		{
+			Stage.Find_TextObject(rowObject, fields[field], string.Empty).text = texts[field];
+		}
+		(rowObject.GetComponent(typeof(Image)) as Image).color = color;
 	}
 	
 	public virtual void UpdateObjective (int state1, int state2)
@@ -3564,9 +3608,9 @@ public partial class GameController : MonoBehaviour
 		}
 		if (currentWeapon != null)
 		{
-			if (element._16587075 != currentWeapon._04886512)
+			if (element._16587075 != currentWeapon.p)
 			{
-				element._16587075 = currentWeapon._04886512;
+				element._16587075 = currentWeapon.p;
 				animator.SetAttachedAnimation("Weapon_" + element._16587075);
 				changed = true;
 			}
@@ -4594,7 +4638,7 @@ public partial class GameController : MonoBehaviour
 				}
 				else
 				{
-					AudioSystem._99494378("Audio/Shots/" + element._03174264._04886512, volume, 0.01f);
+					AudioSystem._99494378("Audio/Shots/" + element._03174264.p, volume, 0.01f);
 				}
 				if (volume > 0.5f)
 				{

@@ -43,6 +43,10 @@ public class GatewayServer {
 	/// The accounts by key.
 	/// </summary>
 	public Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
+	/// <summary>
+	/// A client whose version ("cv") is below this gets "version" (too old) to every request.
+	/// </summary>
+	public int MinClientVersion = 0;
 	public int Port { get; private set; }
 	public string Url => "https://127.0.0.1:" + Port + "/client/gateway.php";
 
@@ -123,6 +127,10 @@ public class GatewayServer {
 		Dictionary<string, string> answer = new Dictionary<string, string>();
 		answer["c"] = form.ContainsKey("c") ? form["c"] : "";
 		Account account = null;
+		if(form.ContainsKey("cv") && int.Parse(form["cv"]) < MinClientVersion) {
+			answer["c"] = "version";
+			return answer;
+		}
 		// Section_Registration: a new account under the name; the client stores link_pa as its account.
 		if(answer["c"] == "register") {
 			answer["link_pa"] = AddAccount(Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(12)), form["name"]);
@@ -177,13 +185,15 @@ public class GatewayServer {
 	}
 
 	/// <summary>
-	/// Serves on the port given as the first argument (default 8443); the second argument sets GameServer.
+	/// The gateway on the port given as the first argument (default 8443) and the game server (GameServer.cs)
+	/// on the second (default 7777), which "find" names.
 	/// </summary>
 	public static void Main(string[] args) {
 		GatewayServer server = new GatewayServer();
-		if(args.Length > 1) server.GameServer = args[1];
+		server.GameServer = "127.0.0.1:" + new GameServer(server).Start(args.Length > 1 ? int.Parse(args[1]) : 7777);
 		server.Start(args.Length > 0 ? int.Parse(args[0]) : 8443);
 		Console.WriteLine("Gateway: " + server.Url);
+		Console.WriteLine("Game server: " + server.GameServer);
 		Thread.Sleep(Timeout.Infinite);
 	}
 }
