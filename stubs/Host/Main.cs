@@ -34,7 +34,7 @@ public static class HostMain {
 						else Scene.Stick(float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture));
 						break;
 					case "type": Scene.Type(w[1], w.Length > 2 ? w[2] : ""); break;
-					case "run": EngineLoop.RunSeconds(float.Parse(w[1], CultureInfo.InvariantCulture)); break;
+					case "run": Run(float.Parse(w[1], CultureInfo.InvariantCulture)); break;
 					case "print": Console.WriteLine(Scene.Print(w[1])); break;
 					case "state": Console.WriteLine(Scene.State(game)); break;
 					case "quit": EngineLoop.Quit(); return;
@@ -44,6 +44,17 @@ public static class HostMain {
 			catch(Exception e) {
 				Console.WriteLine(e.Message);
 			}
+		}
+	}
+
+	/// <summary>
+	/// Frames at the pace of real time, so that the servers' answers come within the run as in a game.
+	/// </summary>
+	static void Run(float seconds) {
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		for(int frame = 1; frame * EngineLoop.FrameTime < seconds + 0.001f; frame ++) {
+			EngineLoop.Step();
+			System.Threading.Thread.Sleep(System.Math.Max(0, (int) (frame * EngineLoop.FrameTime * 1000 - clock.ElapsedMilliseconds)));
 		}
 	}
 }
