@@ -30,8 +30,7 @@ public class SpriteZone : MonoBehaviour {
 			if(!content) content = transform.Find("Content");
 			if(!content) {
 				content = new GameObject("Content").transform;
-				content.SetParent(transform);
-				content.localPosition = Vector3.zero;
+				content.SetParent(transform, false);
 			}
 			return content;
 		}
