@@ -290,9 +290,6 @@ namespace UnityEngine {
 			return co;
 		}
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopAllCoroutines() {
-			foreach (Coroutine c in EngineLoop.coroutines) if (c.owner == (object)this) c.done = true;
-		}
 	}
 
 	public class YieldInstruction { }
@@ -314,7 +311,6 @@ namespace UnityEngine {
 	public class AsyncOperation : YieldInstruction {
 		Action<AsyncOperation> handlers;
 		public bool isDone { get; private set; }
-		public float progress => isDone ? 1 : 0;
 		public event Action<AsyncOperation> completed {
 			add { if (isDone) value(this); else handlers += value; }
 			remove { handlers -= value; }

@@ -80,7 +80,6 @@ namespace UnityEngine {
 		public Vector2 point { get; set; }
 		public Vector2 normal { get; set; }
 		public float distance { get; set; }
-		public Vector2 centroid { get; set; }
 		public Transform transform => collider ? collider.transform : null;
 		public static implicit operator bool(RaycastHit2D hit) => hit.collider;
 	}
@@ -98,11 +97,6 @@ namespace UnityEngine {
 		public static implicit operator int(LayerMask m) => m.mask;
 		public static implicit operator LayerMask(int v) => new LayerMask { mask = v };
 		public static int NameToLayer(string layerName) => layerName == null ? -1 : Array.IndexOf(names, layerName);
-		public static int GetMask(params string[] layerNames) {
-			int m = 0;
-			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-			return m;
-		}
 	}
 
 	public static class Physics2D {
@@ -134,7 +128,7 @@ namespace UnityEngine {
 				Vector2 centre = p + v * t;
 				hits.Add(new RaycastHit2D {
 					collider = c, distance = t, normal = Collider2D.Rot(n, c.Angle),
-					point = c.ToWorld(r > 0 ? (t > 0 ? centre - n * r : near) : centre), centroid = c.ToWorld(centre)
+					point = c.ToWorld(r > 0 ? (t > 0 ? centre - n * r : near) : centre)
 				});
 			}
 			hits.Sort((a, b) => a.distance.CompareTo(b.distance));

@@ -34,8 +34,6 @@ namespace UnityEngine {
 	public sealed class CanvasGroup : Behaviour {
 		public float alpha { get; set; } = 1;
 		public bool ignoreParentGroups { get; set; }
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 
 	public class AudioBehaviour : Behaviour { }
@@ -54,7 +52,6 @@ namespace UnityEngine {
 		public bool isPlaying => playing && clip && (loop || Time.now <= started + clip.length);
 		public void Play() { playing = true; started = Time.now; }
 		public void Stop() => playing = false;
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1) { }
 	}
 
 	public static class ScreenCapture {

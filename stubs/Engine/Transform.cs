@@ -14,7 +14,6 @@ namespace UnityEngine {
 
 		public Vector3 localPosition { get => lp; set => lp = value; }
 		public Vector3 localEulerAngles { get => new Vector3(0, 0, rz); set => rz = Norm(value.z); }
-		public Vector3 eulerAngles { get => new Vector3(0, 0, Norm(WorldZ)); set => rz = Norm(value.z - ParentZ); }
 		public Vector3 localScale { get => ls; set => ls = value; }
 		public Vector3 lossyScale => (object)parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
 		public Vector3 position {
@@ -22,14 +21,12 @@ namespace UnityEngine {
 			set => lp = (object)parentT == null ? value : parentT.InverseTransformPoint(value);
 		}
 		public Vector3 up { get { float a = WorldZ * Mathf.Deg2Rad; return new Vector3(-Mathf.Sin(a), Mathf.Cos(a), 0); } }
-		public Vector3 right { get { float a = WorldZ * Mathf.Deg2Rad; return new Vector3(Mathf.Cos(a), Mathf.Sin(a), 0); } }
 
 		internal float WorldZ => rz + ParentZ;
 		float ParentZ => (object)parentT == null ? 0 : parentT.WorldZ;
 		static float Norm(float a) { a %= 360; return a < 0 ? a + 360 : a; }
 
 		public Transform parent { get => parentT; set => SetParent(value, true); }
-		public Transform root => (object)parentT == null ? this : parentT.root;
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();

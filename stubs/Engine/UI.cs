@@ -11,15 +11,12 @@ namespace UnityEngine.Events {
 	public class UnityEvent {
 		readonly List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) => listeners.Add(call);
-		public void RemoveListener(UnityAction call) => listeners.Remove(call);
 		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
 	}
 
 	public class UnityEvent<T0> {
 		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-		public void RemoveAllListeners() => listeners.Clear();
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
 	}
 }
@@ -58,9 +55,7 @@ namespace UnityEngine.UI {
 		public int fontSize { get; set; } = 14;
 	}
 
-	public class Selectable : UIBehaviour {
-		public bool interactable { get; set; } = true;
-	}
+	public class Selectable : UIBehaviour { }
 
 	public class InputField : Selectable {
 		public class SubmitEvent : UnityEvent<string> { }

@@ -28,7 +28,6 @@ namespace UnityEngine.Networking {
 		static bool IsLoopback(string host) => host == "localhost" || (IPAddress.TryParse(host.Trim('[', ']'), out IPAddress a) && IPAddress.IsLoopback(a));
 
 		HttpContent content;
-		readonly Dictionary<string, string> headers = new Dictionary<string, string>();
 
 		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 		public string url { get; set; }
@@ -46,8 +45,6 @@ namespace UnityEngine.Networking {
 		public static UnityWebRequest Post(string url, Dictionary<string, string> formFields) =>
 			new UnityWebRequest(url, "POST") { content = new FormUrlEncodedContent(formFields) };
 
-		public void SetRequestHeader(string name, string value) => headers[name] = value;
-
 		/// <summary>Sends on a background task; the operation is done (and completed raised) in a later EngineLoop.Step.</summary>
 		public UnityWebRequestAsyncOperation SendWebRequest() {
 			var op = new UnityWebRequestAsyncOperation { webRequest = this };
@@ -59,7 +56,6 @@ namespace UnityEngine.Networking {
 				try {
 					using var cts = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
 					var msg = new HttpRequestMessage(new HttpMethod(method), url) { Content = content };
-					foreach (var h in headers) msg.Headers.TryAddWithoutValidation(h.Key, h.Value);
 					using HttpResponseMessage resp = await client.SendAsync(msg, cts.Token);
 					code = (long)resp.StatusCode;
 					data = await resp.Content.ReadAsByteArrayAsync(cts.Token);
