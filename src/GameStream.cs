@@ -155,9 +155,7 @@ public class GameStream : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Ids cycle 1..255 per kind and skip ids of shot and grenade commands still pending. A chat
-	/// message is allocated only while at most one, the last allocated, is pending, and a reload
-	/// only when none is running.
+	/// Ids cycle 1..255 per kind and skip ids of shot and grenade commands still pending.
 	/// </summary>
 	public virtual int _74525912 (string kind)
 	{

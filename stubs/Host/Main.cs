@@ -1,7 +1,7 @@
 // Stand-in for the engine's player: builds the scene (Scene.cs) and runs it on typed commands, one a line:
 //   tap <button> | hold <button> | release <button> | stick <angle> <amount> | stick off | type <field> <text>
 //   run <seconds> | print <object> | state | quit
-// Time moves only on "run" (and one frame each for tap). Usage: Host [gateway url]; without a url the gateway
+// Time moves only on "run" (and two frames for tap). Usage: Host [gateway url]; without a url the gateway
 // and game server stand-ins (stubs/Server) run in this process, and the game stores its settings in a new folder.
 using System;
 using System.Globalization;
