@@ -419,6 +419,7 @@ public partial class GameController : MonoBehaviour
 	public virtual void StartController ()
 	{
 		lastFrameEpoch = 0;
+		findAttempts = 0;
 		autoAimEnabled = (GAME.UserSettings["a_off"] != "1");
 		SelectedClass = 0;
 		SelectedTeam = 0;

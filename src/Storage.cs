@@ -47,12 +47,10 @@ public static class Storage {
 	}
 
 	/// <summary>
-	/// Stores a top-level value. It does not overwrite another value (Remove first): false then, or when the
-	/// write fails.
+	/// Stores a top-level value in place of an older one; false only when the write fails.
 	/// </summary>
 	public static bool Add(string key, string value) {
 		Dictionary<string, string> values = Read("storage") ?? new Dictionary<string, string>();
-		if(values.ContainsKey(key) && values[key] != value) return false;
 		values[key] = value;
 		return Write("storage", values);
 	}

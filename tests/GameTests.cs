@@ -63,6 +63,19 @@ public class GameTests : System.IDisposable {
 	}
 
 	[Fact]
+	public void RegisteringOverAStaleAccountStoresTheNewOneAndEntersTheLobby() {
+		// The gateway forgot this account: "unauthorized" opens the registration screen.
+		Start("stale" + System.Guid.NewGuid().ToString("N"));
+		Assert.Equal(5, game.CurrentState);
+
+		Scene.Type("Input_Name", "Tester");
+		Scene.Tap("Button_Register");
+		EngineLoop.RunSeconds(1);
+		Assert.Equal(6, game.CurrentState);
+		Assert.Equal(Assert.Single(gateway.Accounts).Key, Storage.Get("project_account"));
+	}
+
+	[Fact]
 	public void KnownAccountStartHandshakeEndsInTheLobby() {
 		string account = Account();
 		Start(account);
@@ -167,6 +180,21 @@ public class GameTests : System.IDisposable {
 			Backdate("CHECK_MASTER_SUBSCRIPTION_EPOCH", backdates[i]);
 			EngineLoop.RunSeconds(1.1f);
 			Assert.Equal(expected[i], messages.FindAll(m => m == "ADMOB_Prepare_Interstitial").Count);
+		}
+	}
+
+	[Fact]
+	public void EachMatchEntryTriesThreeFindsBeforeReturningToTheLobby() {
+		using(System.Net.Sockets.UdpClient nobody = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0)))
+			gateway.GameServer = "127.0.0.1:" + ((System.Net.IPEndPoint) nobody.Client.LocalEndPoint).Port;
+		Start(Account());
+		// Each server that does not answer is given up after 10 s: the first, then one for each find.
+		for(int entry = 0; entry < 2; entry ++) {
+			Scene.Tap("Button_Play");
+			EngineLoop.RunSeconds(35);
+			Assert.Equal(7, game.CurrentState);
+			EngineLoop.RunSeconds(10);
+			Assert.Equal(6, game.CurrentState);
 		}
 	}
 

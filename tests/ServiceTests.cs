@@ -33,14 +33,13 @@ public class ServiceTests {
 			Assert.Equal("Sniper = 1; x&y", Storage.s["user"]["s1n"]);
 			Assert.False(Storage.Check("user", NewUserId()));
 
-			// An account is replaced only after Remove, as Game does for master_account.
+			// A top-level value is replaced in place, and Remove drops it.
 			Assert.Equal("", Storage.Get("master_account"));
 			Assert.True(Storage.Add("master_account", a + "one"));
-			Assert.False(Storage.Add("master_account", a + "two"));
-			Assert.Equal(a + "one", Storage.Get("master_account"));
-			Storage.Remove("master_account");
 			Assert.True(Storage.Add("master_account", a + "two"));
 			Assert.Equal(a + "two", Storage.Get("master_account"));
+			Storage.Remove("master_account");
+			Assert.Equal("", Storage.Get("master_account"));
 		}
 		finally {
 			System.IO.Directory.Delete(Application.persistentDataPath, true);
