@@ -36,6 +36,9 @@ public class GameStreamSimulator : MonoBehaviour
 	private List<Bot> bots = new List<Bot>();
 	private Checkpoints checkpoints = null;
 	private Vector2 spawnPosition = Vector2.zero;
+	// The class the player spawned with, kept until the next spawn.
+	private int spawnClass = 0;
+	private ClassInfo spawnClassInfo = null;
 	private int health = 0;
 	private int killer = 0;
 	private int mines = 0;
@@ -106,6 +109,8 @@ public class GameStreamSimulator : MonoBehaviour
 		checkpoints.Build();
 		List<CircleCollider2D> nodes = Stage.Get_CircleCollider2Ds(checkpoints.gameObject).FindAll(node => node.name.Split('#').Length == 2);
 		spawnPosition = ToLevel(nodes[0].transform.position);
+		spawnClass = _01205523.SelectedClass;
+		spawnClassInfo = _01205523.SelectedClassInfo;
 		for (int index = 0; index < _48779700; index++)
 		{
 			Bot bot = new Bot();
@@ -152,8 +157,8 @@ public class GameStreamSimulator : MonoBehaviour
 		{
 			room = Encode._11730358(roomTrigger.transform.parent.name);
 		}
-		ClassInfo info = controller.SelectedClassInfo;
-		controller.UpdatePlayerUnit(0, controller.SelectedClass, 1, info.primary_weaperon, info.primary_mode, info.secondary_weaperon, info.secondary_mode, info.enable, grenadeCount, 0, health, room, 1, position);
+		ClassInfo info = spawnClassInfo;
+		controller.UpdatePlayerUnit(0, spawnClass, 1, info.primary_weaperon, info.primary_mode, info.secondary_weaperon, info.secondary_mode, info.enable, grenadeCount, 0, health, room, 1, position);
 		foreach (Bot bot in bots)
 		{
 			Vector2 offset = position - bot.position;
@@ -213,7 +218,7 @@ public class GameStreamSimulator : MonoBehaviour
 		}
 		if (health <= 0)
 		{
-			controller.HandleKill(_06856992._96900986, killer, controller.SelectedClass, 0, position);
+			controller.HandleKill(_06856992._96900986, killer, spawnClass, 0, position);
 		}
 		controller.UpdateRemoteUnits();
 		if (health <= 0 || bots.Count == 0)

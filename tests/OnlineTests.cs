@@ -199,12 +199,17 @@ public class OnlineTests : IDisposable {
 	}
 
 	[Fact]
-	public void RoundEndShowsTheStatsThenANewRoundStartsAndQuitReturnsToTheLobby() {
+	public void RoundEndShowsTheStatsThenANewRoundStartsOnTheClassChosenMeanwhileAndQuitReturnsToTheLobby() {
 		Join(8000);
 		Assert.Equal(3, controller.GameState);
+		Scene.Tap("Button_Classes");
+		Scene.Tap("GameClassItem_2");
+		Run(1);
+		Assert.Equal((1, game.GetWeapon(1, 1, 0).name), (controller.LocalPlayer._45679673, controller.LocalPlayer._30761725.name));
 		Run(8, () => controller.GameState == 2);
 		Run(3, () => Scene.Print("GameStats_1Team") == "hidden False" && Texts("StatList_1Team", "Name").Contains("Tester"));
 		Run(5, () => controller.GameState == 3 && controller.LocalPlayer != null);
+		Assert.Equal((2, "Famas"), (controller.LocalPlayer._45679673, controller.LocalPlayer._30761725.name));
 
 		Scene.Tap("Button_Quit");
 		Run(3, () => game.CurrentState == 6);

@@ -108,8 +108,13 @@ public class StreamTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void BotsKillAPlayerInSightAndReplayRestartsTheMission() {
+	public void BotsKillAPlayerInSightAndReplayRestartsTheMissionWithTheClassChosenMeanwhile() {
 		Mission(1);
+		// A class chosen during the round waits for the next spawn.
+		Scene.Tap("Button_Classes");
+		Scene.Tap("GameClassItem_2");
+		EngineLoop.RunSeconds(0.2f);
+		Assert.Equal((1, game.GetWeapon(1, 1, 0).name), (controller.LocalPlayer._45679673, controller.LocalPlayer._30761725.name));
 		Scene.Stick(90, 1);
 		RunUntil(() => controller.LocalPlayer._40925962.x >= 5000, 3);
 		Scene.StickOff();
@@ -126,6 +131,7 @@ public class StreamTests : System.IDisposable {
 		Assert.Equal(8, game.CurrentState);
 		Assert.Equal(3, controller.GameState);
 		Assert.Equal(new Vector2(2000, 1000), controller.LocalPlayer._40925962);
+		Assert.Equal((2, "Famas"), (controller.LocalPlayer._45679673, controller.LocalPlayer._30761725.name));
 		Assert.Single(controller.RemoteUnits);
 		Assert.Equal("hidden True", Scene.Print("GameStats_MissionFailed"));
 		Assert.Empty(EngineLoop.Errors);
