@@ -154,7 +154,6 @@ namespace UnityEngine {
 		public static float time => (float)now;
 		public static float unscaledTime => (float)now;
 		public static float deltaTime => EngineLoop.FrameTime;
-		public static float unscaledDeltaTime => EngineLoop.FrameTime;
 		public static float smoothDeltaTime => EngineLoop.FrameTime;
 		public static int frameCount { get; internal set; }
 	}
@@ -166,7 +165,7 @@ namespace UnityEngine {
 	}
 
 	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public enum StackTraceLogType { None, ScriptOnly, Full }
+	public enum StackTraceLogType { None }
 
 	public static class Application {
 		static string dataPath;
@@ -181,7 +180,8 @@ namespace UnityEngine {
 			}
 			set => dataPath = value;
 		}
-		public static void OpenURL(string url) { }
+		/// <summary>Prints the URL on the console.</summary>
+		public static void OpenURL(string url) => Console.WriteLine("OpenURL " + url);
 		public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) { }
 	}
 
@@ -189,7 +189,5 @@ namespace UnityEngine {
 		/// <summary>Debug.Log writes to the console only when this is true.</summary>
 		public static bool Verbose;
 		public static void Log(object message) { if (Verbose) Console.WriteLine(message); }
-		public static void LogWarning(object message) => Log(message);
-		public static void LogError(object message) => Log(message);
 	}
 }

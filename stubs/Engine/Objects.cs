@@ -37,12 +37,6 @@ namespace UnityEngine {
 		public static void DestroyImmediate(Object obj) => Destroy(obj);
 
 		public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object {
-			T copy = Instantiate(original);
-			Transform t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
-			if (t) t.SetParent(parent, false);
-			return copy;
-		}
 		public static Object Instantiate(Object original) {
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			if (original is GameObject go) return Cloner.Clone(go);
@@ -154,7 +148,6 @@ namespace UnityEngine {
 		}
 
 		public Transform transform => transformField;
-		public GameObject gameObject => this;
 		public int layer { get; set; }
 		public bool activeSelf => activeSelfField;
 		public bool activeInHierarchy {
@@ -197,9 +190,7 @@ namespace UnityEngine {
 			foreach (Component c in components) if (type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public T GetComponent<T>() => GetComponent(typeof(T)) is T c ? c : default;
 		public Component[] GetComponents(Type type) => components.FindAll(type.IsInstanceOfType).ToArray();
-		public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive) {
 			var found = new List<Component>();
 			Gather(transformField, type, includeInactive, found);
@@ -229,14 +220,8 @@ namespace UnityEngine {
 			return c;
 		}
 
-		public void SendMessage(string methodName) => SendMessage(methodName, null, false);
-		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, true);
-		void SendMessage(string methodName, object value, bool withValue) {
-			foreach (Component c in components.ToArray()) {
-				if (!(c is MonoBehaviour) || c.destroyed) continue;
-				MethodInfo m = (withValue ? Messages.Find(c.GetType(), methodName, 1) : null) ?? Messages.Find(c.GetType(), methodName, 0);
-				if (m != null) Messages.Call(m, c, m.GetParameters().Length == 1 ? new[] { value } : null);
-			}
+		public void SendMessage(string methodName) {
+			foreach (Component c in components.ToArray()) if (c is MonoBehaviour b && !b.destroyed) Messages.Send(b, methodName);
 		}
 
 		/// <summary>Looks among active objects only; "a/b" is not supported.</summary>
@@ -252,10 +237,6 @@ namespace UnityEngine {
 		public Transform transform => go?.transformField;
 		public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
 		public Component GetComponent(Type type) => go.GetComponent(type);
-		public T GetComponent<T>() => go.GetComponent<T>();
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => go.GetComponentsInChildren(type, includeInactive);
-		public void SendMessage(string methodName) => go.SendMessage(methodName);
-		public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
 	}
 
 	public class Behaviour : Component {
@@ -324,8 +305,6 @@ namespace UnityEngine {
 	}
 
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 }
 
 namespace UnityEngine.Serialization {

@@ -4,10 +4,10 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing {
-	public enum ProductType { Consumable, NonConsumable, Subscription }
+	public enum ProductType { Consumable }
 	public enum PurchaseProcessingResult { Complete, Pending }
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+	public enum InitializationFailureReason { }
+	public enum PurchaseFailureReason { UserCancelled }
 
 	public interface IPurchasingModule { }
 	public interface IExtensionProvider { }
@@ -38,7 +38,6 @@ namespace UnityEngine.Purchasing {
 
 	public class ProductCollection {
 		internal readonly List<Product> list = new List<Product>();
-		public Product[] all => list.ToArray();
 		public Product WithID(string id) => list.Find(p => p.definition.id == id);
 	}
 

@@ -15,7 +15,6 @@ namespace UnityEngine {
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
 		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 	}
 
 	public sealed class Camera : Behaviour {

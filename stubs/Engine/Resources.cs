@@ -8,7 +8,6 @@ using System.Text;
 
 namespace UnityEngine {
 	public class TextAsset : Object {
-		public TextAsset() : this(string.Empty) { }
 		public TextAsset(string text) { this.text = text; bytes = Encoding.UTF8.GetBytes(text); }
 		internal TextAsset(byte[] data) { bytes = data; text = new StreamReader(new MemoryStream(data), Encoding.UTF8).ReadToEnd(); }
 		public string text { get; }
@@ -23,7 +22,6 @@ namespace UnityEngine {
 
 	public sealed class AssetBundle : Object {
 		public Object LoadAsset(string name, Type type) => null;
-		public T LoadAsset<T>(string name) where T : Object => null;
 		public T[] LoadAssetWithSubAssets<T>(string name) where T : Object => new T[0];
 		public void Unload(bool unloadAllLoadedObjects) { }
 	}
@@ -55,7 +53,6 @@ namespace UnityEngine {
 		}
 
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-		public static Object Load(string path) => Load(path, typeof(Object));
 		public static Object Load(string path, Type type) {
 			if (registered.TryGetValue(path, out Object r) && r && type.IsInstanceOfType(r)) return r;
 			if (loaded.TryGetValue((path, type), out Object o)) return o;

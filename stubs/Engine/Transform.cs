@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine's Transform and RectTransform: a 2D hierarchy (position, z rotation, scale)
 // with world/local conversion, and plain RectTransform layout values kept consistent with each other.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	public class Transform : Component, IEnumerable {
+	public class Transform : Component {
 		internal Transform parentT;
 		internal readonly List<Transform> children = new List<Transform>();
 		Vector3 lp;
@@ -29,7 +28,6 @@ namespace UnityEngine {
 		public Transform parent { get => parentT; set => SetParent(value, true); }
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
-		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
 		/// <summary>A direct child by name; "a/b" walks down.</summary>
 		public Transform Find(string n) {

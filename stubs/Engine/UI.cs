@@ -1,18 +1,11 @@
-// Stand-in for the Unity UI system: events (UnityEvent, UnityAction), pointer event handlers, and the UI
+// Stand-in for the Unity UI system: events (UnityEvent<T0>, UnityAction<T0>), pointer event handlers, and the UI
 // components Graphic, Image, Text, InputField and RectMask2D. Nothing is drawn; values are only kept.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events {
-	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-
-	public class UnityEvent {
-		readonly List<UnityAction> listeners = new List<UnityAction>();
-		public void AddListener(UnityAction call) => listeners.Add(call);
-		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
-	}
 
 	public class UnityEvent<T0> {
 		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();

@@ -20,7 +20,7 @@ namespace UnityEngine.Networking {
 	}
 
 	public class UnityWebRequest : IDisposable {
-		public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+		public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
 		static readonly HttpClient client = new HttpClient(new HttpClientHandler {
 			ServerCertificateCustomValidationCallback = (request, cert, chain, errors) => errors == SslPolicyErrors.None || IsLoopback(request.RequestUri.Host)
@@ -37,10 +37,8 @@ namespace UnityEngine.Networking {
 		public Result result { get; private set; } = Result.InProgress;
 		public string error { get; private set; }
 		public long responseCode { get; private set; }
-		public bool isDone => result != Result.InProgress;
 		public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
-		public static UnityWebRequest Get(string url) => new UnityWebRequest(url, "GET");
 		/// <summary>Sends the form as application/x-www-form-urlencoded.</summary>
 		public static UnityWebRequest Post(string url, Dictionary<string, string> formFields) =>
 			new UnityWebRequest(url, "POST") { content = new FormUrlEncodedContent(formFields) };
