@@ -482,6 +482,16 @@ public class Game : MonoBehaviour
 			if(ServerQueue.Count < 1) return;
 		}
 
+		// A state change before the last one finished tearing down: stop that teardown now, while
+		// bmode still names the section it was for, so two sections never run at once.
+		if(screenCaptureCoroutine != null)
+		{
+			StopCoroutine(screenCaptureCoroutine);
+			screenCaptureCoroutine = null;
+
+			StopPreviousState();
+		}
+
 		bmode = CurrentState;
 		CurrentState = ref_mode;
 
@@ -493,16 +503,6 @@ public class Game : MonoBehaviour
 		}
 
 		Dictionary<string, string> pdata = null;
-
-		// A state change before the last one finished tearing down: stop that teardown now so two
-		// sections never run at once.
-		if(screenCaptureCoroutine != null)
-		{
-			StopCoroutine(screenCaptureCoroutine);
-			screenCaptureCoroutine = null;
-
-			StopPreviousState();
-		}
 
 		Environment.UpdateScreenSizeInFrames = 1;
 
@@ -592,7 +592,7 @@ public class Game : MonoBehaviour
 			ControllerTick = 0;
 			gameController.StartController();
 		}
-		else if(bmode > 6)
+		else if(bmode > 6 && ref_mode < 7)
 		{
 			gameController.CloseController();
 		}

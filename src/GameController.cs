@@ -1998,7 +1998,7 @@ public partial class GameController : MonoBehaviour
 		// seconds. The ids are treated as cycling, and this keeps the table from growing without
 		// limit.
 		actionId -= 20;
-		if (actionId < 255)
+		if (actionId < 1)
 		{
 			actionId += 255;
 		}
@@ -3257,7 +3257,8 @@ public partial class GameController : MonoBehaviour
 						// Auto-aim picks the enemy closest to the aim line among those within
 						// autoAimRange and 40 degrees. Teammates are skipped unless the mode is
 						// solo, and units with visibility 2 are skipped too. The facing is then
-						// eased toward that enemy instead of snapping.
+						// eased toward that enemy the short way round, within 0..360, instead of
+						// snapping.
 						Collider2D[] candidates = Physics2D.OverlapCircleAll(worldPosition, autoAimRange / zoneScale, remoteMask);
 						count = candidates.Length;
 						for (index = 0; index < count; index++)
@@ -3308,7 +3309,7 @@ public partial class GameController : MonoBehaviour
 				}
 				if (targetFound)
 				{
-					LocalPlayer._74893081 = Mathf.Lerp(LocalPlayer._74893081, aimAngle + targetOffset, Time.smoothDeltaTime * 15f);
+					LocalPlayer._74893081 = Mathf.Repeat(Mathf.LerpAngle(LocalPlayer._74893081, aimAngle + targetOffset, Time.smoothDeltaTime * 15f), 360f);
 				}
 				else
 				{
@@ -4138,17 +4139,18 @@ public partial class GameController : MonoBehaviour
 					}
 					// Wall penetration: a ray is cast back from probeLength beyond the hit point.
 					// If it finds the far side of the wall closer than probeLength, the wall is
-					// thin enough, and the shot continues from there.
-					origin = hit.point + direction * probeLength;
-					hit = Physics2D.Raycast(origin, - direction, probeLength, shotMask);
+					// thin enough, and the shot continues from there. The muzzle stays the origin of
+					// the next pellet and of the hit distance.
+					Vector2 probe = hit.point + direction * probeLength;
+					hit = Physics2D.Raycast(probe, - direction, probeLength, shotMask);
 					if (hit.collider)
 					{
-						float wallThickness = Vector2.Distance(origin, hit.point);
+						float wallThickness = Vector2.Distance(probe, hit.point);
 						if (wallThickness > 0.001f)
 						{
 							if (wallThickness < probeLength)
 							{
-								hit = Physics2D.Raycast(origin, direction, range, shotMask);
+								hit = Physics2D.Raycast(probe, direction, range, shotMask);
 								if (hit.collider)
 								{
 									hitPoint = (Vector2) (zoneTransform.InverseTransformPoint(hit.point) - (Vector3) zoneOffset);

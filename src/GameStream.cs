@@ -18,8 +18,7 @@
 // Server -> client: [server time i32, ms] then records, each a tag byte and its fields, applied
 // in order. A record with an unknown tag ends the datagram; a state record that makes the
 // controller leave or re-join (TrySetGameState returns true) also ends it. Send state and mode
-// records (the first positive state before the first mode: entering the match stops level sounds)
-// before a frame (4 ... 10): states 3 and 1 clear the units.
+// records before a frame (4 ... 10): states 3 and 1 clear the units.
 //    1 welcome      [id u8 (own player id 1..255)][game id text8]
 //    2 mode         [end time i32 (server ms)][mode u8][level u8]        SetMode
 //    3 state        [state i16]                                          TrySetGameState

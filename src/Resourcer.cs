@@ -285,7 +285,7 @@ public static class Resourcer {
 			if (package == string.Empty) loaded = (UnityEngine.AudioClip) UnityEngine.Resources.Load(resource_name, typeof(UnityEngine.AudioClip));
 			else loaded = (UnityEngine.AudioClip) Assets[package].LoadAsset(resource_name, typeof(UnityEngine.AudioClip));
 			if (!loaded) return null;
-			AudioLibrary[key].Add(loaded);
+			AudioLibrary[key].Insert(0, loaded);
 		}
 		
 		UnityEngine.AudioClip clip = AudioLibrary[key][0];

@@ -67,6 +67,7 @@ public static class Share {
 
 		while (attempts > 0) {
 			yield return new UnityEngine.WaitForSeconds(0.2f);
+			attempts--;
 			
 			if (System.IO.File.Exists(screenshot_file)) {
 				System.IO.FileInfo info = new System.IO.FileInfo(screenshot_file);

@@ -365,7 +365,7 @@ public class UIPanel : MonoBehaviour {
 					DestinationPosition.x = (1 - DestinationPosition.y) * screen_size.x;
 				} else {
 					DestinationPosition = Math.AnimationCurve(Position, Vector2.zero, closeCubicBezier1, closeCubicBezier2, DestinationPosition);
-					DestinationPosition.x = DestinationPosition.y * -screen_size.x;
+					DestinationPosition.x = DestinationPosition.y * screen_size.x;
 				}
 				DestinationPosition.y = 0;
 

@@ -27,6 +27,7 @@ internal class UdpConnection {
 	
 	private System.Net.EndPoint localEndPoint;
 	private System.Net.EndPoint remoteEndPoint;
+	private System.Net.EndPoint receiveEndPoint;
 	private int sendBufferSize;
 	private int receiveBufferSize;
 	private byte[] receiveBuffer;
@@ -66,27 +67,28 @@ internal class UdpConnection {
 			UdpSocket.SendBufferSize = sendBufferSize;
 			UdpSocket.Blocking = true;
 			UdpSocket.Bind(localEndPoint);
+			receiveEndPoint = localEndPoint;
 			// Receiving starts before "ready" is queued, so a datagram may already be waiting when
 			// the callback sees "ready".
-			UdpSocket.BeginReceiveFrom(receiveBuffer, 0, receiveBufferSize, System.Net.Sockets.SocketFlags.None, ref remoteEndPoint, OnReceive, null);
-			messages.Add(new NetworkMessage("ready"));
+			UdpSocket.BeginReceiveFrom(receiveBuffer, 0, receiveBufferSize, System.Net.Sockets.SocketFlags.None, ref receiveEndPoint, OnReceive, null);
+			lock(messages) messages.Add(new NetworkMessage("ready"));
 			IsReady = true;
 		} catch(System.Exception) {
 			Close();
-			messages.Add(new NetworkMessage("failed"));
+			lock(messages) messages.Add(new NetworkMessage("failed"));
 		}
 	}
 	
 	/// <summary>
-	/// Runs on a thread-pool thread, so it only appends to the message list, which DispatchMessages
-	/// reads on the main loop. A failed EndReceiveFrom returns without re-arming, which ends
-	/// receiving.
+	/// Runs on a thread-pool thread, so it only appends to the message list, under its lock, which
+	/// DispatchMessages reads on the main loop. A failed EndReceiveFrom returns without re-arming,
+	/// which ends receiving. Only a datagram that passes the signature check moves remoteEndPoint.
 	/// </summary>
 	private void OnReceive(System.IAsyncResult result)  {
 		int received = 0;
 		
 		try {
-			received = UdpSocket.EndReceiveFrom(result, ref remoteEndPoint);
+			received = UdpSocket.EndReceiveFrom(result, ref receiveEndPoint);
 		} catch(System.Exception) {
 			return;
 		}
@@ -119,14 +121,17 @@ internal class UdpConnection {
 				System.Array.Copy(receiveBuffer, 0, payload, 0, received);
 			}
 			
-			if (payload != null) messages.Add(new NetworkMessage("receive", payload));
+			if (payload != null) {
+				remoteEndPoint = receiveEndPoint;
+				lock(messages) messages.Add(new NetworkMessage("receive", payload));
+			}
 		}
 		
 		try {
 			// A zero-length receive does not re-arm the read and sets ReceiveStopped instead.
 			if (received > 0) {
 				ReceiveStopped = false;
-				UdpSocket.BeginReceiveFrom(receiveBuffer, 0, receiveBufferSize, System.Net.Sockets.SocketFlags.None, ref remoteEndPoint, OnReceive, null);
+				UdpSocket.BeginReceiveFrom(receiveBuffer, 0, receiveBufferSize, System.Net.Sockets.SocketFlags.None, ref receiveEndPoint, OnReceive, null);
 			} else ReceiveStopped = true;
 		} catch(System.Exception) {
 			
@@ -154,8 +159,8 @@ internal class UdpConnection {
 			data = packet;
 		}
 		
-		// Sends to the address the last datagram came from, because OnReceive rewrites
-		// remoteEndPoint on every receive.
+		// Sends to the address the last accepted datagram came from, because OnReceive rewrites
+		// remoteEndPoint on every datagram that it queues.
 		UdpSocket.BeginSendTo(data, 0, data.Length, System.Net.Sockets.SocketFlags.None, remoteEndPoint, OnSend, null);
 	}
 	
@@ -195,34 +200,38 @@ internal class UdpConnection {
 	}
 	
 	/// <summary>
-	/// Delivers at most one message per call. More than 50 pending messages count as a stalled
-	/// consumer: the link closes and reports "failed". Returns false after any failure.
+	/// Delivers at most one message per call, under the list's lock that OnReceive takes too. More
+	/// than 50 pending messages count as a stalled consumer: the queue is dropped, the link closes
+	/// and reports "failed". Returns false after any failure.
 	/// </summary>
 	public virtual bool DispatchMessages()  {
-		int count = messages.Count;
+		lock(messages) {
+			int count = messages.Count;
 
-		if (count > 0) {
-			if (count > 50) {
-				Close();
-				Callback(ChannelName, "failed", null);
-				return false;
-			}
+			if (count > 0) {
+				if (count > 50) {
+					messages.Clear();
+					Close();
+					Callback(ChannelName, "failed", null);
+					return false;
+				}
 			
-			string name = messages[0].Name;
+				string name = messages[0].Name;
 			
-			if (name == "receive") {
-				Callback(ChannelName, name, messages[0].Data);
-				messages.RemoveAt(0);
-			} else {
-				// The message is removed before the callback, so a callback that reopens or closes
-				// the link sees a consistent queue.
-				messages.RemoveAt(0);
-				Callback(ChannelName, name, null);
+				if (name == "receive") {
+					Callback(ChannelName, name, messages[0].Data);
+					messages.RemoveAt(0);
+				} else {
+					// The message is removed before the callback, so a callback that reopens or closes
+					// the link sees a consistent queue.
+					messages.RemoveAt(0);
+					Callback(ChannelName, name, null);
 				
-				if (name == "failed") return false;
+					if (name == "failed") return false;
+				}
 			}
+			
+			return true;
 		}
-		
-		return true;
 	}
 }

@@ -80,11 +80,25 @@ public class CoreTests {
 		link.DispatchMessages();
 		Assert.Equal(new[] { "game:ready", "game:receive:4,5" }, events);
 
+		// A forgery from another host does not turn the link's sends toward it.
+		using Socket stranger = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+		stranger.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+		stranger.SendTo(new byte[] { 0, 0, 0, 0, 6, 6 }, from);
+		System.Threading.Thread.Sleep(100);
+		link.Send(new byte[] { 7 });
+		received = peer.ReceiveFrom(buffer, ref from);
+		Assert.Equal(Signed(new byte[] { 7 }, key, 4), buffer.Take(received).ToArray());
+
 		for(int i = 0; i < 51; i ++) peer.SendTo(Signed(new byte[] { (byte)i }, key, 4), from);
 		WaitFor(() => Queue(link).Count > 50);
 		Assert.False(link.DispatchMessages());
 		Assert.Equal("game:failed", events.Last());
 		Assert.Null(link.UdpSocket);
+		// The flood is dropped with the link: reopened, it is ready again.
+		link.Open();
+		Assert.True(link.DispatchMessages());
+		Assert.Equal("game:ready", events.Last());
+		link.Close();
 	}
 
 	[Fact]
@@ -135,7 +149,7 @@ public class CoreTests {
 			}
 			played.Add(Resourcer.GetAudioClip("Audio/shot", 2));
 		}
-		Assert.Equal(new[] { clips[0], clips[0], clips[1], clips[0], clips[1] }, played);
+		Assert.Equal(new[] { clips[0], clips[1], clips[0], clips[1], clips[0] }, played);
 		Assert.Contains("A3,1,7", Resourcer.GetTextAsset("Levels/Connections/Level1").text);
 		Material shared = Resourcer.GetMaterial("Materials/Glow", false);
 		Assert.Same(shared, Resourcer.GetMaterial("Materials/Glow", false));
@@ -242,6 +256,16 @@ public class CoreTests {
 		Assert.Equal(new Vector2(20000, 20000), Rect(element).offsetMin);
 		toggle.SetHidden(false);
 		Assert.Equal(Vector2.zero, Rect(element).offsetMin);
+
+		// A panel that opens from the right closes toward the right.
+		GameObject side = new GameObject("Side");
+		UIPanel right = (UIPanel)side.AddComponent(typeof(UIPanel));
+		right.direction = UIPanelDirections.Right;
+		EngineLoop.Step();
+		right.SetOpen(0);
+		right.Close();
+		EngineLoop.Step();
+		Assert.InRange(Rect(side).offsetMax.x, 1, 200);
 	}
 
 	[Fact]
@@ -280,6 +304,12 @@ public class CoreTests {
 		host.StartCoroutine(Share.native("text", "title", 0));
 		Assert.False(Share.native("text", "title", 0).MoveNext());
 		EngineLoop.Step();
+		// A capture that never grows past 100 bytes (a screen of no pixels) is given up after about 5 s.
+		(int width, int height) = (Screen.width, Screen.height);
+		(Screen.width, Screen.height) = (0, 0);
+		host.StartCoroutine(Share.native("text", "title", 1));
+		EngineLoop.RunSeconds(6);
+		(Screen.width, Screen.height) = (width, height);
 		IEnumerator next = Share.native("text", "title", 0);
 		Assert.True(next.MoveNext());
 		while(next.MoveNext()) {}

@@ -188,10 +188,19 @@ public class GameTests : System.IDisposable {
 		using(System.Net.Sockets.UdpClient nobody = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0)))
 			gateway.GameServer = "127.0.0.1:" + ((System.Net.IPEndPoint) nobody.Client.LocalEndPoint).Port;
 		Start(Account());
+		// A mission left for the lobby, and a match entered before its teardown (1.5 s) has run: the
+		// mission's status is hidden all the same.
+		Scene.Tap("Mission_1");
+		Scene.Tap("GameClassItem_1");
+		EngineLoop.RunSeconds(2);
+		Scene.Tap("Button_Quit");
+		EngineLoop.RunSeconds(0.5f);
 		// Each server that does not answer is given up after 10 s: the first, then one for each find.
 		for(int entry = 0; entry < 2; entry ++) {
 			Scene.Tap("Button_Play");
-			EngineLoop.RunSeconds(35);
+			EngineLoop.RunSeconds(1);
+			Assert.Equal("hidden True", Scene.Print("GameStatus"));
+			EngineLoop.RunSeconds(34);
 			Assert.Equal(7, game.CurrentState);
 			EngineLoop.RunSeconds(10);
 			Assert.Equal(6, game.CurrentState);

@@ -45,16 +45,20 @@ public class StreamTests : System.IDisposable {
 	/// Mission n (row 1: Level_1, n bots) on a level of the test's own in place of the host's: the player
 	/// starts at (2000, 1000); bot 2 stands at (10700, 1000), out of range (6000 for both M4A1s), bot 3 at
 	/// (2000, 3900) in the open above the start, bot 4 at (2600, 3480) behind a wall (x 2300..2400,
-	/// y 3000..3900). With no connections the bots stand.
+	/// y 3000..3900), bot 5 at (1300, 1036) left of the start behind a wall too thick to shoot through
+	/// (x 1550..1900, y 600..1400). With no connections the bots stand.
 	/// </summary>
-	void Mission(int mission, string connections = "") {
+	void Mission(int mission, string connections = "", int classItem = 1) {
 		Lobby();
 		GameObject level = Make("Level", typeof(Level), null, Vector2.zero);
 		GameObject wall = Make("1_wall", typeof(BoxCollider2D), level, new Vector2(2350, 3450));
 		wall.layer = LayerMask.NameToLayer("LevelObjects");
 		((BoxCollider2D) wall.GetComponent(typeof(BoxCollider2D))).size = new Vector2(100, 900);
+		GameObject thick = Make("2_wall", typeof(BoxCollider2D), level, new Vector2(1725, 1000));
+		thick.layer = wall.layer;
+		((BoxCollider2D) thick.GetComponent(typeof(BoxCollider2D))).size = new Vector2(350, 800);
 		GameObject nodes = Make("Checkpoints", typeof(Checkpoints), level, Vector2.zero);
-		Vector2[] points = { new Vector2(2000, 1000), new Vector2(10700, 1000), new Vector2(2000, 3900), new Vector2(2600, 3480) };
+		Vector2[] points = { new Vector2(2000, 1000), new Vector2(10700, 1000), new Vector2(2000, 3900), new Vector2(2600, 3480), new Vector2(1300, 1036) };
 		for(int index = 0; index < points.Length; index ++) Make("cp#" + index, typeof(CircleCollider2D), nodes, points[index]);
 		Resources.Register("Levels/Level_1", level);
 		Resources.Register("Levels/Connections/Level_1", new TextAsset(connections));
@@ -62,7 +66,7 @@ public class StreamTests : System.IDisposable {
 		Assert.Equal(8, game.CurrentState);
 		Assert.Equal(3, controller.GameState);
 		Assert.Null(controller.LocalPlayer);
-		Scene.Tap("GameClassItem_1");
+		Scene.Tap("GameClassItem_" + classItem);
 		Assert.Equal(new Vector2(2000, 1000), controller.LocalPlayer._40925962);
 		Assert.Equal(mission, controller.RemoteUnits.Count);
 	}
@@ -181,6 +185,37 @@ public class StreamTests : System.IDisposable {
 	}
 
 	[Fact]
+	public void AutoAimEasesTheShortWayAcrossUpAndShotgunPelletsStopAtAThickWall() {
+		Mission(4, "", 4);
+		// A wall across the way up keeps bots 3 and 4 from seeing the player.
+		GameObject shield = Make("3_wall", typeof(BoxCollider2D), controller.CurrentLevel.gameObject, new Vector2(2200, 2000));
+		shield.layer = LayerMask.NameToLayer("LevelObjects");
+		shield.transform.localScale = new Vector3(1, 1, 1);
+		((BoxCollider2D) shield.GetComponent(typeof(BoxCollider2D))).size = new Vector2(1000, 100);
+		IASO player = controller.LocalPlayer;
+		// Bot 3 stands straight up: aimed 2 degrees left of it, then 2 right, the facing stays on it.
+		Scene.Stick(358, 0.2f);
+		EngineLoop.RunSeconds(0.1f);
+		Scene.Stick(2, 0.2f);
+		EngineLoop.RunSeconds(0.1f);
+		Assert.InRange(player._74893081, 0, 360);
+		Assert.InRange(Mathf.DeltaAngle(player._74893081, 0), -3, 3);
+
+		// Class 4's secondary, the Beretta SO5: 4 pellets a shot, each from the muzzle, so none gets
+		// past the thick wall to bot 5.
+		Scene.Tap("ActWeapon");
+		Scene.Stick(270, 0.2f);
+		for(int shot = 0; shot < 6; shot ++) {
+			Scene.Tap("ActFire");
+			EngineLoop.RunSeconds(0.15f);
+		}
+		Assert.NotNull(controller.LocalPlayer);
+		Assert.True(controller.RemoteUnits.ContainsKey(5));
+		Assert.Equal(0, sim._36065584);
+		Assert.Empty(EngineLoop.Errors);
+	}
+
+	[Fact]
 	public void AGrenadeBlastKillsABotInTheOpenAndSparesOneBehindAWall() {
 		Mission(3);
 		// Thrown up from the start: it lands at (2000, 3480), 420 from bot 3 and 600 from bot 4 behind the wall.
@@ -232,15 +267,21 @@ public class StreamTests : System.IDisposable {
 		peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 		gateway.GameServer = "127.0.0.1:" + ((IPEndPoint) peer.Client.LocalEndPoint).Port;
 		key = Encoding.UTF8.GetBytes(controller.GetPlayerKey());
+		GameObject level = Resources.Load<GameObject>("Levels/Level_1");
+		AudioSource ambient = (AudioSource) Make("Ambient", typeof(AudioSource), level, Vector2.zero).GetComponent(typeof(AudioSource));
+		ambient.clip = new AudioClip();
+		Resources.Register("Levels/Level_1", level);
 		Scene.Tap("Button_Play");
 		byte[] hello = Receive(p => true);
 		Assert.Equal(new byte[] { 1, 0 }.Concat(Encoding.UTF8.GetBytes(game.PsAgent)), hello);
 
-		// Welcome (id 7, game "g1"), state 3, mode 1 on level 1 ending at 61 s.
-		Send(1, 7, 2, (byte) 'g', (byte) '1', 3, 0, 3, 2, 0, 0, 238, 96, 1, 1);
+		// Welcome (id 7, game "g1"), mode 1 on level 1 ending at 61 s, state 3: entering the match keeps
+		// the level's sounds playing.
+		Send(1, 7, 2, (byte) 'g', (byte) '1', 2, 0, 0, 238, 96, 1, 1, 3, 0, 3);
 		Scene.Tap("GameClassItem_1");
 		GameStream stream = (GameStream) controller.GetComponent(typeof(GameStream));
 		Assert.Equal((8, 3, 7, "g1"), (game.CurrentState, controller.GameState, stream._96900986, stream._76170710));
+		Assert.True(((AudioSource) GameObject.Find("Ambient").GetComponent(typeof(AudioSource))).isPlaying);
 		Assert.Equal(new byte[] { 2, 9, 1, 0, 0, 0 }, Receive(p => p.Length > 1 && p[1] == 9)[..6]);
 
 		// A frame: the own unit spawned at (2000, 1000) with 100 health, unit 5 at (6000, 1000).

@@ -83,6 +83,7 @@ namespace UnityEngine {
 		public static float MoveTowards(float current, float target, float maxDelta) =>
 			Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 		public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0, length);
+		public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
 		public static float DeltaAngle(float current, float target) {
 			float d = Repeat(target - current, 360);
 			return d > 180 ? d - 360 : d;
