@@ -51,12 +51,8 @@ public class StreamTests : System.IDisposable {
 	void Mission(int mission, string connections = "", int classItem = 1) {
 		Lobby();
 		GameObject level = Make("Level", typeof(Level), null, Vector2.zero);
-		GameObject wall = Make("1_wall", typeof(BoxCollider2D), level, new Vector2(2350, 3450));
-		wall.layer = LayerMask.NameToLayer("LevelObjects");
-		((BoxCollider2D) wall.GetComponent(typeof(BoxCollider2D))).size = new Vector2(100, 900);
-		GameObject thick = Make("2_wall", typeof(BoxCollider2D), level, new Vector2(1725, 1000));
-		thick.layer = wall.layer;
-		((BoxCollider2D) thick.GetComponent(typeof(BoxCollider2D))).size = new Vector2(350, 800);
+		Wall("1_wall", level, new Vector2(2350, 3450), new Vector2(100, 900));
+		Wall("2_wall", level, new Vector2(1725, 1000), new Vector2(350, 800));
 		GameObject nodes = Make("Checkpoints", typeof(Checkpoints), level, Vector2.zero);
 		Vector2[] points = { new Vector2(2000, 1000), new Vector2(10700, 1000), new Vector2(2000, 3900), new Vector2(2600, 3480), new Vector2(1300, 1036) };
 		for(int index = 0; index < points.Length; index ++) Make("cp#" + index, typeof(CircleCollider2D), nodes, points[index]);
@@ -77,6 +73,16 @@ public class StreamTests : System.IDisposable {
 		if(parent) made.transform.SetParent(parent.transform);
 		made.transform.localPosition = position;
 		return made;
+	}
+
+	/// <summary>
+	/// A wall of the given centre and size in level units, in a level prefab or in the level of a match.
+	/// </summary>
+	static void Wall(string name, GameObject level, Vector2 centre, Vector2 size) {
+		GameObject wall = Make(name, typeof(BoxCollider2D), level, centre);
+		wall.layer = LayerMask.NameToLayer("LevelObjects");
+		wall.transform.localScale = new Vector3(1, 1, 1);
+		((BoxCollider2D) wall.GetComponent(typeof(BoxCollider2D))).size = size;
 	}
 
 	static void RunUntil(System.Func<bool> done, float seconds) {
@@ -188,10 +194,7 @@ public class StreamTests : System.IDisposable {
 	public void AutoAimEasesTheShortWayAcrossUpAndShotgunPelletsStopAtAThickWall() {
 		Mission(4, "", 4);
 		// A wall across the way up keeps bots 3 and 4 from seeing the player.
-		GameObject shield = Make("3_wall", typeof(BoxCollider2D), controller.CurrentLevel.gameObject, new Vector2(2200, 2000));
-		shield.layer = LayerMask.NameToLayer("LevelObjects");
-		shield.transform.localScale = new Vector3(1, 1, 1);
-		((BoxCollider2D) shield.GetComponent(typeof(BoxCollider2D))).size = new Vector2(1000, 100);
+		Wall("3_wall", controller.CurrentLevel.gameObject, new Vector2(2200, 2000), new Vector2(1000, 100));
 		IASO player = controller.LocalPlayer;
 		// Bot 3 stands straight up: aimed 2 degrees left of it, then 2 right, the facing stays on it.
 		Scene.Stick(358, 0.2f);
