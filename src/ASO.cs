@@ -3,30 +3,30 @@
 /// degrees, 0 up and clockwise; slot 1 is the primary weapon, 2 the secondary.
 /// </summary>
 public class ASO {
-	public ZoneElement _00061921;
+	public ZoneElement Element;
 	/// <summary>Unit id.</summary>
-	public int _17197818;
-	public UnityEngine.Vector2 _40925962;
-	public float _74893081;
+	public int UnitId;
+	public UnityEngine.Vector2 Position;
+	public float Angle;
 	/// <summary>Team and character (class).</summary>
-	public int _70887907;
-	public int _45679673;
+	public int Team;
+	public int Character;
 	/// <summary>Weapon lock: 1 primary, 2 secondary, 3 both.</summary>
-	public int _24273821;
+	public int WeaponLock;
 	/// <summary>Active slot.</summary>
-	public int _29542676;
+	public int WeaponSlot;
 	/// <summary>Primary: index, mod, weapon.</summary>
-	public int _59984332;
-	public int _85822045;
-	public WeaponData _30761725;
+	public int PrimaryId;
+	public int PrimaryMod;
+	public WeaponData Primary;
 	/// <summary>Secondary: index, mod, weapon.</summary>
-	public int _75337802;
-	public int _14988391;
-	public WeaponData _14405207;
+	public int SecondaryId;
+	public int SecondaryMod;
+	public WeaponData Secondary;
 	/// <summary>Active: weapon, index, mod, modification type and value.</summary>
-	public WeaponData _22439624;
-	public int _43537750;
-	public int _22311858;
-	public int _49879799;
-	public int _71184453;
+	public WeaponData Weapon;
+	public int WeaponId;
+	public int WeaponMod;
+	public int ModType;
+	public int ModValue;
 }

@@ -689,7 +689,7 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		if (LocalPlayer._03938312 >= 0)
+		if (LocalPlayer.ReloadId >= 0)
 		{
 			ammoReloading.SetActive(true);
 			ammoLine.enabled = false;
@@ -703,15 +703,15 @@ public partial class GameController : MonoBehaviour
 			}
 			int ammo = 0;
 			int capacity = 0;
-			if (LocalPlayer._29542676 == 1)
+			if (LocalPlayer.WeaponSlot == 1)
 			{
-				ammo = LocalPlayer._71749948;
-				capacity = LocalPlayer._71740008;
+				ammo = LocalPlayer.PrimaryAmmo;
+				capacity = LocalPlayer.PrimaryCapacity;
 			}
 			else
 			{
-				ammo = LocalPlayer._36319339;
-				capacity = LocalPlayer._36310009;
+				ammo = LocalPlayer.SecondaryAmmo;
+				capacity = LocalPlayer.SecondaryCapacity;
 			}
 			if (! ammoLine.enabled)
 			{
@@ -1980,11 +1980,11 @@ public partial class GameController : MonoBehaviour
 		{
 			return false;
 		}
-		if (! RemoteUnits[unitId]._10178390.ContainsKey(kind))
+		if (! RemoteUnits[unitId].ActionTimes.ContainsKey(kind))
 		{
-			RemoteUnits[unitId]._10178390[kind] = new Dictionary<int , float>();
+			RemoteUnits[unitId].ActionTimes[kind] = new Dictionary<int , float>();
 		}
-		Dictionary<int , float> actionTimes = RemoteUnits[unitId]._10178390[kind];
+		Dictionary<int , float> actionTimes = RemoteUnits[unitId].ActionTimes[kind];
 		if (actionTimes.ContainsKey(actionId))
 		{
 			if (Time.unscaledTime - actionTimes[actionId] <= 5f)
@@ -2024,13 +2024,13 @@ public partial class GameController : MonoBehaviour
 		{
 			if (LocalPlayer != null)
 			{
-				if (LocalPlayer._04774492.Count > 0)
+				if (LocalPlayer.PendingShots.Count > 0)
 				{
-					LocalPlayer._04774492.Clear();
+					LocalPlayer.PendingShots.Clear();
 				}
-				if (LocalPlayer._09439728.Count > 0)
+				if (LocalPlayer.PendingGrenades.Count > 0)
 				{
-					LocalPlayer._09439728.Clear();
+					LocalPlayer.PendingGrenades.Clear();
 				}
 			}
 			if (outgoingMessages.Count > 0)
@@ -2052,13 +2052,13 @@ public partial class GameController : MonoBehaviour
 			int unitId = unitIds[index];
 			// A remote unit that wasn't updated in this frame counts as gone, and is replaced with
 			// a death body at its last position.
-			if (RemoteUnits[unitId]._96254044 != frameCounter)
+			if (RemoteUnits[unitId].LastUpdateFrame != frameCounter)
 			{
 				unit = RemoteUnits[unitId];
-				int character = unit._45679673;
-				Vector2 position = unit._40925962;
-				float angle = unit._74893081;
-				int team = unit._70887907;
+				int character = unit.Character;
+				Vector2 position = unit.Position;
+				float angle = unit.Angle;
+				int team = unit.Team;
 				if (IsSoloMode())
 				{
 					team = 0;
@@ -2082,9 +2082,9 @@ public partial class GameController : MonoBehaviour
 		{
 			if (LocalPlayer != null)
 			{
-				if (LocalPlayer._04774492.ContainsKey(id))
+				if (LocalPlayer.PendingShots.ContainsKey(id))
 				{
-					LocalPlayer._04774492.Remove(id);
+					LocalPlayer.PendingShots.Remove(id);
 				}
 			}
 		}
@@ -2092,9 +2092,9 @@ public partial class GameController : MonoBehaviour
 		{
 			if (LocalPlayer != null)
 			{
-				if (LocalPlayer._09439728.ContainsKey(id))
+				if (LocalPlayer.PendingGrenades.ContainsKey(id))
 				{
-					LocalPlayer._09439728.Remove(id);
+					LocalPlayer.PendingGrenades.Remove(id);
 				}
 			}
 		}
@@ -2159,17 +2159,17 @@ public partial class GameController : MonoBehaviour
 	{
 		float angle = UnityEngine.Random.Range(0, 360f);
 		bool isLocal = false;
-		if (LocalPlayer != null && LocalPlayer._17197818 == victim)
+		if (LocalPlayer != null && LocalPlayer.UnitId == victim)
 		{
 			isLocal = true;
-			position = LocalPlayer._40925962;
-			angle = LocalPlayer._74893081;
+			position = LocalPlayer.Position;
+			angle = LocalPlayer.Angle;
 			RemovePlayerUnit();
 		}
 		if (RemoteUnits.ContainsKey(victim))
 		{
-			position = RemoteUnits[victim]._40925962;
-			angle = RemoteUnits[victim]._74893081;
+			position = RemoteUnits[victim].Position;
+			angle = RemoteUnits[victim].Angle;
 			RemoveRemoteUnit(victim);
 		}
 		if (killer == gameStream._96900986 && victim != gameStream._96900986)
@@ -2197,7 +2197,7 @@ public partial class GameController : MonoBehaviour
 			unit = RemoteUnits[unitId];
 			// A change of team or character removes the unit, and it is rebuilt below with the new
 			// look.
-			if (unit._70887907 != team || unit._45679673 != character)
+			if (unit.Team != team || unit.Character != character)
 			{
 				RemoveRemoteUnit(unitId);
 			}
@@ -2205,15 +2205,15 @@ public partial class GameController : MonoBehaviour
 		if (! RemoteUnits.ContainsKey(unitId))
 		{
 			unit = new RASO();
-			unit._17197818 = unitId;
-			unit._00061921 = Zone._41517650("ASO" + unitId, "Character", "RASO");
-			if (unit._00061921 == null)
+			unit.UnitId = unitId;
+			unit.Element = Zone._41517650("ASO" + unitId, "Character", "RASO");
+			if (unit.Element == null)
 			{
 				return false;
 			}
-			unit._00061921._74143820.localPosition = position;
+			unit.Element._74143820.localPosition = position;
 			RemoteUnits[unitId] = unit;
-			SetUnitVisibility(unit._00061921, 0);
+			SetUnitVisibility(unit.Element, 0);
 			float volume = GetSoundVolume(position, 1f);
 			if (volume > 0)
 			{
@@ -2221,56 +2221,56 @@ public partial class GameController : MonoBehaviour
 				AudioSystem._99494378("Audio/ASO/Footsteps_Outside/step_" + lastFootstep, volume, 0.01f);
 			}
 		}
-		unit._96254044 = frameCounter;
-		unit._70887907 = team;
-		unit._45679673 = character;
-		unit._24273821 = weaponLock;
-		unit._74893081 = angle;
-		unit._40925962 = position;
-		if (unit._29542676 != weaponSlot || unit._43537750 != weaponId || unit._22311858 != weaponMod)
+		unit.LastUpdateFrame = frameCounter;
+		unit.Team = team;
+		unit.Character = character;
+		unit.WeaponLock = weaponLock;
+		unit.Angle = angle;
+		unit.Position = position;
+		if (unit.WeaponSlot != weaponSlot || unit.WeaponId != weaponId || unit.WeaponMod != weaponMod)
 		{
-			unit._29542676 = weaponSlot;
-			unit._43537750 = weaponId;
-			unit._22311858 = weaponMod;
-			unit._22439624 = GAME.GetWeapon(character, weaponSlot, weaponId);
-			if (unit._22311858 == 1)
+			unit.WeaponSlot = weaponSlot;
+			unit.WeaponId = weaponId;
+			unit.WeaponMod = weaponMod;
+			unit.Weapon = GAME.GetWeapon(character, weaponSlot, weaponId);
+			if (unit.WeaponMod == 1)
 			{
-				unit._49879799 = unit._22439624._87311001;
-				unit._71184453 = unit._22439624._63661001;
+				unit.ModType = unit.Weapon._87311001;
+				unit.ModValue = unit.Weapon._63661001;
 			}
-			else if (unit._22311858 == 2)
+			else if (unit.WeaponMod == 2)
 			{
-				unit._49879799 = unit._22439624._87311002;
-				unit._71184453 = unit._22439624._63661002;
+				unit.ModType = unit.Weapon._87311002;
+				unit.ModValue = unit.Weapon._63661002;
 			}
 			else
 			{
-				unit._49879799 = 0;
-				unit._71184453 = 0;
+				unit.ModType = 0;
+				unit.ModValue = 0;
 			}
 			if (weaponSlot == 1)
 			{
-				if (unit._59984332 != weaponId || unit._85822045 != weaponMod || unit._30761725 == null)
+				if (unit.PrimaryId != weaponId || unit.PrimaryMod != weaponMod || unit.Primary == null)
 				{
-					unit._59984332 = weaponId;
-					unit._85822045 = weaponMod;
-					unit._30761725 = GAME.GetWeapon(character, weaponSlot, weaponId);
+					unit.PrimaryId = weaponId;
+					unit.PrimaryMod = weaponMod;
+					unit.Primary = GAME.GetWeapon(character, weaponSlot, weaponId);
 				}
 			}
 			else if (weaponSlot == 2)
 			{
-				if (unit._75337802 != weaponId || unit._14988391 != weaponMod || unit._14405207 == null)
+				if (unit.SecondaryId != weaponId || unit.SecondaryMod != weaponMod || unit.Secondary == null)
 				{
-					unit._75337802 = weaponId;
-					unit._14988391 = weaponMod;
-					unit._14405207 = GAME.GetWeapon(character, weaponSlot, weaponId);
+					unit.SecondaryId = weaponId;
+					unit.SecondaryMod = weaponMod;
+					unit.Secondary = GAME.GetWeapon(character, weaponSlot, weaponId);
 				}
 			}
 		}
-		if (unit._76277622 != visibility)
+		if (unit.Visibility != visibility)
 		{
-			unit._76277622 = visibility;
-			SetUnitVisibility(unit._00061921, visibility);
+			unit.Visibility = visibility;
+			SetUnitVisibility(unit.Element, visibility);
 		}
 		AnimateRemoteUnit(unitId);
 		return false;
@@ -2287,7 +2287,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		RASO unit = RemoteUnits[unitId];
-		SpawnGrenadeTrail(unit._40925962, target, 0.2f);
+		SpawnGrenadeTrail(unit.Position, target, 0.2f);
 	}
 	
 	virtual public void QueueAsoShots (int unitId, int actionId, int weaponSlot, List<float> angles)
@@ -2301,7 +2301,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		RASO unit = RemoteUnits[unitId];
-		ZoneElement element = unit._00061921;
+		ZoneElement element = unit.Element;
 		int angleCount = angles.Count;
 		int index = 0;
 		while (index < angleCount)
@@ -2320,7 +2320,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		RASO unit = RemoteUnits[unitId];
-		unit._00061921._64335602.Add(new float[] {weaponSlot, angle, 0f, 0f, 0f});
+		unit.Element._64335602.Add(new float[] {weaponSlot, angle, 0f, 0f, 0f});
 	}
 	
 	virtual public void UpdatePlayerUnit (int team, int character, int weaponSlot, int primaryId, int primaryMod, int secondaryId, int secondaryMod, int equipment, int grenades, int weaponLock, int health, int room, int spawnId, Vector2 position)
@@ -2343,95 +2343,95 @@ public partial class GameController : MonoBehaviour
 			{
 				SelectClass(string.Empty + character);
 			}
-			LocalPlayer._00061921 = Zone._41517650("IASO", "Character", "IASO");
-			if (LocalPlayer._00061921 == null)
+			LocalPlayer.Element = Zone._41517650("IASO", "Character", "IASO");
+			if (LocalPlayer.Element == null)
 			{
 				LocalPlayer = null;
 				return;
 			}
-			LocalPlayer._17197818 = gameStream._96900986;
-			LocalPlayer._38055034 = spawnId;
-			LocalPlayer._40925962 = position;
-			LocalPlayer._00061921._74143820.localPosition = LocalPlayer._40925962;
-			Zone._72066808(LocalPlayer._40925962, true);
-			LocalPlayer._74893081 = 0;
-			SetUnitVisibility(LocalPlayer._00061921, 0);
+			LocalPlayer.UnitId = gameStream._96900986;
+			LocalPlayer.SpawnId = spawnId;
+			LocalPlayer.Position = position;
+			LocalPlayer.Element._74143820.localPosition = LocalPlayer.Position;
+			Zone._72066808(LocalPlayer.Position, true);
+			LocalPlayer.Angle = 0;
+			SetUnitVisibility(LocalPlayer.Element, 0);
 			lastFootstep = UnityEngine.Random.Range(0, footstepSoundCount);
 			AudioSystem._99494378("Audio/ASO/Footsteps_Outside/step_" + lastFootstep, 1f, 0.01f);
 			if (weaponSlot < 1 || weaponSlot > 2)
 			{
 				weaponSlot = 1;
 			}
-			LocalPlayer._59984332 = primaryId;
-			LocalPlayer._85822045 = primaryMod;
-			LocalPlayer._75337802 = secondaryId;
-			LocalPlayer._14988391 = secondaryMod;
-			LocalPlayer._48763094 = equipment;
-			LocalPlayer._30761725 = GAME.GetWeapon(character, 1, primaryId);
-			LocalPlayer._14405207 = GAME.GetWeapon(character, 2, secondaryId);
+			LocalPlayer.PrimaryId = primaryId;
+			LocalPlayer.PrimaryMod = primaryMod;
+			LocalPlayer.SecondaryId = secondaryId;
+			LocalPlayer.SecondaryMod = secondaryMod;
+			LocalPlayer.Equipment = equipment;
+			LocalPlayer.Primary = GAME.GetWeapon(character, 1, primaryId);
+			LocalPlayer.Secondary = GAME.GetWeapon(character, 2, secondaryId);
 			if (weaponSlot == 1)
 			{
-				LocalPlayer._29542676 = 1;
-				LocalPlayer._22439624 = LocalPlayer._30761725;
-				LocalPlayer._43537750 = LocalPlayer._59984332;
-				LocalPlayer._22311858 = LocalPlayer._85822045;
+				LocalPlayer.WeaponSlot = 1;
+				LocalPlayer.Weapon = LocalPlayer.Primary;
+				LocalPlayer.WeaponId = LocalPlayer.PrimaryId;
+				LocalPlayer.WeaponMod = LocalPlayer.PrimaryMod;
 			}
 			else
 			{
-				LocalPlayer._29542676 = 2;
-				LocalPlayer._22439624 = LocalPlayer._14405207;
-				LocalPlayer._43537750 = LocalPlayer._75337802;
-				LocalPlayer._22311858 = LocalPlayer._14988391;
+				LocalPlayer.WeaponSlot = 2;
+				LocalPlayer.Weapon = LocalPlayer.Secondary;
+				LocalPlayer.WeaponId = LocalPlayer.SecondaryId;
+				LocalPlayer.WeaponMod = LocalPlayer.SecondaryMod;
 			}
-			if (LocalPlayer._22311858 == 1)
+			if (LocalPlayer.WeaponMod == 1)
 			{
-				LocalPlayer._49879799 = LocalPlayer._22439624._87311001;
-				LocalPlayer._71184453 = LocalPlayer._22439624._63661001;
+				LocalPlayer.ModType = LocalPlayer.Weapon._87311001;
+				LocalPlayer.ModValue = LocalPlayer.Weapon._63661001;
 			}
-			else if (LocalPlayer._22311858 == 2)
+			else if (LocalPlayer.WeaponMod == 2)
 			{
-				LocalPlayer._49879799 = LocalPlayer._22439624._87311002;
-				LocalPlayer._71184453 = LocalPlayer._22439624._63661002;
+				LocalPlayer.ModType = LocalPlayer.Weapon._87311002;
+				LocalPlayer.ModValue = LocalPlayer.Weapon._63661002;
 			}
 			else
 			{
-				LocalPlayer._49879799 = 0;
-				LocalPlayer._71184453 = 0;
+				LocalPlayer.ModType = 0;
+				LocalPlayer.ModValue = 0;
 			}
-			LocalPlayer._71740008 = LocalPlayer._30761725._46989245;
-			if (LocalPlayer._85822045 == 1)
+			LocalPlayer.PrimaryCapacity = LocalPlayer.Primary._46989245;
+			if (LocalPlayer.PrimaryMod == 1)
 			{
-				if (LocalPlayer._30761725._87311001 == 1)
+				if (LocalPlayer.Primary._87311001 == 1)
 				{
-					LocalPlayer._71740008 = LocalPlayer._71740008 + LocalPlayer._30761725._63661001;
+					LocalPlayer.PrimaryCapacity = LocalPlayer.PrimaryCapacity + LocalPlayer.Primary._63661001;
 				}
 			}
-			else if (LocalPlayer._85822045 == 2)
+			else if (LocalPlayer.PrimaryMod == 2)
 			{
-				if (LocalPlayer._30761725._87311002 == 1)
+				if (LocalPlayer.Primary._87311002 == 1)
 				{
-					LocalPlayer._71740008 = LocalPlayer._71740008 + LocalPlayer._30761725._63661002;
+					LocalPlayer.PrimaryCapacity = LocalPlayer.PrimaryCapacity + LocalPlayer.Primary._63661002;
 				}
 			}
-			LocalPlayer._36310009 = LocalPlayer._14405207._46989245;
-			if (LocalPlayer._14988391 == 1)
+			LocalPlayer.SecondaryCapacity = LocalPlayer.Secondary._46989245;
+			if (LocalPlayer.SecondaryMod == 1)
 			{
-				if (LocalPlayer._14405207._87311001 == 1)
+				if (LocalPlayer.Secondary._87311001 == 1)
 				{
-					LocalPlayer._36310009 = LocalPlayer._36310009 + LocalPlayer._14405207._63661001;
+					LocalPlayer.SecondaryCapacity = LocalPlayer.SecondaryCapacity + LocalPlayer.Secondary._63661001;
 				}
 			}
-			else if (LocalPlayer._14988391 == 2)
+			else if (LocalPlayer.SecondaryMod == 2)
 			{
-				if (LocalPlayer._14405207._87311002 == 1)
+				if (LocalPlayer.Secondary._87311002 == 1)
 				{
-					LocalPlayer._36310009 = LocalPlayer._36310009 + LocalPlayer._14405207._63661002;
+					LocalPlayer.SecondaryCapacity = LocalPlayer.SecondaryCapacity + LocalPlayer.Secondary._63661002;
 				}
 			}
-			LocalPlayer._71749948 = LocalPlayer._71740008;
-			LocalPlayer._36319339 = LocalPlayer._36310009;
-			LocalPlayer._51367016 = grenades;
-			LocalPlayer._07108892 = health;
+			LocalPlayer.PrimaryAmmo = LocalPlayer.PrimaryCapacity;
+			LocalPlayer.SecondaryAmmo = LocalPlayer.SecondaryCapacity;
+			LocalPlayer.GrenadeCount = grenades;
+			LocalPlayer.Health = health;
 			if (GameState != 2)
 			{
 				SetHudVisible(true);
@@ -2459,48 +2459,48 @@ public partial class GameController : MonoBehaviour
 			}
 			RefreshEquipmentButton();
 		}
-		LocalPlayer._70887907 = team;
-		LocalPlayer._45679673 = character;
-		LocalPlayer._24273821 = weaponLock;
-		if (IsOnlineGame && health > LocalPlayer._07108892)
+		LocalPlayer.Team = team;
+		LocalPlayer.Character = character;
+		LocalPlayer.WeaponLock = weaponLock;
+		if (IsOnlineGame && health > LocalPlayer.Health)
 		{
 			AudioSystem._99494378("Audio/Events/health_increase", 1f, 1f);
 		}
-		LocalPlayer._07108892 = health;
+		LocalPlayer.Health = health;
 		SetTeamAndHealth(team, health);
 		CurrentRoom = room;
 		bool changed = false;
-		if (LocalPlayer._59984332 != primaryId || LocalPlayer._85822045 != primaryMod)
+		if (LocalPlayer.PrimaryId != primaryId || LocalPlayer.PrimaryMod != primaryMod)
 		{
-			LocalPlayer._59984332 = primaryId;
-			LocalPlayer._85822045 = primaryMod;
-			LocalPlayer._30761725 = GAME.GetWeapon(character, 1, primaryId);
+			LocalPlayer.PrimaryId = primaryId;
+			LocalPlayer.PrimaryMod = primaryMod;
+			LocalPlayer.Primary = GAME.GetWeapon(character, 1, primaryId);
 			changed = true;
 		}
-		if (LocalPlayer._75337802 != secondaryId || LocalPlayer._14988391 != secondaryMod)
+		if (LocalPlayer.SecondaryId != secondaryId || LocalPlayer.SecondaryMod != secondaryMod)
 		{
-			LocalPlayer._75337802 = secondaryId;
-			LocalPlayer._14988391 = secondaryMod;
-			LocalPlayer._14405207 = GAME.GetWeapon(character, 2, secondaryId);
+			LocalPlayer.SecondaryId = secondaryId;
+			LocalPlayer.SecondaryMod = secondaryMod;
+			LocalPlayer.Secondary = GAME.GetWeapon(character, 2, secondaryId);
 			changed = true;
 		}
 		// Equipment changes from here only ever clear it. New equipment is set only when the unit
 		// spawns.
 		if (equipment < 1)
 		{
-			if (LocalPlayer._48763094 > 0)
+			if (LocalPlayer.Equipment > 0)
 			{
-				LocalPlayer._48763094 = equipment;
+				LocalPlayer.Equipment = equipment;
 				changed = true;
 			}
 		}
 		// The grenade count can only go down from here, so a local throw isn't undone by an older
 		// value from the server.
-		if (grenades < LocalPlayer._51367016)
+		if (grenades < LocalPlayer.GrenadeCount)
 		{
-			LocalPlayer._51367016 = grenades;
+			LocalPlayer.GrenadeCount = grenades;
 		}
-		if (LocalPlayer._51367016 > 0)
+		if (LocalPlayer.GrenadeCount > 0)
 		{
 			if (! grenadeButtonImage.enabled)
 			{
@@ -2513,55 +2513,55 @@ public partial class GameController : MonoBehaviour
 		}
 		if (changed)
 		{
-			if (LocalPlayer._29542676 == 2)
+			if (LocalPlayer.WeaponSlot == 2)
 			{
-				LocalPlayer._22439624 = LocalPlayer._14405207;
-				LocalPlayer._43537750 = LocalPlayer._75337802;
-				LocalPlayer._22311858 = LocalPlayer._14988391;
+				LocalPlayer.Weapon = LocalPlayer.Secondary;
+				LocalPlayer.WeaponId = LocalPlayer.SecondaryId;
+				LocalPlayer.WeaponMod = LocalPlayer.SecondaryMod;
 			}
 			else
 			{
-				LocalPlayer._22439624 = LocalPlayer._30761725;
-				LocalPlayer._43537750 = LocalPlayer._59984332;
-				LocalPlayer._22311858 = LocalPlayer._85822045;
+				LocalPlayer.Weapon = LocalPlayer.Primary;
+				LocalPlayer.WeaponId = LocalPlayer.PrimaryId;
+				LocalPlayer.WeaponMod = LocalPlayer.PrimaryMod;
 			}
-			if (LocalPlayer._22311858 == 1)
+			if (LocalPlayer.WeaponMod == 1)
 			{
-				LocalPlayer._49879799 = LocalPlayer._22439624._87311001;
-				LocalPlayer._71184453 = LocalPlayer._22439624._63661001;
+				LocalPlayer.ModType = LocalPlayer.Weapon._87311001;
+				LocalPlayer.ModValue = LocalPlayer.Weapon._63661001;
 			}
-			else if (LocalPlayer._22311858 == 2)
+			else if (LocalPlayer.WeaponMod == 2)
 			{
-				LocalPlayer._49879799 = LocalPlayer._22439624._87311002;
-				LocalPlayer._71184453 = LocalPlayer._22439624._63661002;
+				LocalPlayer.ModType = LocalPlayer.Weapon._87311002;
+				LocalPlayer.ModValue = LocalPlayer.Weapon._63661002;
 			}
 			else
 			{
-				LocalPlayer._49879799 = 0;
-				LocalPlayer._71184453 = 0;
+				LocalPlayer.ModType = 0;
+				LocalPlayer.ModValue = 0;
 			}
 			RefreshEquipmentButton();
 		}
-		if (LocalPlayer._57004716 > 0)
+		if (LocalPlayer.EquipmentActivationTime > 0)
 		{
 			if (equipment < 1)
 			{
-				LocalPlayer._57004716 = 0;
+				LocalPlayer.EquipmentActivationTime = 0;
 			}
 		}
 		// A new spawnId means a respawn, so the position snaps instead of sliding there.
 		if (spawnId > 0)
 		{
-			if (LocalPlayer._38055034 != spawnId)
+			if (LocalPlayer.SpawnId != spawnId)
 			{
-				LocalPlayer._38055034 = spawnId;
-				LocalPlayer._40925962 = position;
-				LocalPlayer._00061921._74143820.localPosition = LocalPlayer._40925962;
-				Zone._72066808(LocalPlayer._40925962, true);
+				LocalPlayer.SpawnId = spawnId;
+				LocalPlayer.Position = position;
+				LocalPlayer.Element._74143820.localPosition = LocalPlayer.Position;
+				Zone._72066808(LocalPlayer.Position, true);
 			}
 		}
 		// serverPosition anchors the maxMoveDistance check in UpdateLocalPlayer.
-		serverPosition = LocalPlayer._40925962;
+		serverPosition = LocalPlayer.Position;
 	}
 	
 	virtual public void FinishReload (int weaponSlot, int reloadId)
@@ -2570,26 +2570,26 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		if (LocalPlayer._03938312 != reloadId)
+		if (LocalPlayer.ReloadId != reloadId)
 		{
 			return;
 		}
 		if (weaponSlot == 1)
 		{
-			if (LocalPlayer._30761725 != null)
+			if (LocalPlayer.Primary != null)
 			{
-				LocalPlayer._71749948 = LocalPlayer._71740008;
+				LocalPlayer.PrimaryAmmo = LocalPlayer.PrimaryCapacity;
 			}
 		}
 		else if (weaponSlot == 2)
 		{
-			if (LocalPlayer._14405207 != null)
+			if (LocalPlayer.Secondary != null)
 			{
-				LocalPlayer._36319339 = LocalPlayer._36310009;
+				LocalPlayer.SecondaryAmmo = LocalPlayer.SecondaryCapacity;
 			}
 		}
 		AudioSystem._99494378("Audio/ASO/reload_end", 1f, 0.01f);
-		LocalPlayer._03938312 = -1;
+		LocalPlayer.ReloadId = -1;
 		RefreshAmmo();
 	}
 	
@@ -2756,16 +2756,16 @@ public partial class GameController : MonoBehaviour
 			// fields and their tag bytes (10, 9, 8, 7, 5, 23 + slot, 27) must not change.
 			data.Add(10);
 			int value = 0;
-			if (LocalPlayer._35998479)
+			if (LocalPlayer.Throwing)
 			{
 				value = 1;
 			}
 			// The first state byte combines the throw flag (adds 1) with the weapon slot: slot 1
 			// adds nothing, slot 2 adds 80, and any other value adds 160.
-			if (LocalPlayer._29542676 == 1)
+			if (LocalPlayer.WeaponSlot == 1)
 			{
 			}
-			else if (LocalPlayer._29542676 == 2)
+			else if (LocalPlayer.WeaponSlot == 2)
 			{
 				value += 80;
 			}
@@ -2777,7 +2777,7 @@ public partial class GameController : MonoBehaviour
 			// The angle is packed into one byte by scaling 0..360 degrees down by 0.7085, so 360
 			// becomes 255. A negative angle is moved up by 360 after scaling and then clamped at
 			// 255. For example, 90 degrees is sent as 63.
-			value = (int) (LocalPlayer._74893081 * 0.7085f);
+			value = (int) (LocalPlayer.Angle * 0.7085f);
 			if (value < 0)
 			{
 				value += 360;
@@ -2790,12 +2790,12 @@ public partial class GameController : MonoBehaviour
 			// Each coordinate is sent as two bytes, high then low. For example, x = 5000 is sent
 			// as 19 and 136, because 19 * 256 + 136 = 5000. This only round-trips for non-negative
 			// values below 65536.
-			high = (int) LocalPlayer._40925962.x;
+			high = (int) LocalPlayer.Position.x;
 			low = (int) (high % 256);
 			high = (high - low) / 256;
 			data.Add(((byte) high));
 			data.Add(((byte) low));
-			high = (int) LocalPlayer._40925962.y;
+			high = (int) LocalPlayer.Position.y;
 			low = (int) (high % 256);
 			high = (high - low) / 256;
 			data.Add(((byte) high));
@@ -2804,7 +2804,7 @@ public partial class GameController : MonoBehaviour
 			// The room number comes from whichever room trigger lies under the player's world
 			// position. It is parsed from a parent object named "ROOM_n" and is sent as 0 when the
 			// player is outside.
-			Collider2D roomTrigger = Physics2D.OverlapPoint(Zone.transform.TransformPoint(LocalPlayer._40925962 + (Vector2) Zone._25221842.localPosition), roomTriggerMask);
+			Collider2D roomTrigger = Physics2D.OverlapPoint(Zone.transform.TransformPoint(LocalPlayer.Position + (Vector2) Zone._25221842.localPosition), roomTriggerMask);
 			if (roomTrigger)
 			{
 				string roomName = (roomTrigger.transform.parent as Transform).name;
@@ -2816,19 +2816,19 @@ public partial class GameController : MonoBehaviour
 			data.Add(((byte) high));
 			// Pending shots are flushed into a command first, so they go out in this same packet.
 			FlushShots();
-			keys = new List<int>(LocalPlayer._04774492.Keys);
+			keys = new List<int>(LocalPlayer.PendingShots.Keys);
 			high = keys.Count;
 			index = 0;
 			while (index < high)
 			{
 				key = keys[index];
-				command = LocalPlayer._04774492[key];
+				command = LocalPlayer.PendingShots[key];
 				// Each command is resent in every packet until it has gone out commandResendLimit
 				// times, or until RemoveCachedEntry drops it once the other side acknowledges it.
 				// Slot 0 holds the send count and is never written to the packet.
 				if (command[0] >= commandResendLimit)
 				{
-					LocalPlayer._04774492.Remove(key);
+					LocalPlayer.PendingShots.Remove(key);
 				}
 				else
 				{
@@ -2843,16 +2843,16 @@ public partial class GameController : MonoBehaviour
 				}
 				index++;
 			}
-			keys = new List<int>(LocalPlayer._09439728.Keys);
+			keys = new List<int>(LocalPlayer.PendingGrenades.Keys);
 			high = keys.Count;
 			index = 0;
 			while (index < high)
 			{
 				key = keys[index];
-				command = LocalPlayer._09439728[key];
+				command = LocalPlayer.PendingGrenades[key];
 				if (command[0] >= commandResendLimit)
 				{
-					LocalPlayer._09439728.Remove(key);
+					LocalPlayer.PendingGrenades.Remove(key);
 				}
 				else
 				{
@@ -2867,19 +2867,19 @@ public partial class GameController : MonoBehaviour
 				}
 				index++;
 			}
-			if (LocalPlayer._03938312 >= 0)
+			if (LocalPlayer.ReloadId >= 0)
 			{
-				data.Add(((byte) (23 + LocalPlayer._29542676)));
-				data.Add(((byte) LocalPlayer._03938312));
+				data.Add(((byte) (23 + LocalPlayer.WeaponSlot)));
+				data.Add(((byte) LocalPlayer.ReloadId));
 			}
-			if (LocalPlayer._57004716 > 0)
+			if (LocalPlayer.EquipmentActivationTime > 0)
 			{
 				// A piece of equipment activated at time T is announced (tag 27) in every packet
 				// for 3 seconds. After that it is cleared and the equipment value is set to 6.
-				if (Time.time - LocalPlayer._57004716 > 3f)
+				if (Time.time - LocalPlayer.EquipmentActivationTime > 3f)
 				{
-					LocalPlayer._57004716 = 0;
-					LocalPlayer._48763094 = 6;
+					LocalPlayer.EquipmentActivationTime = 0;
+					LocalPlayer.Equipment = 6;
 				}
 				else
 				{
@@ -2966,7 +2966,7 @@ public partial class GameController : MonoBehaviour
 		}
 		RASO unit = RemoteUnits[unitId];
 		overlay._23056401(unitId);
-		Zone._70329845(unit._00061921);
+		Zone._70329845(unit.Element);
 		RemoteUnits.Remove(unitId);
 	}
 	
@@ -2976,8 +2976,8 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		overlay._23056401(LocalPlayer._17197818);
-		Zone._70329845(LocalPlayer._00061921);
+		overlay._23056401(LocalPlayer.UnitId);
+		Zone._70329845(LocalPlayer.Element);
 		LocalPlayer = null;
 		SetHudVisible(false);
 	}
@@ -3001,9 +3001,9 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		RASO unit = RemoteUnits[unitId];
-		ZoneElement element = unit._00061921;
+		ZoneElement element = unit.Element;
 		Transform unitTransform = element._74143820;
-		AnimateUnit(false, element, unit._70887907, unit._45679673, unit._29542676, unit._59984332, unit._85822045, unit._30761725, unit._75337802, unit._14988391, unit._14405207, unit._74893081, unit._40925962, (unit._24273821 == 1), unit._76277622, 1f);
+		AnimateUnit(false, element, unit.Team, unit.Character, unit.WeaponSlot, unit.PrimaryId, unit.PrimaryMod, unit.Primary, unit.SecondaryId, unit.SecondaryMod, unit.Secondary, unit.Angle, unit.Position, (unit.WeaponLock == 1), unit.Visibility, 1f);
 		if (gameMode == 3)
 		{
 			if (objective1Carrier == unitId)
@@ -3043,13 +3043,13 @@ public partial class GameController : MonoBehaviour
 			}
 		}
 		// A name label appears only for visible, named units outside the overlay's central circle.
-		if (element._52127218 && playerNames.ContainsKey(unitId) && unit._76277622 != 2)
+		if (element._52127218 && playerNames.ContainsKey(unitId) && unit.Visibility != 2)
 		{
 			Vector2 position = unitTransform.localPosition;
 			if (Vector2.Distance(element._86312923.overlay_position, position) > element._86312923.overlay_radius)
 			{
 				bool ownTeam = true;
-				if (IsSoloMode() || playerTeam != unit._70887907)
+				if (IsSoloMode() || playerTeam != unit.Team)
 				{
 					ownTeam = false;
 				}
@@ -3108,28 +3108,28 @@ public partial class GameController : MonoBehaviour
 		}
 		int index = 0;
 		int count = 0;
-		ZoneElement element = LocalPlayer._00061921;
+		ZoneElement element = LocalPlayer.Element;
 		Transform unitTransform = element._74143820;
 		float speedFactor = 1f;
 		Transform zoneTransform = (Zone as Component).transform;
 		Vector2 zoneOffset = Zone._25221842.localPosition;
 		float zoneScale = zoneTransform.lossyScale.x;
-		Vector2 position = LocalPlayer._40925962;
+		Vector2 position = LocalPlayer.Position;
 		Vector2 worldPosition = zoneTransform.TransformPoint((position + zoneOffset));
 		bool aiming = false;
 		if (GameState == 3)
 		{
-			if (LocalPlayer._35998479)
+			if (LocalPlayer.Throwing)
 			{
 				if (element._59630083)
 				{
 					if (element._94432408.GetCurrentState() == string.Empty)
 					{
-						LocalPlayer._35998479 = false;
+						LocalPlayer.Throwing = false;
 					}
 				}
 			}
-			else if (LocalPlayer._57004716 <= 0)
+			else if (LocalPlayer.EquipmentActivationTime <= 0)
 			{
 				aiming = joystick._28274370;
 				if (joystick._45738870 > 0.3f)
@@ -3194,7 +3194,7 @@ public partial class GameController : MonoBehaviour
 										{
 											Vector2 reflected = Vector2.Reflect(direction, hit.normal);
 											direction = ((reflected + direction) * 0.5f).normalized;
-											target = LocalPlayer._40925962 + direction * Time.smoothDeltaTime * moveSpeed;
+											target = LocalPlayer.Position + direction * Time.smoothDeltaTime * moveSpeed;
 											if (target.x < 0)
 											{
 												target.x = 0;
@@ -3225,7 +3225,7 @@ public partial class GameController : MonoBehaviour
 								position = target;
 								break;
 							}
-							LocalPlayer._40925962 = position;
+							LocalPlayer.Position = position;
 						}
 					}
 				}
@@ -3271,9 +3271,9 @@ public partial class GameController : MonoBehaviour
 								if (RemoteUnits.ContainsKey(unitId))
 								{
 									RASO unit = RemoteUnits[unitId];
-									if (playerTeam != unit._70887907 || solo)
+									if (playerTeam != unit.Team || solo)
 									{
-										if (unit._76277622 != 2)
+										if (unit.Visibility != 2)
 										{
 											Vector3 offset = (candidate as Component).transform.localPosition - (Vector3) position;
 											if (offset.magnitude > autoAimRange)
@@ -3309,11 +3309,11 @@ public partial class GameController : MonoBehaviour
 				}
 				if (targetFound)
 				{
-					LocalPlayer._74893081 = Mathf.Repeat(Mathf.LerpAngle(LocalPlayer._74893081, aimAngle + targetOffset, Time.smoothDeltaTime * 15f), 360f);
+					LocalPlayer.Angle = Mathf.Repeat(Mathf.LerpAngle(LocalPlayer.Angle, aimAngle + targetOffset, Time.smoothDeltaTime * 15f), 360f);
 				}
 				else
 				{
-					LocalPlayer._74893081 = aimAngle;
+					LocalPlayer.Angle = aimAngle;
 				}
 				TryFire();
 			}
@@ -3323,11 +3323,11 @@ public partial class GameController : MonoBehaviour
 		{
 			indoors = 1;
 		}
-		AnimateUnit(true, element, LocalPlayer._70887907, LocalPlayer._45679673, LocalPlayer._29542676, LocalPlayer._59984332, LocalPlayer._85822045, LocalPlayer._30761725, LocalPlayer._75337802, LocalPlayer._14988391, LocalPlayer._14405207, LocalPlayer._74893081, LocalPlayer._40925962, LocalPlayer._35998479, indoors, speedFactor);
+		AnimateUnit(true, element, LocalPlayer.Team, LocalPlayer.Character, LocalPlayer.WeaponSlot, LocalPlayer.PrimaryId, LocalPlayer.PrimaryMod, LocalPlayer.Primary, LocalPlayer.SecondaryId, LocalPlayer.SecondaryMod, LocalPlayer.Secondary, LocalPlayer.Angle, LocalPlayer.Position, LocalPlayer.Throwing, indoors, speedFactor);
 		Zone._72066808(unitTransform.localPosition, false);
 		if (gameMode == 3)
 		{
-			if (objective1Carrier == LocalPlayer._17197818)
+			if (objective1Carrier == LocalPlayer.UnitId)
 			{
 				if (! element._20963270.enabled)
 				{
@@ -3342,7 +3342,7 @@ public partial class GameController : MonoBehaviour
 		}
 		else if (gameMode == 4)
 		{
-			if (objective1Carrier == LocalPlayer._17197818)
+			if (objective1Carrier == LocalPlayer.UnitId)
 			{
 				if (! element._20963270.enabled)
 				{
@@ -3350,7 +3350,7 @@ public partial class GameController : MonoBehaviour
 					element._20963270.sprite = Resourcer.GetSprite("#Game/FlagIcon_Blue.png", (uint) 0);
 				}
 			}
-			else if (objective2Carrier == LocalPlayer._17197818)
+			else if (objective2Carrier == LocalPlayer.UnitId)
 			{
 				if (! element._20963270.enabled)
 				{
@@ -3883,14 +3883,14 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		int shotCount = LocalPlayer._20418654.Count;
+		int shotCount = LocalPlayer.ShotBatch.Count;
 		if (shotCount < 1)
 		{
 			return;
 		}
 		List<int> command = new List<int>();
 		command.Add(0);
-		if (LocalPlayer._70733865 == 2)
+		if (LocalPlayer.ShotBatchSlot == 2)
 		{
 			// The command tag encodes both the slot and the number of shots in the batch: 10 +
 			// count for slot 1 and 15 + count for slot 2. It must stay in step with the five-shot
@@ -3906,11 +3906,11 @@ public partial class GameController : MonoBehaviour
 		int index = 0;
 		while (index < shotCount)
 		{
-			command.Add(LocalPlayer._20418654[index]);
+			command.Add(LocalPlayer.ShotBatch[index]);
 			index++;
 		}
-		LocalPlayer._04774492[commandId] = command;
-		LocalPlayer._20418654 = new List<int>();
+		LocalPlayer.PendingShots[commandId] = command;
+		LocalPlayer.ShotBatch = new List<int>();
 	}
 	
 	private bool QueueShot (int weaponSlot, float angle)
@@ -3921,20 +3921,20 @@ public partial class GameController : MonoBehaviour
 		}
 		// A batch of shots can only hold one weapon slot, so switching slots flushes the earlier
 		// shots first.
-		if (LocalPlayer._20418654.Count > 0)
+		if (LocalPlayer.ShotBatch.Count > 0)
 		{
-			if (LocalPlayer._70733865 != weaponSlot)
+			if (LocalPlayer.ShotBatchSlot != weaponSlot)
 			{
 				FlushShots();
 			}
 		}
 		// New shots are refused while maxPendingCommands commands are still waiting to be sent.
 		// TryFire then retries about 50 ms later.
-		if (LocalPlayer._04774492.Count >= maxPendingCommands)
+		if (LocalPlayer.PendingShots.Count >= maxPendingCommands)
 		{
 			return false;
 		}
-		LocalPlayer._70733865 = weaponSlot;
+		LocalPlayer.ShotBatchSlot = weaponSlot;
 		// The shot angle uses the same one-byte encoding as the facing angle in WriteNetworkState.
 		int encodedAngle = (int) (angle * 0.7085f);
 		if (encodedAngle < 0)
@@ -3945,10 +3945,10 @@ public partial class GameController : MonoBehaviour
 		{
 			encodedAngle = 255;
 		}
-		LocalPlayer._20418654.Add(encodedAngle);
+		LocalPlayer.ShotBatch.Add(encodedAngle);
 		// At most five angles go into one shot command, so a batch is flushed as soon as it
 		// reaches five.
-		if (LocalPlayer._20418654.Count >= 5)
+		if (LocalPlayer.ShotBatch.Count >= 5)
 		{
 			FlushShots();
 		}
@@ -3961,7 +3961,7 @@ public partial class GameController : MonoBehaviour
 		{
 			return false;
 		}
-		if (LocalPlayer._04774492.Count >= maxPendingCommands)
+		if (LocalPlayer.PendingShots.Count >= maxPendingCommands)
 		{
 			return false;
 		}
@@ -3990,7 +3990,7 @@ public partial class GameController : MonoBehaviour
 		}
 		command.Add(encodedAngle);
 		command.Add(targetId);
-		LocalPlayer._04774492[commandId] = command;
+		LocalPlayer.PendingShots[commandId] = command;
 		return true;
 	}
 	
@@ -4004,35 +4004,35 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		if (LocalPlayer._35998479)
+		if (LocalPlayer.Throwing)
 		{
 			return;
 		}
 		IASO player = LocalPlayer;
-		if (player._00061921._62308334 > 0)
+		if (player.Element._62308334 > 0)
 		{
 			return;
 		}
-		if (player._03938312 >= 0)
+		if (player.ReloadId >= 0)
 		{
 			return;
 		}
-		if (Time.time < player._84219646)
+		if (Time.time < player.NextFireTime)
 		{
 			return;
 		}
-		int fireDelay = player._22439624._52119441;
+		int fireDelay = player.Weapon._52119441;
 		// Modification type 5 shortens the fire delay by its value. Type 4 on a semi-automatic
-		// weapon arms one extra follow-up shot, counted in _71227601, which fires without waiting
+		// weapon arms one extra follow-up shot, counted in FollowUpShots, which fires without waiting
 		// for another press.
-		if (player._49879799 == 5)
+		if (player.ModType == 5)
 		{
-			fireDelay -= player._71184453;
+			fireDelay -= player.ModValue;
 		}
-		if (player._71227601 > 0)
+		if (player.FollowUpShots > 0)
 		{
-			player._71227601 = player._71227601 - 1;
-			fireDelay += player._22439624._52119441;
+			player.FollowUpShots = player.FollowUpShots - 1;
+			fireDelay += player.Weapon._52119441;
 		}
 		else
 		{
@@ -4041,44 +4041,44 @@ public partial class GameController : MonoBehaviour
 			{
 				return;
 			}
-			if (! player._22439624._23966572)
+			if (! player.Weapon._23966572)
 			{
 				if (fireState != 2)
 				{
 					return;
 				}
-				if (player._49879799 == 4)
+				if (player.ModType == 4)
 				{
-					player._71227601 = 1;
+					player.FollowUpShots = 1;
 				}
 			}
 		}
-		if (player._29542676 == 2)
+		if (player.WeaponSlot == 2)
 		{
 			// Weapon lock 1 blocks the primary and 2 blocks the secondary, while 3 blocks both. A
 			// blocked or empty weapon starts a reload instead of firing.
-			if (player._24273821 == 2 || player._24273821 == 3 || player._36319339 < 1)
+			if (player.WeaponLock == 2 || player.WeaponLock == 3 || player.SecondaryAmmo < 1)
 			{
-				player._71227601 = 0;
+				player.FollowUpShots = 0;
 				StartReload(string.Empty);
 				return;
 			}
-			player._36319339 = player._36319339 - 1;
+			player.SecondaryAmmo = player.SecondaryAmmo - 1;
 		}
 		else
 		{
-			if (player._24273821 == 1 || player._24273821 == 3 || player._71749948 < 1)
+			if (player.WeaponLock == 1 || player.WeaponLock == 3 || player.PrimaryAmmo < 1)
 			{
-				player._71227601 = 0;
+				player.FollowUpShots = 0;
 				StartReload(string.Empty);
 				return;
 			}
-			player._71749948 = player._71749948 - 1;
+			player.PrimaryAmmo = player.PrimaryAmmo - 1;
 		}
 		LastFireTime = Time.unscaledTime;
-		ZoneElement element = player._00061921;
+		ZoneElement element = player.Element;
 		int hitUnit = 0;
-		float aimAngle = player._74893081;
+		float aimAngle = player.Angle;
 		float hitDistance = maxShotDistance;
 		Transform zoneTransform = (Zone as Component).transform;
 		Vector2 zoneOffset = Zone._25221842.localPosition;
@@ -4087,9 +4087,9 @@ public partial class GameController : MonoBehaviour
 		Vector2 origin = (element._74143820.localPosition + rotor.localPosition / zoneScale + (Vector3) zoneOffset);
 		origin = zoneTransform.TransformPoint(origin);
 		float shotAngle = aimAngle;
-		int pellets = player._22439624._43548835;
-		int spread = player._22439624._38679819;
-		float range = player._22439624._24721784 * zoneScale;
+		int pellets = player.Weapon._43548835;
+		int spread = player.Weapon._38679819;
+		float range = player.Weapon._24721784 * zoneScale;
 		float probeLength = wallProbeDistance * zoneScale;
 		Vector2 hitPoint = Vector2.zero;
 		int pellet = 0;
@@ -4194,20 +4194,20 @@ public partial class GameController : MonoBehaviour
 		}
 		else if (hitUnit > 0)
 		{
-			if (! QueueHitShot(player._29542676, shotAngle, hitUnit))
+			if (! QueueHitShot(player.WeaponSlot, shotAngle, hitUnit))
 			{
-				player._84219646 = Time.time + 0.05f;
+				player.NextFireTime = Time.time + 0.05f;
 				return;
 			}
 		}
-		else if (! QueueShot(player._29542676, shotAngle))
+		else if (! QueueShot(player.WeaponSlot, shotAngle))
 		{
-			player._84219646 = Time.time + 0.05f;
+			player.NextFireTime = Time.time + 0.05f;
 			return;
 		}
-		player._84219646 = Time.time + fireDelay * 0.001f;
+		player.NextFireTime = Time.time + fireDelay * 0.001f;
 		// The local shot is queued with its known result, so playback won't raycast it again.
-		player._00061921._64335602.Add(new float[] {player._29542676, shotAngle, hitDistance, hitPoint.x, hitPoint.y});
+		player.Element._64335602.Add(new float[] {player.WeaponSlot, shotAngle, hitDistance, hitPoint.x, hitPoint.y});
 		RefreshAmmo();
 	}
 	
@@ -4221,53 +4221,53 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		if (LocalPlayer._35998479)
+		if (LocalPlayer.Throwing)
 		{
 			return;
 		}
 		IASO player = LocalPlayer;
-		if (player._00061921._62308334 > 0)
+		if (player.Element._62308334 > 0)
 		{
 			return;
 		}
-		if (player._03938312 >= 0)
+		if (player.ReloadId >= 0)
 		{
 			// Switching weapons cancels any reload in progress.
-			player._03938312 = -1;
+			player.ReloadId = -1;
 			if (! IsOnlineGame)
 			{
 				streamSimulator._70027217();
 			}
 		}
-		player._71227601 = 0;
-		if (player._29542676 == 1)
+		player.FollowUpShots = 0;
+		if (player.WeaponSlot == 1)
 		{
-			player._29542676 = 2;
-			player._22439624 = player._14405207;
-			player._43537750 = player._75337802;
-			player._22311858 = player._14988391;
+			player.WeaponSlot = 2;
+			player.Weapon = player.Secondary;
+			player.WeaponId = player.SecondaryId;
+			player.WeaponMod = player.SecondaryMod;
 		}
 		else
 		{
-			player._29542676 = 1;
-			player._22439624 = player._30761725;
-			player._43537750 = player._59984332;
-			player._22311858 = player._85822045;
+			player.WeaponSlot = 1;
+			player.Weapon = player.Primary;
+			player.WeaponId = player.PrimaryId;
+			player.WeaponMod = player.PrimaryMod;
 		}
-		if (player._22311858 == 1)
+		if (player.WeaponMod == 1)
 		{
-			player._49879799 = player._22439624._87311001;
-			player._71184453 = player._22439624._63661001;
+			player.ModType = player.Weapon._87311001;
+			player.ModValue = player.Weapon._63661001;
 		}
-		else if (player._22311858 == 2)
+		else if (player.WeaponMod == 2)
 		{
-			player._49879799 = player._22439624._87311002;
-			player._71184453 = player._22439624._63661002;
+			player.ModType = player.Weapon._87311002;
+			player.ModValue = player.Weapon._63661002;
 		}
 		else
 		{
-			player._49879799 = 0;
-			player._71184453 = 0;
+			player.ModType = 0;
+			player.ModValue = 0;
 		}
 		RefreshAmmo();
 	}
@@ -4282,35 +4282,35 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		if (LocalPlayer._35998479)
+		if (LocalPlayer.Throwing)
 		{
 			return;
 		}
 		IASO player = LocalPlayer;
-		if (player._00061921._62308334 > 0)
+		if (player.Element._62308334 > 0)
 		{
 			return;
 		}
 		// Only one grenade command may be pending at a time.
-		if (player._09439728.Count > 0)
+		if (player.PendingGrenades.Count > 0)
 		{
 			return;
 		}
-		if (Time.time < player._11671004)
+		if (Time.time < player.NextThrowTime)
 		{
 			return;
 		}
-		player._71227601 = 0;
-		player._11671004 = Time.time + 0.5f;
+		player.FollowUpShots = 0;
+		player.NextThrowTime = Time.time + 0.5f;
 		if (kind != "smoke")
 		{
-			if (player._51367016 < 1)
+			if (player.GrenadeCount < 1)
 			{
 				grenadeButtonImage.enabled = false;
 				return;
 			}
-			player._51367016 = player._51367016 - 1;
-			if (player._51367016 > 0)
+			player.GrenadeCount = player.GrenadeCount - 1;
+			if (player.GrenadeCount > 0)
 			{
 				if (! grenadeButtonImage.enabled)
 				{
@@ -4323,8 +4323,8 @@ public partial class GameController : MonoBehaviour
 			}
 			LastFireTime = Time.unscaledTime;
 		}
-		ZoneElement element = player._00061921;
-		player._35998479 = true;
+		ZoneElement element = player.Element;
+		player.Throwing = true;
 		Vector2 landing = Vector2.zero;
 		Transform zoneTransform = (Zone as Component).transform;
 		Vector2 zoneOffset = Zone._25221842.localPosition;
@@ -4365,7 +4365,7 @@ public partial class GameController : MonoBehaviour
 							int unitId = Encode._11730358(hitName.Substring(3));
 							if (RemoteUnits.ContainsKey(unitId))
 							{
-								if (playerTeam == RemoteUnits[unitId]._70887907)
+								if (playerTeam == RemoteUnits[unitId].Team)
 								{
 									hit = default(RaycastHit2D);
 									index++;
@@ -4458,7 +4458,7 @@ public partial class GameController : MonoBehaviour
 		high = (high - low) / 256;
 		command.Add(high);
 		command.Add(low);
-		player._09439728[commandId] = command;
+		player.PendingGrenades[commandId] = command;
 		SpawnGrenadeTrail(start, landing, 0.25f);
 		if (! IsOnlineGame)
 		{
@@ -4467,7 +4467,7 @@ public partial class GameController : MonoBehaviour
 			{
 				explosionKind = 2;
 			}
-			else if (player._48763094 == 4)
+			else if (player.Equipment == 4)
 			{
 				explosionKind = 1;
 			}
@@ -4523,10 +4523,10 @@ public partial class GameController : MonoBehaviour
 		{
 			int unitId = unitIds[index];
 			RASO unit = RemoteUnits[unitId];
-			falloff = Vector2.Distance(position, unit._40925962);
+			falloff = Vector2.Distance(position, unit.Position);
 			if (falloff < radius)
 			{
-				if (! streamSimulator._38044915(position, unit._40925962))
+				if (! streamSimulator._38044915(position, unit.Position))
 				{
 					falloff = 1 - falloff / (radius * 1f);
 					if (falloff > 0.5f)
@@ -4554,42 +4554,42 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		if (LocalPlayer._35998479)
+		if (LocalPlayer.Throwing)
 		{
 			return;
 		}
 		IASO player = LocalPlayer;
-		if (player._00061921._62308334 > 0)
+		if (player.Element._62308334 > 0)
 		{
 			return;
 		}
-		if (player._03938312 >= 0)
+		if (player.ReloadId >= 0)
 		{
 			return;
 		}
 		// A reload is skipped when the active magazine is already full.
-		if (player._22439624 == null)
+		if (player.Weapon == null)
 		{
 			return;
 		}
-		if (player._29542676 == 2)
+		if (player.WeaponSlot == 2)
 		{
-			if (player._36319339 >= player._36310009)
+			if (player.SecondaryAmmo >= player.SecondaryCapacity)
 			{
 				return;
 			}
 		}
-		else if (player._71749948 >= player._71740008)
+		else if (player.PrimaryAmmo >= player.PrimaryCapacity)
 		{
 			return;
 		}
-		player._58448154 = Time.unscaledTime;
+		player.ReloadStartTime = Time.unscaledTime;
 		// The reload id ties FinishReload to this reload. A stale finish with another id is
 		// ignored.
-		player._03938312 = gameStream._74525912("reload");
+		player.ReloadId = gameStream._74525912("reload");
 		if (! IsOnlineGame)
 		{
-			streamSimulator._74369023(player._29542676, player._03938312);
+			streamSimulator._74369023(player.WeaponSlot, player.ReloadId);
 		}
 		AudioSystem._99494378("Audio/ASO/reload_start", 1f, 0.01f);
 		RefreshAmmo();
@@ -4869,7 +4869,7 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		int equipment = LocalPlayer._48763094;
+		int equipment = LocalPlayer.Equipment;
 		if (equipment == shownEquipment)
 		{
 			return;
@@ -4897,7 +4897,7 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		int equipment = LocalPlayer._48763094;
+		int equipment = LocalPlayer.Equipment;
 		// The button works only while its icon matches the current equipment, so a stale tap does
 		// nothing.
 		if (shownEquipment != equipment)
@@ -4907,22 +4907,22 @@ public partial class GameController : MonoBehaviour
 		if (shownEquipment == 3)
 		{
 			ThrowGrenade("smoke");
-			LocalPlayer._48763094 = 0;
+			LocalPlayer.Equipment = 0;
 		}
 		else if (shownEquipment == 6)
 		{
 			if (IsOnlineGame)
 			{
-				LocalPlayer._57004716 = Time.time;
-				LocalPlayer._48763094 = 0;
+				LocalPlayer.EquipmentActivationTime = Time.time;
+				LocalPlayer.Equipment = 0;
 			}
 			else
 			{
-				LocalPlayer._57004716 = 0;
+				LocalPlayer.EquipmentActivationTime = 0;
 				// Offline, equipment 6 is used up only when the simulator refuses it.
 				if (! streamSimulator._48459489())
 				{
-					LocalPlayer._48763094 = 0;
+					LocalPlayer.Equipment = 0;
 				}
 			}
 		}

@@ -165,7 +165,7 @@ public class GameStream : MonoBehaviour
 		{
 			id = id % 255 + 1;
 		}
-		while (player != null && ((kind == "shot" && player._04774492.ContainsKey(id)) || (kind == "grenade" && player._09439728.ContainsKey(id))));
+		while (player != null && ((kind == "shot" && player.PendingShots.ContainsKey(id)) || (kind == "grenade" && player.PendingGrenades.ContainsKey(id))));
 		lastIds[kind] = id;
 		return id;
 	}

@@ -149,7 +149,7 @@ public class GameStreamSimulator : MonoBehaviour
 		Vector2 position = spawnPosition;
 		if (player != null)
 		{
-			position = player._40925962;
+			position = player.Position;
 		}
 		Collider2D roomTrigger = Physics2D.OverlapPoint(ToWorld(position), 1 << LayerMask.NameToLayer("RoomTrigger"));
 		int room = 0;
@@ -253,7 +253,7 @@ public class GameStreamSimulator : MonoBehaviour
 	/// </summary>
 	public virtual void _72083836 (int unitId, float distance)
 	{
-		DamageBot(unitId, _01205523.LocalPlayer._22439624.damage);
+		DamageBot(unitId, _01205523.LocalPlayer.Weapon.damage);
 	}
 	
 	public virtual void _87627265 (int unitId, int damage)
@@ -264,7 +264,7 @@ public class GameStreamSimulator : MonoBehaviour
 	public virtual void _74369023 (int weaponSlot, int id)
 	{
 		IASO player = _01205523.LocalPlayer;
-		WeaponData weapon = (weaponSlot == 2) ? player._14405207 : player._30761725;
+		WeaponData weapon = (weaponSlot == 2) ? player.Secondary : player.Primary;
 		reloadSlot = weaponSlot;
 		reloadId = id;
 		reloadEnd = Time.time + weapon.reload * 0.001f;
@@ -282,7 +282,7 @@ public class GameStreamSimulator : MonoBehaviour
 	{
 		mines--;
 		mineId++;
-		_01205523.SpawnPickup(1, mineId, _06856992._96900986, _01205523.LocalPlayer._40925962, 0);
+		_01205523.SpawnPickup(1, mineId, _06856992._96900986, _01205523.LocalPlayer.Position, 0);
 		return mines > 0;
 	}
 	

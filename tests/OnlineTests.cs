@@ -152,19 +152,19 @@ public class OnlineTests : IDisposable {
 		Assert.Equal(new byte[] { 1, 1 }, peer.All(2)[0][4..]);
 
 		// Each sees the other where it walks.
-		Run(3, () => controller.RemoteUnits.ContainsKey(peerId) && controller.RemoteUnits[peerId]._40925962.Equals(new Vector2(4000, 6144)));
+		Run(3, () => controller.RemoteUnits.ContainsKey(peerId) && controller.RemoteUnits[peerId].Position.Equals(new Vector2(4000, 6144)));
 		peer.X = 5000;
 		Scene.Stick(90, 1);
 		Run(1);
 		Scene.StickOff();
-		Run(3, () => controller.RemoteUnits[peerId]._40925962.Equals(new Vector2(5000, 6144)));
-		Vector2 walked = controller.LocalPlayer._40925962;
+		Run(3, () => controller.RemoteUnits[peerId].Position.Equals(new Vector2(5000, 6144)));
+		Vector2 walked = controller.LocalPlayer.Position;
 		Assert.True(walked.x > 2048 + 512 * ClientId + 100);
 		Run(3, () => peer.All(9).FindLast(f => f[0] == ClientId) is byte[] seen && (seen[8] * 256 + seen[9], seen[10] * 256 + seen[11]) == ((int) walked.x, (int) walked.y));
 
 		// A shot batch from the peer plays on the client and is acknowledged; the client's reach the peer.
 		peer.Body.AddRange(new byte[] { 12, 7, 63, 63 });
-		ZoneElement shooter = controller.RemoteUnits[peerId]._00061921;
+		ZoneElement shooter = controller.RemoteUnits[peerId].Element;
 		Run(3, () => peer.All(27).Exists(f => f[0] == 1 && f[1] == 7) && shooter._39112654 > 0 && shooter._64335602.Count == 0);
 		Scene.Hold("ActFire");
 		Run(0.5f);
@@ -173,11 +173,11 @@ public class OnlineTests : IDisposable {
 
 		// A reload ends ReloadTime after it starts.
 		IASO player = controller.LocalPlayer;
-		Assert.True(player._71749948 < player._71740008);
+		Assert.True(player.PrimaryAmmo < player.PrimaryCapacity);
 		Scene.Tap("ActReload");
 		Run(0.5f);
-		Assert.True(player._71749948 < player._71740008);
-		Run(3, () => player._71749948 == player._71740008);
+		Assert.True(player.PrimaryAmmo < player.PrimaryCapacity);
+		Run(3, () => player.PrimaryAmmo == player.PrimaryCapacity);
 
 		// Chat both ways, with the names that the server gives.
 		Scene.Type("Input_Chat", "hello");
@@ -205,11 +205,11 @@ public class OnlineTests : IDisposable {
 		Scene.Tap("Button_Classes");
 		Scene.Tap("GameClassItem_2");
 		Run(1);
-		Assert.Equal((1, game.GetWeapon(1, 1, 0).name), (controller.LocalPlayer._45679673, controller.LocalPlayer._30761725.name));
+		Assert.Equal((1, game.GetWeapon(1, 1, 0).name), (controller.LocalPlayer.Character, controller.LocalPlayer.Primary.name));
 		Run(8, () => controller.GameState == 2);
 		Run(3, () => Scene.Print("GameStats_1Team") == "hidden False" && Texts("StatList_1Team", "Name").Contains("Tester"));
 		Run(5, () => controller.GameState == 3 && controller.LocalPlayer != null);
-		Assert.Equal((2, "Famas"), (controller.LocalPlayer._45679673, controller.LocalPlayer._30761725.name));
+		Assert.Equal((2, "Famas"), (controller.LocalPlayer.Character, controller.LocalPlayer.Primary.name));
 
 		Scene.Tap("Button_Quit");
 		Run(3, () => game.CurrentState == 6);

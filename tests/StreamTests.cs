@@ -63,7 +63,7 @@ public class StreamTests : System.IDisposable {
 		Assert.Equal(3, controller.GameState);
 		Assert.Null(controller.LocalPlayer);
 		Scene.Tap("GameClassItem_" + classItem);
-		Assert.Equal(new Vector2(2000, 1000), controller.LocalPlayer._40925962);
+		Assert.Equal(new Vector2(2000, 1000), controller.LocalPlayer.Position);
 		Assert.Equal(mission, controller.RemoteUnits.Count);
 	}
 
@@ -97,7 +97,7 @@ public class StreamTests : System.IDisposable {
 		Scene.Stick(90, 1);
 		Scene.Hold("ActFire");
 		RunUntil(() => controller.GameState == 2, 4);
-		Assert.InRange(controller.LocalPlayer._40925962.x, 4700, 5500);
+		Assert.InRange(controller.LocalPlayer.Position.x, 4700, 5500);
 		Assert.Empty(controller.RemoteUnits);
 		Assert.True(sim._49068260);
 		Assert.Equal(100, sim._36065584);
@@ -124,9 +124,9 @@ public class StreamTests : System.IDisposable {
 		Scene.Tap("Button_Classes");
 		Scene.Tap("GameClassItem_2");
 		EngineLoop.RunSeconds(0.2f);
-		Assert.Equal((1, game.GetWeapon(1, 1, 0).name), (controller.LocalPlayer._45679673, controller.LocalPlayer._30761725.name));
+		Assert.Equal((1, game.GetWeapon(1, 1, 0).name), (controller.LocalPlayer.Character, controller.LocalPlayer.Primary.name));
 		Scene.Stick(90, 1);
-		RunUntil(() => controller.LocalPlayer._40925962.x >= 5000, 3);
+		RunUntil(() => controller.LocalPlayer.Position.x >= 5000, 3);
 		Scene.StickOff();
 		RunUntil(() => controller.GameState == 2, 15);
 		Assert.Null(controller.LocalPlayer);
@@ -140,8 +140,8 @@ public class StreamTests : System.IDisposable {
 		Scene.Tap("MissionFailed_Replay");
 		Assert.Equal(8, game.CurrentState);
 		Assert.Equal(3, controller.GameState);
-		Assert.Equal(new Vector2(2000, 1000), controller.LocalPlayer._40925962);
-		Assert.Equal((2, "Famas"), (controller.LocalPlayer._45679673, controller.LocalPlayer._30761725.name));
+		Assert.Equal(new Vector2(2000, 1000), controller.LocalPlayer.Position);
+		Assert.Equal((2, "Famas"), (controller.LocalPlayer.Character, controller.LocalPlayer.Primary.name));
 		Assert.Single(controller.RemoteUnits);
 		Assert.Equal("hidden True", Scene.Print("GameStats_MissionFailed"));
 		Assert.Empty(EngineLoop.Errors);
@@ -152,7 +152,7 @@ public class StreamTests : System.IDisposable {
 		Mission(1, "1,3;3,1");
 		EngineLoop.RunSeconds(2);
 		// 500 units a second from checkpoint 1 (10700, 1000) toward checkpoint 3 (2600, 3480).
-		Vector2 walked = controller.RemoteUnits[2]._40925962 - new Vector2(10700, 1000);
+		Vector2 walked = controller.RemoteUnits[2].Position - new Vector2(10700, 1000);
 		Assert.InRange(walked.magnitude, 980, 1030);
 		Assert.InRange(Vector2.Dot(walked.normalized, new Vector2(2600 - 10700, 3480 - 1000).normalized), 0.9999f, 1.0001f);
 	}
@@ -164,29 +164,29 @@ public class StreamTests : System.IDisposable {
 		Scene.Hold("ActFire");
 		EngineLoop.RunSeconds(0.5f);
 		Scene.Release("ActFire");
-		int left = player._71749948;
+		int left = player.PrimaryAmmo;
 		Assert.InRange(left, 20, 27);
 		Scene.Tap("ActReload");
 		Assert.Equal("", Scene.Print("AmmoText"));
 		// M4A1: 2100 ms.
 		EngineLoop.RunSeconds(1.9f);
-		Assert.Equal(left, player._71749948);
+		Assert.Equal(left, player.PrimaryAmmo);
 		EngineLoop.RunSeconds(0.3f);
-		Assert.Equal(30, player._71749948);
+		Assert.Equal(30, player.PrimaryAmmo);
 		Assert.Equal("30", Scene.Print("AmmoText"));
 
 		Scene.Hold("ActFire");
 		EngineLoop.RunSeconds(0.5f);
 		Scene.Release("ActFire");
-		left = player._71749948;
+		left = player.PrimaryAmmo;
 		Scene.Tap("ActReload");
 		Scene.Tap("ActWeapon");
-		Assert.Equal(-1, player._03938312);
+		Assert.Equal(-1, player.ReloadId);
 		EngineLoop.RunSeconds(2.5f);
 		Scene.Tap("ActWeapon");
 		EngineLoop.RunSeconds(0.3f);
-		Assert.Equal(1, player._29542676);
-		Assert.Equal(left, player._71749948);
+		Assert.Equal(1, player.WeaponSlot);
+		Assert.Equal(left, player.PrimaryAmmo);
 		Assert.Empty(EngineLoop.Errors);
 	}
 
@@ -201,8 +201,8 @@ public class StreamTests : System.IDisposable {
 		EngineLoop.RunSeconds(0.1f);
 		Scene.Stick(2, 0.2f);
 		EngineLoop.RunSeconds(0.1f);
-		Assert.InRange(player._74893081, 0, 360);
-		Assert.InRange(Mathf.DeltaAngle(player._74893081, 0), -3, 3);
+		Assert.InRange(player.Angle, 0, 360);
+		Assert.InRange(Mathf.DeltaAngle(player.Angle, 0), -3, 3);
 
 		// Class 4's secondary, the Beretta SO5: 4 pellets a shot, each from the muzzle, so none gets
 		// past the thick wall to bot 5.
@@ -290,8 +290,8 @@ public class StreamTests : System.IDisposable {
 		// A frame: the own unit spawned at (2000, 1000) with 100 health, unit 5 at (6000, 1000).
 		Send(4, 6, 0, 1, 1, 0, 0, 0, 0, 0, 2, 0, 0, 100, 0, 0, 1, 7, 208, 3, 232, 9, 5, 0, 2, 1, 0, 0, 0, 0, 23, 112, 3, 232, 0, 10);
 		EngineLoop.Step();
-		Assert.Equal(new Vector2(2000, 1000), controller.LocalPlayer._40925962);
-		Assert.Equal(new Vector2(6000, 1000), controller.RemoteUnits[5]._40925962);
+		Assert.Equal(new Vector2(2000, 1000), controller.LocalPlayer.Position);
+		Assert.Equal(new Vector2(6000, 1000), controller.RemoteUnits[5].Position);
 		Assert.Equal(new byte[] { 2, 10, 0, 0, 7, 208, 3, 232, 0 }, Receive(p => p.Length > 1 && p[1] == 10)[..9]);
 
 		// A kill of unit 5 by the player.
