@@ -1336,21 +1336,21 @@ public partial class GameController : MonoBehaviour
 				bombStatusImage.enabled = true;
 				if (state1 == 1)
 				{
-					base1._31605573.enabled = false;
-					base1._94789019.enabled = true;
-					base2._31605573.enabled = false;
-					base2._94789019.enabled = false;
+					base1.FlagRenderer.enabled = false;
+					base1.BombRenderer.enabled = true;
+					base2.FlagRenderer.enabled = false;
+					base2.BombRenderer.enabled = false;
 				}
 				else if (state1 == 2)
 				{
-					base1._31605573.enabled = false;
-					base1._94789019.enabled = false;
-					base2._31605573.enabled = false;
-					base2._94789019.enabled = true;
+					base1.FlagRenderer.enabled = false;
+					base1.BombRenderer.enabled = false;
+					base2.FlagRenderer.enabled = false;
+					base2.BombRenderer.enabled = true;
 				}
 			}
 			objective1Carrier = 0;
-			objective1._31605573.enabled = false;
+			objective1.FlagRenderer.enabled = false;
 		}
 		else if (gameMode == 4)
 		{
@@ -1365,11 +1365,11 @@ public partial class GameController : MonoBehaviour
 				}
 				flag1State = state1;
 				flagAtBase = (state1 == 1);
-				base1._31605573.enabled = flagAtBase;
-				base1._94789019.enabled = false;
+				base1.FlagRenderer.enabled = flagAtBase;
+				base1.BombRenderer.enabled = false;
 				if (flagAtBase)
 				{
-					objective1._31605573.enabled = false;
+					objective1.FlagRenderer.enabled = false;
 					objective1Carrier = 0;
 				}
 			}
@@ -1381,11 +1381,11 @@ public partial class GameController : MonoBehaviour
 				}
 				flag2State = state2;
 				flagAtBase = (state2 == 1);
-				base2._31605573.enabled = flagAtBase;
-				base2._94789019.enabled = false;
+				base2.FlagRenderer.enabled = flagAtBase;
+				base2.BombRenderer.enabled = false;
 				if (flagAtBase)
 				{
-					objective2._31605573.enabled = false;
+					objective2.FlagRenderer.enabled = false;
 					objective2Carrier = 0;
 				}
 			}
@@ -1404,17 +1404,17 @@ public partial class GameController : MonoBehaviour
 				bombStatusImage.enabled = false;
 			}
 			objective1Carrier = carrier;
-			if (objective1._31605573.enabled)
+			if (objective1.FlagRenderer.enabled)
 			{
-				objective1._31605573.enabled = false;
+				objective1.FlagRenderer.enabled = false;
 			}
-			if (base1._94789019.enabled)
+			if (base1.BombRenderer.enabled)
 			{
-				base1._94789019.enabled = false;
+				base1.BombRenderer.enabled = false;
 			}
-			if (base2._94789019.enabled)
+			if (base2.BombRenderer.enabled)
 			{
-				base2._94789019.enabled = false;
+				base2.BombRenderer.enabled = false;
 			}
 		}
 		else if (gameMode == 4)
@@ -1422,25 +1422,25 @@ public partial class GameController : MonoBehaviour
 			if (team == 1)
 			{
 				objective1Carrier = carrier;
-				if (objective1._31605573.enabled)
+				if (objective1.FlagRenderer.enabled)
 				{
-					objective1._31605573.enabled = false;
+					objective1.FlagRenderer.enabled = false;
 				}
-				if (base1._31605573.enabled)
+				if (base1.FlagRenderer.enabled)
 				{
-					base1._31605573.enabled = false;
+					base1.FlagRenderer.enabled = false;
 				}
 			}
 			else
 			{
 				objective2Carrier = carrier;
-				if (objective2._31605573.enabled)
+				if (objective2.FlagRenderer.enabled)
 				{
-					objective2._31605573.enabled = false;
+					objective2.FlagRenderer.enabled = false;
 				}
-				if (base2._31605573.enabled)
+				if (base2.FlagRenderer.enabled)
 				{
-					base2._31605573.enabled = false;
+					base2.FlagRenderer.enabled = false;
 				}
 			}
 		}
@@ -1458,21 +1458,21 @@ public partial class GameController : MonoBehaviour
 			}
 			bombPlantedBy = 0;
 			objective1Carrier = 0;
-			if (! objective1._31605573.enabled)
+			if (! objective1.FlagRenderer.enabled)
 			{
-				objective1._31605573.enabled = true;
+				objective1.FlagRenderer.enabled = true;
 			}
-			objective1._74143820.localPosition = position;
+			objective1.Root.localPosition = position;
 			// The bomb sorts as if 200 units lower than flags do, using the same depth formula.
 			sortOrder = (int) (- ((position.y + 200f) / depthScale - 32000));
-			objective1._31605573.sortingOrder = sortOrder;
-			if (base1._94789019.enabled)
+			objective1.FlagRenderer.sortingOrder = sortOrder;
+			if (base1.BombRenderer.enabled)
 			{
-				base1._94789019.enabled = false;
+				base1.BombRenderer.enabled = false;
 			}
-			if (base2._94789019.enabled)
+			if (base2.BombRenderer.enabled)
 			{
-				base2._94789019.enabled = false;
+				base2.BombRenderer.enabled = false;
 			}
 		}
 		else if (gameMode == 4)
@@ -1480,31 +1480,31 @@ public partial class GameController : MonoBehaviour
 			if (team == 1)
 			{
 				objective1Carrier = 0;
-				if (! objective1._31605573.enabled)
+				if (! objective1.FlagRenderer.enabled)
 				{
-					objective1._31605573.enabled = true;
+					objective1.FlagRenderer.enabled = true;
 				}
-				objective1._74143820.localPosition = position;
+				objective1.Root.localPosition = position;
 				sortOrder = (int) (- ((position.y - 100f) / depthScale - 32000));
-				objective1._31605573.sortingOrder = sortOrder;
-				if (base1._31605573.enabled)
+				objective1.FlagRenderer.sortingOrder = sortOrder;
+				if (base1.FlagRenderer.enabled)
 				{
-					base1._31605573.enabled = false;
+					base1.FlagRenderer.enabled = false;
 				}
 			}
 			else
 			{
 				objective2Carrier = 0;
-				if (! objective2._31605573.enabled)
+				if (! objective2.FlagRenderer.enabled)
 				{
-					objective2._31605573.enabled = true;
+					objective2.FlagRenderer.enabled = true;
 				}
-				objective2._74143820.localPosition = position;
+				objective2.Root.localPosition = position;
 				sortOrder = (int) (- ((position.y - 100f) / depthScale - 32000));
-				objective2._31605573.sortingOrder = sortOrder;
-				if (base2._31605573.enabled)
+				objective2.FlagRenderer.sortingOrder = sortOrder;
+				if (base2.FlagRenderer.enabled)
 				{
-					base2._31605573.enabled = false;
+					base2.FlagRenderer.enabled = false;
 				}
 			}
 		}
@@ -1552,12 +1552,12 @@ public partial class GameController : MonoBehaviour
 	{
 		countdownSound.Stop();
 		bombStatusImage.enabled = false;
-		base1._31605573.enabled = false;
-		base1._94789019.enabled = false;
-		base1._18765306.enabled = false;
-		base2._31605573.enabled = false;
-		base2._94789019.enabled = false;
-		base2._18765306.enabled = false;
+		base1.FlagRenderer.enabled = false;
+		base1.BombRenderer.enabled = false;
+		base1.CrossRenderer.enabled = false;
+		base2.FlagRenderer.enabled = false;
+		base2.BombRenderer.enabled = false;
+		base2.CrossRenderer.enabled = false;
 		Vector2 bombPosition = default(Vector2);
 		if (bombPlantedBy == 1)
 		{
@@ -1580,60 +1580,60 @@ public partial class GameController : MonoBehaviour
 	/// </summary>
 	public virtual void SetupZoneElement (ZoneElement element)
 	{
-		GameObject elementObject = (element._74143820 as Component).gameObject;
-		string kind = element._96202092;
+		GameObject elementObject = (element.Root as Component).gameObject;
+		string kind = element.Kind;
 		if (kind == "IASO" || kind == "RASO" || kind == "KILL")
 		{
 			SpriteAnimator animator = elementObject.GetComponent(typeof(SpriteAnimator)) as SpriteAnimator;
-			element._94432408 = animator;
+			element.Animator = animator;
 			animator.FrameRate = walkFrameRate;
 			if (kind == "IASO" || kind == "RASO")
 			{
-				element._98842596 = Stage.FindChild(elementObject, "weapon").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
-				element._98842596.enabled = false;
-				animator.SetAttached(element._98842596);
-				element._20963270 = Stage.FindChild(elementObject, "icon").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
-				element._20963270.enabled = false;
+				element.WeaponRenderer = Stage.FindChild(elementObject, "weapon").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
+				element.WeaponRenderer.enabled = false;
+				animator.SetAttached(element.WeaponRenderer);
+				element.IconRenderer = Stage.FindChild(elementObject, "icon").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
+				element.IconRenderer.enabled = false;
 				GameObject rotorObject = Stage.FindChild(elementObject, "rotor");
-				element._29056560 = rotorObject.transform;
+				element.Rotor = rotorObject.transform;
 				(rotorObject.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer).enabled = (kind == "IASO");
-				GameObject muzzleObject = Stage.FindChild((element._29056560 as Component).gameObject, "muzzle");
-				element._94956424 = muzzleObject.transform;
-				element._98567325 = muzzleObject.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
-				element._98567325.enabled = false;
-				element._35200170 = false;
+				GameObject muzzleObject = Stage.FindChild((element.Rotor as Component).gameObject, "muzzle");
+				element.Muzzle = muzzleObject.transform;
+				element.MuzzleRenderer = muzzleObject.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
+				element.MuzzleRenderer.enabled = false;
+				element.MuzzleShown = false;
 				animator.SetVisible(true);
 			}
 			if (kind == "IASO")
 			{
 				elementObject.layer = playerLayer;
-				if (! element._85733656)
+				if (! element.Rigidbody)
 				{
-					element._85733656 = elementObject.AddComponent(typeof(Rigidbody2D)) as Rigidbody2D;
+					element.Rigidbody = elementObject.AddComponent(typeof(Rigidbody2D)) as Rigidbody2D;
 				}
-				element._85733656.isKinematic = true;
-				element._85733656.collisionDetectionMode = CollisionDetectionMode2D.Continuous;
+				element.Rigidbody.isKinematic = true;
+				element.Rigidbody.collisionDetectionMode = CollisionDetectionMode2D.Continuous;
 			}
 			else if (kind == "RASO")
 			{
 				elementObject.layer = remoteLayer;
-				if (! element._85733656)
+				if (! element.Rigidbody)
 				{
-					element._85733656 = elementObject.AddComponent(typeof(Rigidbody2D)) as Rigidbody2D;
+					element.Rigidbody = elementObject.AddComponent(typeof(Rigidbody2D)) as Rigidbody2D;
 				}
-				element._85733656.isKinematic = true;
-				element._85733656.collisionDetectionMode = CollisionDetectionMode2D.Discrete;
+				element.Rigidbody.isKinematic = true;
+				element.Rigidbody.collisionDetectionMode = CollisionDetectionMode2D.Discrete;
 			}
 		}
 		else if (kind == "BASE")
 		{
-			element._31605573 = Stage.FindChild(elementObject, "flag").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
-			element._94789019 = Stage.FindChild(elementObject, "bomb").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
-			element._18765306 = Stage.FindChild(elementObject, "cross").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
+			element.FlagRenderer = Stage.FindChild(elementObject, "flag").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
+			element.BombRenderer = Stage.FindChild(elementObject, "bomb").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
+			element.CrossRenderer = Stage.FindChild(elementObject, "cross").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
 		}
 		else if (kind == "GPO")
 		{
-			element._31605573 = Stage.FindChild(elementObject, "object").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
+			element.FlagRenderer = Stage.FindChild(elementObject, "object").GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
 		}
 		else
 		{
@@ -1644,9 +1644,9 @@ public partial class GameController : MonoBehaviour
 				// Level elements named "<n>_..." get a sorting order derived from their numeric
 				// prefix, n = 0 giving 32000.
 				int sortOrder = (- (Encode._11730358(parts[0]) - 32000));
-				if (element._15057619)
+				if (element.Renderer)
 				{
-					element._15057619.sortingOrder = sortOrder;
+					element.Renderer.sortingOrder = sortOrder;
 				}
 			}
 		}
@@ -1761,31 +1761,31 @@ public partial class GameController : MonoBehaviour
 			if (gameMode == 3 || gameMode == 4)
 			{
 				base1 = Zone._41517650("BASE1", "Library/BASE1", "BASE");
-				base1._74143820.localPosition = base1Position;
-				base1._31605573.enabled = false;
-				base1._94789019.enabled = false;
-				base1._18765306.enabled = false;
+				base1.Root.localPosition = base1Position;
+				base1.FlagRenderer.enabled = false;
+				base1.BombRenderer.enabled = false;
+				base1.CrossRenderer.enabled = false;
 				base2 = Zone._41517650("BASE2", "Library/BASE2", "BASE");
-				base2._74143820.localPosition = base2Position;
-				base2._31605573.enabled = false;
-				base2._94789019.enabled = false;
-				base2._18765306.enabled = false;
+				base2.Root.localPosition = base2Position;
+				base2.FlagRenderer.enabled = false;
+				base2.BombRenderer.enabled = false;
+				base2.CrossRenderer.enabled = false;
 			}
 			Zone._70329845("GPO1");
 			Zone._70329845("GPO2");
 			if (gameMode == 3)
 			{
 				objective1 = Zone._41517650("GPO1", "Library/GPO_BOMB", "GPO");
-				objective1._31605573.enabled = false;
+				objective1.FlagRenderer.enabled = false;
 			}
 			else if (gameMode == 4)
 			{
 				objective1 = Zone._41517650("GPO1", "Library/GPO_FLAG", "GPO");
-				objective1._31605573.sprite = Resourcer.GetSprite("#Game/Flag_Blue.png", (uint) 0);
-				objective1._31605573.enabled = false;
+				objective1.FlagRenderer.sprite = Resourcer.GetSprite("#Game/Flag_Blue.png", (uint) 0);
+				objective1.FlagRenderer.enabled = false;
 				objective2 = Zone._41517650("GPO2", "Library/GPO_FLAG", "GPO");
-				objective2._31605573.sprite = Resourcer.GetSprite("#Game/Flag_Green.png", (uint) 0);
-				objective2._31605573.enabled = false;
+				objective2.FlagRenderer.sprite = Resourcer.GetSprite("#Game/Flag_Green.png", (uint) 0);
+				objective2.FlagRenderer.enabled = false;
 			}
 		}
 		gameEndTime = endTime;
@@ -2211,7 +2211,7 @@ public partial class GameController : MonoBehaviour
 			{
 				return false;
 			}
-			unit.Element._74143820.localPosition = position;
+			unit.Element.Root.localPosition = position;
 			RemoteUnits[unitId] = unit;
 			SetUnitVisibility(unit.Element, 0);
 			float volume = GetSoundVolume(position, 1f);
@@ -2308,7 +2308,7 @@ public partial class GameController : MonoBehaviour
 		{
 			// Remote shots are queued with no distance and no hit point, so playback raycasts for
 			// them itself.
-			element._64335602.Add(new float[] {weaponSlot, angles[index], 0f, 0f, 0f});
+			element.ShotQueue.Add(new float[] {weaponSlot, angles[index], 0f, 0f, 0f});
 			index++;
 		}
 	}
@@ -2320,7 +2320,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		RASO unit = RemoteUnits[unitId];
-		unit.Element._64335602.Add(new float[] {weaponSlot, angle, 0f, 0f, 0f});
+		unit.Element.ShotQueue.Add(new float[] {weaponSlot, angle, 0f, 0f, 0f});
 	}
 	
 	virtual public void UpdatePlayerUnit (int team, int character, int weaponSlot, int primaryId, int primaryMod, int secondaryId, int secondaryMod, int equipment, int grenades, int weaponLock, int health, int room, int spawnId, Vector2 position)
@@ -2352,7 +2352,7 @@ public partial class GameController : MonoBehaviour
 			LocalPlayer.UnitId = gameStream._96900986;
 			LocalPlayer.SpawnId = spawnId;
 			LocalPlayer.Position = position;
-			LocalPlayer.Element._74143820.localPosition = LocalPlayer.Position;
+			LocalPlayer.Element.Root.localPosition = LocalPlayer.Position;
 			Zone._72066808(LocalPlayer.Position, true);
 			LocalPlayer.Angle = 0;
 			SetUnitVisibility(LocalPlayer.Element, 0);
@@ -2448,13 +2448,13 @@ public partial class GameController : MonoBehaviour
 			{
 				if (team == 1)
 				{
-					base1._18765306.enabled = false;
-					base2._18765306.enabled = true;
+					base1.CrossRenderer.enabled = false;
+					base2.CrossRenderer.enabled = true;
 				}
 				else
 				{
-					base1._18765306.enabled = true;
-					base2._18765306.enabled = false;
+					base1.CrossRenderer.enabled = true;
+					base2.CrossRenderer.enabled = false;
 				}
 			}
 			RefreshEquipmentButton();
@@ -2556,7 +2556,7 @@ public partial class GameController : MonoBehaviour
 			{
 				LocalPlayer.SpawnId = spawnId;
 				LocalPlayer.Position = position;
-				LocalPlayer.Element._74143820.localPosition = LocalPlayer.Position;
+				LocalPlayer.Element.Root.localPosition = LocalPlayer.Position;
 				Zone._72066808(LocalPlayer.Position, true);
 			}
 		}
@@ -3002,51 +3002,51 @@ public partial class GameController : MonoBehaviour
 		}
 		RASO unit = RemoteUnits[unitId];
 		ZoneElement element = unit.Element;
-		Transform unitTransform = element._74143820;
+		Transform unitTransform = element.Root;
 		AnimateUnit(false, element, unit.Team, unit.Character, unit.WeaponSlot, unit.PrimaryId, unit.PrimaryMod, unit.Primary, unit.SecondaryId, unit.SecondaryMod, unit.Secondary, unit.Angle, unit.Position, (unit.WeaponLock == 1), unit.Visibility, 1f);
 		if (gameMode == 3)
 		{
 			if (objective1Carrier == unitId)
 			{
-				if (! element._20963270.enabled)
+				if (! element.IconRenderer.enabled)
 				{
-					element._20963270.enabled = true;
-					element._20963270.sprite = Resourcer.GetSprite("#Game/BombIcon.png", (uint) 0);
+					element.IconRenderer.enabled = true;
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/BombIcon.png", (uint) 0);
 				}
 			}
-			else if (element._20963270.enabled)
+			else if (element.IconRenderer.enabled)
 			{
-				element._20963270.enabled = false;
+				element.IconRenderer.enabled = false;
 			}
 		}
 		else if (gameMode == 4)
 		{
 			if (objective1Carrier == unitId)
 			{
-				if (! element._20963270.enabled)
+				if (! element.IconRenderer.enabled)
 				{
-					element._20963270.enabled = true;
-					element._20963270.sprite = Resourcer.GetSprite("#Game/FlagIcon_Blue.png", (uint) 0);
+					element.IconRenderer.enabled = true;
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Blue.png", (uint) 0);
 				}
 			}
 			else if (objective2Carrier == unitId)
 			{
-				if (! element._20963270.enabled)
+				if (! element.IconRenderer.enabled)
 				{
-					element._20963270.enabled = true;
-					element._20963270.sprite = Resourcer.GetSprite("#Game/FlagIcon_Green.png", (uint) 0);
+					element.IconRenderer.enabled = true;
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Green.png", (uint) 0);
 				}
 			}
-			else if (element._20963270.enabled)
+			else if (element.IconRenderer.enabled)
 			{
-				element._20963270.enabled = false;
+				element.IconRenderer.enabled = false;
 			}
 		}
 		// A name label appears only for visible, named units outside the overlay's central circle.
-		if (element._52127218 && playerNames.ContainsKey(unitId) && unit.Visibility != 2)
+		if (element.Visible && playerNames.ContainsKey(unitId) && unit.Visibility != 2)
 		{
 			Vector2 position = unitTransform.localPosition;
-			if (Vector2.Distance(element._86312923.overlay_position, position) > element._86312923.overlay_radius)
+			if (Vector2.Distance(element.Zone.overlay_position, position) > element.Zone.overlay_radius)
 			{
 				bool ownTeam = true;
 				if (IsSoloMode() || playerTeam != unit.Team)
@@ -3072,30 +3072,30 @@ public partial class GameController : MonoBehaviour
 		}
 		if (visibility < 2)
 		{
-			Color color = element._15057619.color;
+			Color color = element.Renderer.color;
 			color.a = 1f;
-			element._15057619.color = color;
-			if (! element._98842596.gameObject.activeSelf)
+			element.Renderer.color = color;
+			if (! element.WeaponRenderer.gameObject.activeSelf)
 			{
-				element._98842596.gameObject.SetActive(true);
+				element.WeaponRenderer.gameObject.SetActive(true);
 			}
-			if (! element._20963270.gameObject.activeSelf)
+			if (! element.IconRenderer.gameObject.activeSelf)
 			{
-				element._20963270.gameObject.SetActive(true);
+				element.IconRenderer.gameObject.SetActive(true);
 			}
 		}
 		else
 		{
-			Color color = element._15057619.color;
+			Color color = element.Renderer.color;
 			color.a = 0;
-			element._15057619.color = color;
-			if (element._98842596.gameObject.activeSelf)
+			element.Renderer.color = color;
+			if (element.WeaponRenderer.gameObject.activeSelf)
 			{
-				element._98842596.gameObject.SetActive(false);
+				element.WeaponRenderer.gameObject.SetActive(false);
 			}
-			if (element._20963270.gameObject.activeSelf)
+			if (element.IconRenderer.gameObject.activeSelf)
 			{
-				element._20963270.gameObject.SetActive(false);
+				element.IconRenderer.gameObject.SetActive(false);
 			}
 		}
 	}
@@ -3109,7 +3109,7 @@ public partial class GameController : MonoBehaviour
 		int index = 0;
 		int count = 0;
 		ZoneElement element = LocalPlayer.Element;
-		Transform unitTransform = element._74143820;
+		Transform unitTransform = element.Root;
 		float speedFactor = 1f;
 		Transform zoneTransform = (Zone as Component).transform;
 		Vector2 zoneOffset = Zone._25221842.localPosition;
@@ -3121,9 +3121,9 @@ public partial class GameController : MonoBehaviour
 		{
 			if (LocalPlayer.Throwing)
 			{
-				if (element._59630083)
+				if (element.Throwing)
 				{
-					if (element._94432408.GetCurrentState() == string.Empty)
+					if (element.Animator.GetCurrentState() == string.Empty)
 					{
 						LocalPlayer.Throwing = false;
 					}
@@ -3329,38 +3329,38 @@ public partial class GameController : MonoBehaviour
 		{
 			if (objective1Carrier == LocalPlayer.UnitId)
 			{
-				if (! element._20963270.enabled)
+				if (! element.IconRenderer.enabled)
 				{
-					element._20963270.enabled = true;
-					element._20963270.sprite = Resourcer.GetSprite("#Game/BombIcon.png", (uint) 0);
+					element.IconRenderer.enabled = true;
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/BombIcon.png", (uint) 0);
 				}
 			}
-			else if (element._20963270.enabled)
+			else if (element.IconRenderer.enabled)
 			{
-				element._20963270.enabled = false;
+				element.IconRenderer.enabled = false;
 			}
 		}
 		else if (gameMode == 4)
 		{
 			if (objective1Carrier == LocalPlayer.UnitId)
 			{
-				if (! element._20963270.enabled)
+				if (! element.IconRenderer.enabled)
 				{
-					element._20963270.enabled = true;
-					element._20963270.sprite = Resourcer.GetSprite("#Game/FlagIcon_Blue.png", (uint) 0);
+					element.IconRenderer.enabled = true;
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Blue.png", (uint) 0);
 				}
 			}
 			else if (objective2Carrier == LocalPlayer.UnitId)
 			{
-				if (! element._20963270.enabled)
+				if (! element.IconRenderer.enabled)
 				{
-					element._20963270.enabled = true;
-					element._20963270.sprite = Resourcer.GetSprite("#Game/FlagIcon_Green.png", (uint) 0);
+					element.IconRenderer.enabled = true;
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Green.png", (uint) 0);
 				}
 			}
-			else if (element._20963270.enabled)
+			else if (element.IconRenderer.enabled)
 			{
-				element._20963270.enabled = false;
+				element.IconRenderer.enabled = false;
 			}
 		}
 	}
@@ -3369,17 +3369,17 @@ public partial class GameController : MonoBehaviour
 	{
 		int index = 0;
 		float volume = 0;
-		Transform unitTransform = element._74143820;
-		Transform rotor = element._29056560;
-		SpriteAnimator animator = element._94432408;
-		if (element._35200170)
+		Transform unitTransform = element.Root;
+		Transform rotor = element.Rotor;
+		SpriteAnimator animator = element.Animator;
+		if (element.MuzzleShown)
 		{
-			element._35200170 = false;
-			element._98567325.enabled = false;
+			element.MuzzleShown = false;
+			element.MuzzleRenderer.enabled = false;
 		}
-		if (element._64335602.Count > 0)
+		if (element.ShotQueue.Count > 0)
 		{
-			weaponSlot = (int) element._64335602[0][0];
+			weaponSlot = (int) element.ShotQueue[0][0];
 			WeaponData shotWeapon = null;
 			int shotMod = 0;
 			if (weaponSlot == 2)
@@ -3406,7 +3406,7 @@ public partial class GameController : MonoBehaviour
 			}
 			if (shotWeapon != null)
 			{
-				float shotAngle = element._64335602[0][1];
+				float shotAngle = element.ShotQueue[0][1];
 				if (shotAngle > 180)
 				{
 					shotAngle -= 360f;
@@ -3416,16 +3416,16 @@ public partial class GameController : MonoBehaviour
 				float turn = Mathf.DeltaAngle(shotAngle, - rotor.localEulerAngles.z);
 				if (Mathf.Abs(turn) > shotWeapon._38679819)
 				{
-					angle = element._64335602[0][1];
+					angle = element.ShotQueue[0][1];
 				}
 				// Queued shots are played back no faster than the weapon's fire delay, scaled by
 				// 0.0009 instead of 0.001, so a backlog drains slightly faster than real time.
-				if (Time.time > element._39112654)
+				if (Time.time > element.Timer)
 				{
-					float shotDistance = element._64335602[0][2];
-					Vector2 hitPoint = new Vector2(element._64335602[0][3], element._64335602[0][4]);
-					element._64335602.RemoveAt(0);
-					element._39112654 = Time.time + shotWeapon._52119441 * 0.0009f;
+					float shotDistance = element.ShotQueue[0][2];
+					Vector2 hitPoint = new Vector2(element.ShotQueue[0][3], element.ShotQueue[0][4]);
+					element.ShotQueue.RemoveAt(0);
+					element.Timer = Time.time + shotWeapon._52119441 * 0.0009f;
 					if (shotDistance > 0)
 					{
 						if (hitPoint.magnitude > 0)
@@ -3450,8 +3450,8 @@ public partial class GameController : MonoBehaviour
 							float zoneScale = zoneTransform.lossyScale.x;
 							Vector2 direction = rotor.up.normalized;
 							float castLength = maxShotDistance * zoneScale;
-							Vector2 origin = zoneTransform.TransformPoint(element._74143820.localPosition + rotor.localPosition / zoneScale + (Vector3) zoneOffset);
-							GameObject unitObject = (element._74143820 as Component).gameObject;
+							Vector2 origin = zoneTransform.TransformPoint(element.Root.localPosition + rotor.localPosition / zoneScale + (Vector3) zoneOffset);
+							GameObject unitObject = (element.Root as Component).gameObject;
 							int unitLayer = unitObject.layer;
 							// The shooter is moved to the player layer for the duration of the
 							// cast. shotMask doesn't include that layer, so the ray can't hit the
@@ -3497,11 +3497,11 @@ public partial class GameController : MonoBehaviour
 							}
 						}
 					}
-					element._70932239 = true;
-					element._03174264 = shotWeapon;
-					element._22480735 = shotMod;
-					element._93456038 = shotDistance;
-					element._22906699 = shotAngle;
+					element.ShotPending = true;
+					element.ShotWeapon = shotWeapon;
+					element.ShotMod = shotMod;
+					element.ShotDistance = shotDistance;
+					element.ShotAngle = shotAngle;
 				}
 			}
 		}
@@ -3515,20 +3515,20 @@ public partial class GameController : MonoBehaviour
 		{
 			currentWeapon = primary;
 		}
-		if (element._23144597 != team)
+		if (element.Team != team)
 		{
-			element._23144597 = team;
+			element.Team = team;
 			if (IsSoloMode())
 			{
-				element._15057619.material = neutralMaterial;
+				element.Renderer.material = neutralMaterial;
 			}
 			else if (team == 2)
 			{
-				element._15057619.material = team2Material;
+				element.Renderer.material = team2Material;
 			}
 			else
 			{
-				element._15057619.material = team1Material;
+				element.Renderer.material = team1Material;
 			}
 		}
 		if (angle > 180)
@@ -3570,7 +3570,7 @@ public partial class GameController : MonoBehaviour
 		if (moveDistance > teleportDistance)
 		{
 			walking = true;
-			element._14887350 = true;
+			element.WasMoving = true;
 			unitTransform.localPosition = targetPosition;
 		}
 		else if (moveDistance > 0.5f)
@@ -3585,48 +3585,48 @@ public partial class GameController : MonoBehaviour
 			}
 			// The walk animation starts only on the second consecutive frame of movement, so
 			// one-frame corrections don't trigger it.
-			if (element._14887350)
+			if (element.WasMoving)
 			{
 				walking = true;
 			}
-			element._14887350 = true;
+			element.WasMoving = true;
 		}
 		else
 		{
-			element._14887350 = false;
+			element.WasMoving = false;
 		}
 		// Sorting order depends on depth: a higher y gives a lower order. depthScale maps the full
 		// level height onto 64000 steps below 32000. The same formula with other y offsets is used
 		// for pickups, objectives and bodies.
 		index = (int) (- ((unitTransform.localPosition.y - 100f) / depthScale - 32000));
-		element._15057619.sortingOrder = index;
-		element._52127218 = true;
+		element.Renderer.sortingOrder = index;
+		element.Visible = true;
 		bool changed = false;
-		if (element._68767563 != character)
+		if (element.Character != character)
 		{
-			element._68767563 = character;
+			element.Character = character;
 			animator.SetAnimation("Character" + character + "_Actions");
 			changed = true;
 		}
 		if (currentWeapon != null)
 		{
-			if (element._16587075 != currentWeapon.p)
+			if (element.WeaponKey != currentWeapon.p)
 			{
-				element._16587075 = currentWeapon.p;
-				animator.SetAttachedAnimation("Weapon_" + element._16587075);
+				element.WeaponKey = currentWeapon.p;
+				animator.SetAttachedAnimation("Weapon_" + element.WeaponKey);
 				changed = true;
 			}
 		}
 		if (throwing)
 		{
-			if (element._94188115 != flip)
+			if (element.Flip != flip)
 			{
-				element._94188115 = flip;
-				element._15057619.flipX = flip;
+				element.Flip = flip;
+				element.Renderer.flipX = flip;
 			}
-			if (! element._59630083)
+			if (! element.Throwing)
 			{
-				element._59630083 = true;
+				element.Throwing = true;
 				if (isLocal)
 				{
 					volume = 1f;
@@ -3642,7 +3642,7 @@ public partial class GameController : MonoBehaviour
 				if (! animator.IsVisible())
 				{
 					animator.SetVisible(true);
-					element._42314753 = -1;
+					element.IdleFrame = -1;
 					changed = true;
 				}
 				animator.FrameRate = actionFrameRate;
@@ -3651,29 +3651,29 @@ public partial class GameController : MonoBehaviour
 				animator.PlayAnimation(animation, 0, 1);
 			}
 		}
-		else if (element._59630083)
+		else if (element.Throwing)
 		{
 			if (animator.GetCurrentState() == string.Empty)
 			{
-				element._59630083 = false;
-				element._42314753 = -1;
+				element.Throwing = false;
+				element.IdleFrame = -1;
 				changed = true;
 			}
 		}
-		if (! element._59630083)
+		if (! element.Throwing)
 		{
-			if (element._02423941 < 0)
+			if (element.LastWeaponSlot < 0)
 			{
-				element._02423941 = weaponSlot;
+				element.LastWeaponSlot = weaponSlot;
 			}
-			else if (element._02423941 != weaponSlot)
+			else if (element.LastWeaponSlot != weaponSlot)
 			{
-				element._02423941 = weaponSlot;
-				element._62308334 = Time.time;
-				element._01390494 = -1;
-				if (Time.time - element._32449947 > 0.5f)
+				element.LastWeaponSlot = weaponSlot;
+				element.StartTime = Time.time;
+				element.SwitchFrame = -1;
+				if (Time.time - element.SwitchSoundTime > 0.5f)
 				{
-					element._32449947 = Time.time;
+					element.SwitchSoundTime = Time.time;
 					if (isLocal)
 					{
 						volume = 1f;
@@ -3690,29 +3690,29 @@ public partial class GameController : MonoBehaviour
 			}
 			int switchFrame = -1;
 			int idleFrame = -1;
-			if (element._62308334 > 0)
+			if (element.StartTime > 0)
 			{
 				// A weapon switch plays three frames at 20 frames per second. The switch timer is
 				// cleared after 0.15 seconds, which makes firing possible again.
-				switchFrame = (int) ((Time.time - element._62308334) * 20);
+				switchFrame = (int) ((Time.time - element.StartTime) * 20);
 				if (switchFrame > 2)
 				{
-					element._62308334 = 0;
+					element.StartTime = 0;
 					switchFrame = -1;
-					element._42314753 = -1;
+					element.IdleFrame = -1;
 				}
 			}
 			if (! Zone._47987479(unitTransform.localPosition))
 			{
 				animator.SetVisible(false);
-				element._52127218 = false;
+				element.Visible = false;
 			}
 			else
 			{
 				if (! animator.IsVisible())
 				{
 					animator.SetVisible(true);
-					element._42314753 = -1;
+					element.IdleFrame = -1;
 					changed = true;
 				}
 				if (switchFrame >= 0)
@@ -3724,9 +3724,9 @@ public partial class GameController : MonoBehaviour
 				{
 					index = (int) Mathf.Abs(Encode._83447431(angle / 10f));
 					animation = "Walk_" + index;
-					if (Time.time - element._09215991 > footstepInterval / speedFactor)
+					if (Time.time - element.FootstepTime > footstepInterval / speedFactor)
 					{
-						element._09215991 = Time.time + UnityEngine.Random.Range(0, 0.02f);
+						element.FootstepTime = Time.time + UnityEngine.Random.Range(0, 0.02f);
 						if (isLocal)
 						{
 							volume = 1f;
@@ -3763,14 +3763,14 @@ public partial class GameController : MonoBehaviour
 					animation = "Idle";
 					idleFrame = (int) Mathf.Abs(Encode._83447431(angle / 7.5f));
 				}
-				if (element._84224429 != animation)
+				if (element.CurrentAnimation != animation)
 				{
 					changed = true;
 				}
-				if (element._94188115 != flip || changed)
+				if (element.Flip != flip || changed)
 				{
-					element._94188115 = flip;
-					element._15057619.flipX = flip;
+					element.Flip = flip;
+					element.Renderer.flipX = flip;
 				}
 				animator.FrameRate = walkFrameRate * speedFactor;
 				if (changed)
@@ -3778,15 +3778,15 @@ public partial class GameController : MonoBehaviour
 					int startFrame = 0;
 					// When moving from one walk direction to another, the animation continues at
 					// the next frame of its 8-frame cycle instead of starting over.
-					if (animation.Length > 5 && element._84224429.Length > 5)
+					if (animation.Length > 5 && element.CurrentAnimation.Length > 5)
 					{
-						if (animation.Substring(0, 5) == "Walk_" && element._84224429.Substring(0, 5) == "Walk_")
+						if (animation.Substring(0, 5) == "Walk_" && element.CurrentAnimation.Substring(0, 5) == "Walk_")
 						{
 							startFrame = (int) (animator.GetCurrentFrame() + 1);
 							startFrame = startFrame % 8;
 						}
 					}
-					element._84224429 = animation;
+					element.CurrentAnimation = animation;
 					if (switchFrame >= 0)
 					{
 						animator.PlayAnimation(animation, 0, - 1);
@@ -3804,30 +3804,30 @@ public partial class GameController : MonoBehaviour
 				{
 					// The reset just before the comparison makes the GoTo run on every frame of
 					// the switch.
-					element._01390494 = -1;
-					if (element._01390494 != switchFrame)
+					element.SwitchFrame = -1;
+					if (element.SwitchFrame != switchFrame)
 					{
-						element._01390494 = switchFrame;
+						element.SwitchFrame = switchFrame;
 						animator.GoTo((uint) switchFrame);
 					}
 				}
 				else if (idleFrame >= 0)
 				{
-					if (element._42314753 != idleFrame)
+					if (element.IdleFrame != idleFrame)
 					{
-						element._42314753 = idleFrame;
+						element.IdleFrame = idleFrame;
 						animator.GoTo((uint) idleFrame);
 					}
 				}
-				else if (element._42314753 >= 0)
+				else if (element.IdleFrame >= 0)
 				{
-					element._42314753 = -1;
+					element.IdleFrame = -1;
 				}
 			}
 		}
 		// The weapon sprite always draws one step above the body and mirrors its flip.
-		element._98842596.sortingOrder = element._15057619.sortingOrder + 1;
-		element._98842596.flipX = element._15057619.flipX;
+		element.WeaponRenderer.sortingOrder = element.Renderer.sortingOrder + 1;
+		element.WeaponRenderer.flipX = element.Renderer.flipX;
 	}
 	
 	private float GetSoundVolume (Vector2 position, float factor)
@@ -4009,7 +4009,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		IASO player = LocalPlayer;
-		if (player.Element._62308334 > 0)
+		if (player.Element.StartTime > 0)
 		{
 			return;
 		}
@@ -4083,8 +4083,8 @@ public partial class GameController : MonoBehaviour
 		Transform zoneTransform = (Zone as Component).transform;
 		Vector2 zoneOffset = Zone._25221842.localPosition;
 		float zoneScale = zoneTransform.lossyScale.x;
-		Transform rotor = element._29056560;
-		Vector2 origin = (element._74143820.localPosition + rotor.localPosition / zoneScale + (Vector3) zoneOffset);
+		Transform rotor = element.Rotor;
+		Vector2 origin = (element.Root.localPosition + rotor.localPosition / zoneScale + (Vector3) zoneOffset);
 		origin = zoneTransform.TransformPoint(origin);
 		float shotAngle = aimAngle;
 		int pellets = player.Weapon._43548835;
@@ -4207,7 +4207,7 @@ public partial class GameController : MonoBehaviour
 		}
 		player.NextFireTime = Time.time + fireDelay * 0.001f;
 		// The local shot is queued with its known result, so playback won't raycast it again.
-		player.Element._64335602.Add(new float[] {player.WeaponSlot, shotAngle, hitDistance, hitPoint.x, hitPoint.y});
+		player.Element.ShotQueue.Add(new float[] {player.WeaponSlot, shotAngle, hitDistance, hitPoint.x, hitPoint.y});
 		RefreshAmmo();
 	}
 	
@@ -4226,7 +4226,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		IASO player = LocalPlayer;
-		if (player.Element._62308334 > 0)
+		if (player.Element.StartTime > 0)
 		{
 			return;
 		}
@@ -4287,7 +4287,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		IASO player = LocalPlayer;
-		if (player.Element._62308334 > 0)
+		if (player.Element.StartTime > 0)
 		{
 			return;
 		}
@@ -4329,11 +4329,11 @@ public partial class GameController : MonoBehaviour
 		Transform zoneTransform = (Zone as Component).transform;
 		Vector2 zoneOffset = Zone._25221842.localPosition;
 		float zoneScale = zoneTransform.lossyScale.x;
-		Vector2 direction = element._29056560.up.normalized;
+		Vector2 direction = element.Rotor.up.normalized;
 		float distance = default(float);
 		float range = grenadeRange * zoneScale;
 		float probeLength = wallProbeDistance * zoneScale;
-		Vector2 start = (element._74143820.localPosition + element._29056560.localPosition / zoneScale);
+		Vector2 start = (element.Root.localPosition + element.Rotor.localPosition / zoneScale);
 		Vector2 origin = zoneTransform.TransformPoint((start + zoneOffset));
 		RaycastHit2D hit = default(RaycastHit2D);
 		if (IsSoloMode())
@@ -4559,7 +4559,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		IASO player = LocalPlayer;
-		if (player.Element._62308334 > 0)
+		if (player.Element.StartTime > 0)
 		{
 			return;
 		}
@@ -4602,78 +4602,78 @@ public partial class GameController : MonoBehaviour
 	
 	private void PlayShotEffects (ZoneElement element)
 	{
-		if (element._70932239)
+		if (element.ShotPending)
 		{
-			element._70932239 = false;
+			element.ShotPending = false;
 			Transform zoneTransform = (Zone as Component).transform;
-			Vector2 muzzlePosition = (element._74143820.localPosition + element._29056560.localPosition / zoneTransform.lossyScale.x);
-			if (element._03174264 == null)
+			Vector2 muzzlePosition = (element.Root.localPosition + element.Rotor.localPosition / zoneTransform.lossyScale.x);
+			if (element.ShotWeapon == null)
 			{
 				return;
 			}
 			int modification = 0;
-			if (element._22480735 == 1)
+			if (element.ShotMod == 1)
 			{
-				modification = element._03174264._87311001;
+				modification = element.ShotWeapon._87311001;
 			}
-			else if (element._22480735 == 2)
+			else if (element.ShotMod == 2)
 			{
-				modification = element._03174264._87311002;
+				modification = element.ShotWeapon._87311002;
 			}
 			// Modification type 3 is a silencer. It uses quieter falloff and silenced clips, and
 			// shows a tracer ray only on about 20% of shots.
 			bool silenced = (modification == 3);
-			bool multiShot = (element._03174264._43548835 > 1);
+			bool multiShot = (element.ShotWeapon._43548835 > 1);
 			float volume = default(float);
 			if (silenced)
 			{
-				volume = GetSoundVolume(element._74143820.localPosition, 0.7f);
+				volume = GetSoundVolume(element.Root.localPosition, 0.7f);
 			}
 			else
 			{
-				volume = GetShotVolume(element._74143820.localPosition);
+				volume = GetShotVolume(element.Root.localPosition);
 			}
 			if (volume > 0)
 			{
 				if (silenced)
 				{
-					AudioSystem._99494378("Audio/Shots/Silencer_" + element._03174264._89811802, volume, 0.01f);
+					AudioSystem._99494378("Audio/Shots/Silencer_" + element.ShotWeapon._89811802, volume, 0.01f);
 				}
 				else
 				{
-					AudioSystem._99494378("Audio/Shots/" + element._03174264.p, volume, 0.01f);
+					AudioSystem._99494378("Audio/Shots/" + element.ShotWeapon.p, volume, 0.01f);
 				}
 				if (volume > 0.5f)
 				{
 					string effectName = "Shot_1";
-					if (element._03174264._03995366 != string.Empty)
+					if (element.ShotWeapon._03995366 != string.Empty)
 					{
-						effectName = element._03174264._03995366;
+						effectName = element.ShotWeapon._03995366;
 					}
-					ParticleSystemElement effect = particles._23631794("FX/" + effectName, muzzlePosition, new Vector3(0, 0, - element._22906699), 1f);
+					ParticleSystemElement effect = particles._23631794("FX/" + effectName, muzzlePosition, new Vector3(0, 0, - element.ShotAngle), 1f);
 					// The muzzle effect is placed in rotor space and then moved back to its own
 					// parent, so it keeps a world position instead of following the rotor.
 					Transform effectParent = effect.ct.parent;
-					effect.ct.parent = (element._29056560 as Transform);
+					effect.ct.parent = (element.Rotor as Transform);
 					effect.ct.localPosition = new Vector3(0, 3.6f, 0);
 					effect.ct.localEulerAngles = Vector3.zero;
 					effect.ct.parent = effectParent;
-					element._94956424.localPosition = element._03174264._00185259;
-					element._94956424.localScale = element._03174264._74437196;
-					if (UnityEngine.Random.Range(0, 1f) < element._03174264._45594317)
+					element.Muzzle.localPosition = element.ShotWeapon._00185259;
+					element.Muzzle.localScale = element.ShotWeapon._74437196;
+					if (UnityEngine.Random.Range(0, 1f) < element.ShotWeapon._45594317)
 					{
-						if (! element._35200170)
+						if (! element.MuzzleShown)
 						{
-							element._35200170 = true;
-							element._98567325.sprite = muzzleSprites[UnityEngine.Random.Range(0, muzzleSprites.Length)];
-							element._98567325.enabled = true;
+							element.MuzzleShown = true;
+							element.MuzzleRenderer.sprite = muzzleSprites[UnityEngine.Random.Range(0, muzzleSprites.Length)];
+							element.MuzzleRenderer.enabled = true;
 						}
 					}
 				}
 			}
 			if (! multiShot)
 			{
-				float rayLength = element._93456038;
+				float rayLength = element.ShotDistance;
 				// Tracer rays between 300 and 1500 units long are stretched to 1500. Multi-pellet
 				// weapons draw no ray.
 				if (rayLength < 1500 && rayLength > 300)
@@ -4684,12 +4684,12 @@ public partial class GameController : MonoBehaviour
 				{
 					if (UnityEngine.Random.Range(0, 10) < 2)
 					{
-						particles._23124901("FX/ShotRay_Suppressor", 1200, - element._22906699, muzzlePosition, rayLength, 700, 15000);
+						particles._23124901("FX/ShotRay_Suppressor", 1200, - element.ShotAngle, muzzlePosition, rayLength, 700, 15000);
 					}
 				}
 				else
 				{
-					particles._23124901("FX/ShotRay", 600, - element._22906699, muzzlePosition, rayLength, 900, 15000);
+					particles._23124901("FX/ShotRay", 600, - element.ShotAngle, muzzlePosition, rayLength, 900, 15000);
 				}
 			}
 		}
@@ -4721,7 +4721,7 @@ public partial class GameController : MonoBehaviour
 			// removed after killBodyLifetime seconds.
 			if (Zone._64778585(body))
 			{
-				if (now - body._62308334 < killBodyLifetime)
+				if (now - body.StartTime < killBodyLifetime)
 				{
 					continue;
 				}
@@ -4755,31 +4755,31 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		killBodies[bodyName] = body;
-		body._62308334 = Time.time;
-		body._74143820.localPosition = position;
+		body.StartTime = Time.time;
+		body.Root.localPosition = position;
 		int sortOrder = (int) (- ((position.y + 100f) / depthScale - 32000));
-		body._15057619.sortingOrder = sortOrder;
+		body.Renderer.sortingOrder = sortOrder;
 		if (team == 2)
 		{
-			body._15057619.material = team2Material;
+			body.Renderer.material = team2Material;
 		}
 		else if (team == 1)
 		{
-			body._15057619.material = team1Material;
+			body.Renderer.material = team1Material;
 		}
 		else
 		{
-			body._15057619.material = neutralMaterial;
+			body.Renderer.material = neutralMaterial;
 		}
-		body._94432408.FrameRate = actionFrameRate;
-		body._94432408.SetAnimation("Character" + character + "_Actions");
+		body.Animator.FrameRate = actionFrameRate;
+		body.Animator.SetAnimation("Character" + character + "_Actions");
 		if (angle > 180)
 		{
 			angle -= 360f;
 		}
-		body._15057619.flipX = (angle < 0);
+		body.Renderer.flipX = (angle < 0);
 		int direction = (int) Mathf.Abs(Encode._83447431(angle / 45f));
-		body._94432408.PlayAnimation("Death_" + direction, 0, 1);
+		body.Animator.PlayAnimation("Death_" + direction, 0, 1);
 		PlayBodyFall(position, isLocal);
 	}
 	
@@ -4818,12 +4818,12 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		grenadeTrails[trailName] = trail;
-		trail._62308334 = Time.time + delay;
-		trail._15057619.enabled = false;
-		trail._39112654 = 0;
-		trail._86606019 = to - from;
-		trail._78417821 = from;
-		trail._74143820.localPosition = from;
+		trail.StartTime = Time.time + delay;
+		trail.Renderer.enabled = false;
+		trail.Timer = 0;
+		trail.TrailDelta = to - from;
+		trail.TrailFrom = from;
+		trail.Root.localPosition = from;
 	}
 	
 	private void UpdateGrenadeTrails ()
@@ -4839,14 +4839,14 @@ public partial class GameController : MonoBehaviour
 		while (index < keyCount)
 		{
 			ZoneElement trail = grenadeTrails[keys[index]];
-			if (Time.time > trail._62308334)
+			if (Time.time > trail.StartTime)
 			{
-				if (! trail._15057619.enabled)
+				if (! trail.Renderer.enabled)
 				{
-					trail._15057619.enabled = true;
+					trail.Renderer.enabled = true;
 				}
-				trail._39112654 = trail._39112654 + Time.smoothDeltaTime * grenadeTrailSpeed;
-				if (trail._39112654 > 1)
+				trail.Timer = trail.Timer + Time.smoothDeltaTime * grenadeTrailSpeed;
+				if (trail.Timer > 1)
 				{
 					Zone._70329845(trail);
 					grenadeTrails.Remove(keys[index]);
@@ -4856,7 +4856,7 @@ public partial class GameController : MonoBehaviour
 					// The trail moves linearly from start to landing and adds a parabolic lift
 					// that peaks at 200 units halfway. At grenadeTrailSpeed 3 the flight takes
 					// about a third of a second.
-					trail._74143820.localPosition = trail._78417821 + trail._86606019 * trail._39112654 + new Vector2(0, 200f * (1f - Mathf.Pow(Mathf.Abs(trail._39112654 * 2f - 1f), 2)));
+					trail.Root.localPosition = trail.TrailFrom + trail.TrailDelta * trail.Timer + new Vector2(0, 200f * (1f - Mathf.Pow(Mathf.Abs(trail.Timer * 2f - 1f), 2)));
 				}
 			}
 			index++;

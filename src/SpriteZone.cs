@@ -50,7 +50,7 @@ public class SpriteZone : MonoBehaviour {
 		instance.transform.SetParent(_25221842);
 		instance.transform.localPosition = Vector3.zero;
 		ZoneElement element = Register(instance.transform, kind);
-		element._85733656 = (Rigidbody2D)instance.GetComponent(typeof(Rigidbody2D));
+		element.Rigidbody = (Rigidbody2D)instance.GetComponent(typeof(Rigidbody2D));
 		elements[name] = element;
 		if(setup != null) setup(element);
 		return element;
@@ -58,10 +58,10 @@ public class SpriteZone : MonoBehaviour {
 
 	ZoneElement Register(Transform root, string kind) {
 		ZoneElement element = new ZoneElement();
-		element._74143820 = root;
-		element._96202092 = kind;
-		element._15057619 = (SpriteRenderer)root.gameObject.GetComponent(typeof(SpriteRenderer));
-		element._86312923 = this;
+		element.Root = root;
+		element.Kind = kind;
+		element.Renderer = (SpriteRenderer)root.gameObject.GetComponent(typeof(SpriteRenderer));
+		element.Zone = this;
 		return element;
 	}
 
@@ -71,12 +71,12 @@ public class SpriteZone : MonoBehaviour {
 
 	public void _70329845(ZoneElement e) {
 		if(!_64778585(e)) return;
-		elements.Remove(e._74143820.gameObject.name);
-		Resourcer.CacheGameObject(e._74143820.gameObject);
+		elements.Remove(e.Root.gameObject.name);
+		Resourcer.CacheGameObject(e.Root.gameObject);
 	}
 
 	public bool _64778585(ZoneElement e) {
-		return e != null && e._74143820 && elements.ContainsKey(e._74143820.gameObject.name) && elements[e._74143820.gameObject.name] == e;
+		return e != null && e.Root && elements.ContainsKey(e.Root.gameObject.name) && elements[e.Root.gameObject.name] == e;
 	}
 
 	public void _87857949() {

@@ -7,50 +7,50 @@ using UnityEngine;
 /// </summary>
 public class ZoneElement {
 	/// <summary>Root of the element; its localPosition is in zone units.</summary>
-	public Transform _74143820;
+	public Transform Root;
 	/// <summary>Kind: IASO, RASO, KILL, BASE, GPO, TWG, or a level child's name "&lt;n&gt;_...".</summary>
-	public string _96202092 = "";
+	public string Kind = "";
 	/// <summary>The root's SpriteRenderer; null when the root has none.</summary>
-	public SpriteRenderer _15057619;
+	public SpriteRenderer Renderer;
 	/// <summary>The owning zone (overlay_position, overlay_radius).</summary>
-	public SpriteZone _86312923;
+	public SpriteZone Zone;
 
-	public SpriteAnimator _94432408;
-	public SpriteRenderer _98842596;
-	public SpriteRenderer _20963270;
-	public Transform _29056560;
-	public Transform _94956424;
-	public SpriteRenderer _98567325;
-	public bool _35200170;
-	public Rigidbody2D _85733656;
-	public SpriteRenderer _31605573;
-	public SpriteRenderer _94789019;
-	public SpriteRenderer _18765306;
+	public SpriteAnimator Animator;
+	public SpriteRenderer WeaponRenderer;
+	public SpriteRenderer IconRenderer;
+	public Transform Rotor;
+	public Transform Muzzle;
+	public SpriteRenderer MuzzleRenderer;
+	public bool MuzzleShown;
+	public Rigidbody2D Rigidbody;
+	public SpriteRenderer FlagRenderer;
+	public SpriteRenderer BombRenderer;
+	public SpriteRenderer CrossRenderer;
 
 	/// <summary>Shot queue {slot, angle, distance, hitX, hitY}.</summary>
-	public List<float[]> _64335602 = new List<float[]>();
-	public float _39112654;
-	public bool _70932239;
-	public WeaponData _03174264;
-	public int _22480735;
-	public float _93456038;
-	public float _22906699;
-	public int _23144597 = -1;
-	public bool _14887350;
-	public bool _52127218;
-	public int _68767563 = -1;
-	public string _16587075;
-	public bool _94188115;
-	public bool _59630083;
-	public int _42314753 = -1;
+	public List<float[]> ShotQueue = new List<float[]>();
+	public float Timer;
+	public bool ShotPending;
+	public WeaponData ShotWeapon;
+	public int ShotMod;
+	public float ShotDistance;
+	public float ShotAngle;
+	public int Team = -1;
+	public bool WasMoving;
+	public bool Visible;
+	public int Character = -1;
+	public string WeaponKey;
+	public bool Flip;
+	public bool Throwing;
+	public int IdleFrame = -1;
 	/// <summary>Last weapon slot; -1 so the first slot seen plays no switch.</summary>
-	public int _02423941 = -1;
-	public float _62308334;
-	public int _01390494 = -1;
-	public float _32449947;
-	public float _09215991;
+	public int LastWeaponSlot = -1;
+	public float StartTime;
+	public int SwitchFrame = -1;
+	public float SwitchSoundTime;
+	public float FootstepTime;
 	/// <summary>Current animation name; "" because its Length is read.</summary>
-	public string _84224429 = "";
-	public Vector2 _86606019;
-	public Vector2 _78417821;
+	public string CurrentAnimation = "";
+	public Vector2 TrailDelta;
+	public Vector2 TrailFrom;
 }

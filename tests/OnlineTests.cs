@@ -165,7 +165,7 @@ public class OnlineTests : IDisposable {
 		// A shot batch from the peer plays on the client and is acknowledged; the client's reach the peer.
 		peer.Body.AddRange(new byte[] { 12, 7, 63, 63 });
 		ZoneElement shooter = controller.RemoteUnits[peerId].Element;
-		Run(3, () => peer.All(27).Exists(f => f[0] == 1 && f[1] == 7) && shooter._39112654 > 0 && shooter._64335602.Count == 0);
+		Run(3, () => peer.All(27).Exists(f => f[0] == 1 && f[1] == 7) && shooter.Timer > 0 && shooter.ShotQueue.Count == 0);
 		Scene.Hold("ActFire");
 		Run(0.5f);
 		Scene.Release("ActFire");

@@ -21,10 +21,10 @@ public class ZoneTests {
 
 		ZoneElement first = zone._41517650("ASO5", "Character", "RASO");
 		Assert.Same(first, seen[0]);
-		Assert.Equal("RASO", first._96202092);
-		Assert.Same(zone._25221842, first._74143820.parent);
-		Assert.Equal("ASO5", first._74143820.gameObject.name);
-		Assert.True(first._15057619);
+		Assert.Equal("RASO", first.Kind);
+		Assert.Same(zone._25221842, first.Root.parent);
+		Assert.Equal("ASO5", first.Root.gameObject.name);
+		Assert.True(first.Renderer);
 
 		// The same name replaces: the old element is no longer held, one object stays.
 		ZoneElement second = zone._41517650("ASO5", "Character", "RASO");
@@ -67,11 +67,11 @@ public class ZoneTests {
 
 		GameObject level = zone._26332685("Levels/Level_1");
 		Assert.Same(zone._25221842, level.transform.parent);
-		Assert.Equal(new[] { "0_Floor", "12_Wall" }, seen.ConvertAll(e => e._96202092));
-		Assert.Same(level.transform, seen[1]._74143820.parent);
-		Assert.Null(seen[0]._15057619);
-		Assert.True(seen[1]._15057619);
-		Assert.Same(zone, seen[1]._86312923);
+		Assert.Equal(new[] { "0_Floor", "12_Wall" }, seen.ConvertAll(e => e.Kind));
+		Assert.Same(level.transform, seen[1].Root.parent);
+		Assert.Null(seen[0].Renderer);
+		Assert.True(seen[1].Renderer);
+		Assert.Same(zone, seen[1].Zone);
 
 		Assert.Null(zone._26332685("Levels/Level_404"));
 	}
