@@ -27,8 +27,6 @@ public static class AudioSystem {
 		return source;
 	}
 
-	public static AudioSource _36933003(string name) => Add(name);
-
 	/// <summary>
 	/// Plays the channel (if it is not playing) and fades it in to full volume over sec seconds.
 	/// </summary>
@@ -47,7 +45,7 @@ public static class AudioSystem {
 	/// Plays a clip once at volume, unless effects are off or the same clip started less than minInterval
 	/// seconds ago. Each clip has its own channel.
 	/// </summary>
-	public static void _99494378(string resource, float volume, float minInterval) {
+	public static void PlayEffect(string resource, float volume, float minInterval) {
 		if(!Enabled) return;
 		if(last_played.ContainsKey(resource) && Time.time - last_played[resource] < minInterval) return;
 		AudioClip clip = Resourcer.GetAudioClip(resource, 1u);
@@ -62,7 +60,7 @@ public static class AudioSystem {
 	/// <summary>
 	/// Plays a clip (of a pool of maxClipInstances) on the channel, fading in from 0 over fadeIn seconds.
 	/// </summary>
-	public static void _11194179(string channel, string resource, uint maxClipInstances, float fadeIn) {
+	public static void PlayClip(string channel, string resource, uint maxClipInstances, float fadeIn) {
 		AudioSource source = Add(channel);
 		source.clip = Resourcer.GetAudioClip(resource, maxClipInstances);
 		source.volume = 0;

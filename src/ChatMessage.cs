@@ -7,17 +7,17 @@ using UnityEngine.UI;
 /// </summary>
 public class ChatMessage {
 	/// <summary>The line's object; GameController returns it to the pool.</summary>
-	public GameObject _18560075;
+	public GameObject LineObject;
 	/// <summary>Time.unscaledTime at creation.</summary>
-	public float _28091367;
+	public float CreationTime;
 
 	public ChatMessage(int playerId, string senderName, string text, float fontSize, string nameColorHex, Transform parent) {
-		_18560075 = Resourcer.GetGameObject("UI/ChatMessage", true);
-		_18560075.transform.SetParent(parent);
-		Text line = (Text)_18560075.GetComponent(typeof(Text));
-		if(!line) line = (Text)_18560075.AddComponent(typeof(Text));
+		LineObject = Resourcer.GetGameObject("UI/ChatMessage", true);
+		LineObject.transform.SetParent(parent);
+		Text line = (Text)LineObject.GetComponent(typeof(Text));
+		if(!line) line = (Text)LineObject.AddComponent(typeof(Text));
 		line.text = "<color=#" + nameColorHex + ">" + senderName + "</color>: " + text;
 		line.fontSize = (int)fontSize;
-		_28091367 = Time.unscaledTime;
+		CreationTime = Time.unscaledTime;
 	}
 }

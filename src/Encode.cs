@@ -20,7 +20,7 @@ public static class Encode {
 	/// <summary>
 	/// The first run of digits: "ROOM_3" gives 3, "ASO12" 12, "4_wall" 4; 0 when there is none.
 	/// </summary>
-	public static int _11730358(string text) {
+	public static int FirstNumber(string text) {
 		Match match = Regex.Match(text, "[0-9]+");
 		return match.Success ? int.Parse(match.Value) : 0;
 	}
@@ -28,7 +28,7 @@ public static class Encode {
 	/// <summary>
 	/// Rounds to a whole number.
 	/// </summary>
-	public static float _83447431(float value) => UnityEngine.Mathf.Round(value);
+	public static float Round(float value) => UnityEngine.Mathf.Round(value);
 
 	/// <summary>
 	/// A checkpoint code: a number is itself; any other code ("A3") becomes a hash of its
@@ -72,5 +72,5 @@ public static class Encode {
 	/// <summary>
 	/// The datagram signature hash: SHA-1, 20 bytes.
 	/// </summary>
-	public static byte[] _70588219(byte[] data) => System.Security.Cryptography.SHA1.HashData(data);
+	public static byte[] SHA1(byte[] data) => System.Security.Cryptography.SHA1.HashData(data);
 }

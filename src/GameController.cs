@@ -217,7 +217,7 @@ public partial class GameController : MonoBehaviour
 	public virtual IEnumerator RunStartup ()
 	{
 		GAME = (Global.GAME as Game);
-		countdownSound = AudioSystem._36933003("countdown");
+		countdownSound = AudioSystem.Add("countdown");
 		countdownSound.priority = 0;
 		countdownSound.loop = true;
 		countdownSound.volume = 1f;
@@ -241,7 +241,7 @@ public partial class GameController : MonoBehaviour
 		GameObject zoneObject = Stage.FindChild(gameObject, "SpriteZone");
 		Zone = zoneObject.GetComponent(typeof(SpriteZone)) as SpriteZone;
 		Zone.enabled = false;
-		Zone._35082620(SetupZoneElement);
+		Zone.SetSetupCallback(SetupZoneElement);
 		muzzleSprites = Resourcer.GetAllSprites("FX/MuzzleSprite");
 		neutralMaterial = Resourcer.GetMaterial("Materials/CharacterTeam_0", false);
 		team1Material = Resourcer.GetMaterial("Materials/CharacterTeam_1", false);
@@ -400,7 +400,7 @@ public partial class GameController : MonoBehaviour
 		stats2TeamsImage = GameObject.Find("GameStats_2Teams").GetComponent(typeof(Image)) as Image;
 		GameObject overlayObject = GameObject.Find("GameOverlay");
 		overlay = overlayObject.AddComponent(typeof(GameOverlay)) as GameOverlay;
-		overlay._23908117(Zone);
+		overlay.SetZone(Zone);
 		// Waits three frames so the UI lists and fitters are laid out, and are then hidden and
 		// emptied again.
 		yield return null;
@@ -437,10 +437,10 @@ public partial class GameController : MonoBehaviour
 		Environment.UpdateScreenSizeInFrames = 2;
 		roofRenderers = null;
 		CurrentLevel = null;
-		Zone._87857949();
-		Zone._90926405();
+		Zone.ClearElements();
+		Zone.ResetFocus();
 		Zone.enabled = false;
-		overlay._83005328();
+		overlay.ClearLabels();
 		MusicStarted = false;
 		frameStateReset = false;
 		playerUpdated = false;
@@ -485,12 +485,12 @@ public partial class GameController : MonoBehaviour
 		countdownSound.Stop();
 		outgoingMessages = new Dictionary<int , byte[]>();
 		StopLevelSounds();
-		overlay._83005328();
+		overlay.ClearLabels();
 	}
 	
 	public virtual void StopController ()
 	{
-		particles._14058502();
+		particles.ClearEffects();
 		ClearPickups();
 		bombStatusImage.enabled = false;
 		countdownSound.Stop();
@@ -507,8 +507,8 @@ public partial class GameController : MonoBehaviour
 		RemoteUnits = new Dictionary<int , RASO>();
 		roofRenderers = null;
 		CurrentLevel = null;
-		Zone._87857949();
-		Zone._90926405();
+		Zone.ClearElements();
+		Zone.ResetFocus();
 		Zone.enabled = false;
 		ClearKillBodies();
 		ClearGrenadeTrails();
@@ -525,7 +525,7 @@ public partial class GameController : MonoBehaviour
 		earnedStarsPanel.SetClosed(0f);
 		gameStream._36503565();
 		streamSimulator._36503565();
-		overlay._83005328();
+		overlay.ClearLabels();
 	}
 	
 	public virtual void Frame ()
@@ -745,7 +745,7 @@ public partial class GameController : MonoBehaviour
 			healthText.enabled = true;
 			healthBlockImage.enabled = true;
 			healthLevelImage.enabled = true;
-			joystick._88454523();
+			joystick.Release();
 			RefreshAmmo();
 		}
 		else
@@ -776,11 +776,11 @@ public partial class GameController : MonoBehaviour
 		}
 		else if (GameState == 3)
 		{
-			seconds = (int) Encode._83447431(Time.time - streamSimulator._86525546);
+			seconds = (int) Encode.Round(Time.time - streamSimulator._86525546);
 		}
 		else if (GameState == 2)
 		{
-			seconds = (int) Encode._83447431(streamSimulator._82104342 - streamSimulator._86525546);
+			seconds = (int) Encode.Round(streamSimulator._82104342 - streamSimulator._86525546);
 		}
 		if (seconds == 0)
 		{
@@ -831,7 +831,7 @@ public partial class GameController : MonoBehaviour
 	{
 		// A player with fewer than two unlocked classes gets slot 1 at the start without the
 		// chooser opening.
-		if (atStart && SelectedClass == 0 && Encode._11730358(GAME.Session["c"]) < 2)
+		if (atStart && SelectedClass == 0 && Encode.FirstNumber(GAME.Session["c"]) < 2)
 		{
 			SelectClass("1");
 		}
@@ -881,7 +881,7 @@ public partial class GameController : MonoBehaviour
 	
 	private void SelectClass (string slot)
 	{
-		SelectedClass = Encode._11730358(slot);
+		SelectedClass = Encode.FirstNumber(slot);
 		if (SelectedClass > 0)
 		{
 			SelectedClassInfo = GAME.LoadSlot(SelectedClass);
@@ -894,7 +894,7 @@ public partial class GameController : MonoBehaviour
 				ClassStats[1] = SelectedClassInfo.primary_weaperon + 15 * SelectedClassInfo.primary_mode;
 				ClassStats[2] = SelectedClassInfo.secondary_weaperon + 15 * SelectedClassInfo.secondary_mode;
 				CloseClasses();
-				AudioSystem._99494378("Audio/weapon", 1f, 0.1f);
+				AudioSystem.PlayEffect("Audio/weapon", 1f, 0.1f);
 			}
 			else
 			{
@@ -905,7 +905,7 @@ public partial class GameController : MonoBehaviour
 	
 	private void SelectTeam (string team)
 	{
-		SelectedTeam = Encode._11730358(team);
+		SelectedTeam = Encode.FirstNumber(team);
 		RefreshTeamChecks();
 	}
 	
@@ -919,7 +919,7 @@ public partial class GameController : MonoBehaviour
 	
 	private void RefreshClassItems ()
 	{
-		int unlocked = Encode._11730358(GAME.Session["c"]);
+		int unlocked = Encode.FirstNumber(GAME.Session["c"]);
 		int slotCount = GAME.SlotCount;
 		int slot = 1;
 		while (slot <= slotCount)
@@ -974,7 +974,7 @@ public partial class GameController : MonoBehaviour
 			{
 				missionFailedFitter.SetHidden(true);
 				missionCompleteFitter.SetHidden(false);
-				int totalSeconds = (int) Encode._83447431(streamSimulator._82104342 - streamSimulator._86525546);
+				int totalSeconds = (int) Encode.Round(streamSimulator._82104342 - streamSimulator._86525546);
 				int secondPart = totalSeconds % 60;
 				int minutePart = (totalSeconds - secondPart) / 60;
 				string minutesText = ("" + minutePart).PadLeft(2, "0"[0]);
@@ -1000,7 +1000,7 @@ public partial class GameController : MonoBehaviour
 				missionScoreText.text = Locale.Get("res_score").Replace("[A]", string.Empty + streamSimulator._36065584);
 				if (GAME.UserSettings["m_off"] != "1")
 				{
-					AudioSystem._99494378("Audio/music_winner", 1f, 0);
+					AudioSystem.PlayEffect("Audio/music_winner", 1f, 0);
 				}
 			}
 			else
@@ -1009,7 +1009,7 @@ public partial class GameController : MonoBehaviour
 				missionCompleteFitter.SetHidden(true);
 				if (GAME.UserSettings["m_off"] != "1")
 				{
-					AudioSystem._99494378("Audio/music_game_over", 1f, 0);
+					AudioSystem.PlayEffect("Audio/music_game_over", 1f, 0);
 				}
 			}
 		}
@@ -1237,7 +1237,7 @@ public partial class GameController : MonoBehaviour
 					lost = false;
 					if (GAME.UserSettings["m_off"] != "1")
 					{
-						AudioSystem._99494378("Audio/music_winner", 1f, 3f);
+						AudioSystem.PlayEffect("Audio/music_winner", 1f, 3f);
 					}
 				}
 			}
@@ -1256,14 +1256,14 @@ public partial class GameController : MonoBehaviour
 					lost = false;
 					if (GAME.UserSettings["m_off"] != "1")
 					{
-						AudioSystem._99494378("Audio/music_winner", 1f, 3f);
+						AudioSystem.PlayEffect("Audio/music_winner", 1f, 3f);
 					}
 				}
 			}
 		}
 		if (lost && GAME.UserSettings["m_off"] != "1")
 		{
-			AudioSystem._99494378("Audio/music_game_over", 1f, 3f);
+			AudioSystem.PlayEffect("Audio/music_game_over", 1f, 3f);
 		}
 	}
 	
@@ -1320,7 +1320,7 @@ public partial class GameController : MonoBehaviour
 			if (bombPlantedBy != state1)
 			{
 				bombPlantedBy = state1;
-				AudioSystem._99494378("Audio/Events/place_bomb", 1f, 0.01f);
+				AudioSystem.PlayEffect("Audio/Events/place_bomb", 1f, 0.01f);
 				if (GAME.UserSettings["s_off"] != "1")
 				{
 					countdownSound.Play();
@@ -1361,7 +1361,7 @@ public partial class GameController : MonoBehaviour
 				// state was 1 before.
 				if (playerTeam == 1 && flag1State == 1)
 				{
-					AudioSystem._99494378("Audio/Events/steal", 1f, 0.01f);
+					AudioSystem.PlayEffect("Audio/Events/steal", 1f, 0.01f);
 				}
 				flag1State = state1;
 				flagAtBase = (state1 == 1);
@@ -1377,7 +1377,7 @@ public partial class GameController : MonoBehaviour
 			{
 				if (playerTeam == 2 && flag2State == 1)
 				{
-					AudioSystem._99494378("Audio/Events/steal", 1f, 0.01f);
+					AudioSystem.PlayEffect("Audio/Events/steal", 1f, 0.01f);
 				}
 				flag2State = state2;
 				flagAtBase = (state2 == 1);
@@ -1399,7 +1399,7 @@ public partial class GameController : MonoBehaviour
 			if (bombPlantedBy > 0)
 			{
 				bombPlantedBy = 0;
-				AudioSystem._99494378("Audio/Events/remove_bomb", 1f, 0.01f);
+				AudioSystem.PlayEffect("Audio/Events/remove_bomb", 1f, 0.01f);
 				countdownSound.Stop();
 				bombStatusImage.enabled = false;
 			}
@@ -1643,7 +1643,7 @@ public partial class GameController : MonoBehaviour
 			{
 				// Level elements named "<n>_..." get a sorting order derived from their numeric
 				// prefix, n = 0 giving 32000.
-				int sortOrder = (- (Encode._11730358(parts[0]) - 32000));
+				int sortOrder = (- (Encode.FirstNumber(parts[0]) - 32000));
 				if (element.Renderer)
 				{
 					element.Renderer.sortingOrder = sortOrder;
@@ -1756,34 +1756,34 @@ public partial class GameController : MonoBehaviour
 			flag2State = 0;
 			objective1Carrier = 0;
 			objective2Carrier = 0;
-			Zone._70329845("BASE1");
-			Zone._70329845("BASE2");
+			Zone.RemoveElement("BASE1");
+			Zone.RemoveElement("BASE2");
 			if (gameMode == 3 || gameMode == 4)
 			{
-				base1 = Zone._41517650("BASE1", "Library/BASE1", "BASE");
+				base1 = Zone.AddElement("BASE1", "Library/BASE1", "BASE");
 				base1.Root.localPosition = base1Position;
 				base1.FlagRenderer.enabled = false;
 				base1.BombRenderer.enabled = false;
 				base1.CrossRenderer.enabled = false;
-				base2 = Zone._41517650("BASE2", "Library/BASE2", "BASE");
+				base2 = Zone.AddElement("BASE2", "Library/BASE2", "BASE");
 				base2.Root.localPosition = base2Position;
 				base2.FlagRenderer.enabled = false;
 				base2.BombRenderer.enabled = false;
 				base2.CrossRenderer.enabled = false;
 			}
-			Zone._70329845("GPO1");
-			Zone._70329845("GPO2");
+			Zone.RemoveElement("GPO1");
+			Zone.RemoveElement("GPO2");
 			if (gameMode == 3)
 			{
-				objective1 = Zone._41517650("GPO1", "Library/GPO_BOMB", "GPO");
+				objective1 = Zone.AddElement("GPO1", "Library/GPO_BOMB", "GPO");
 				objective1.FlagRenderer.enabled = false;
 			}
 			else if (gameMode == 4)
 			{
-				objective1 = Zone._41517650("GPO1", "Library/GPO_FLAG", "GPO");
+				objective1 = Zone.AddElement("GPO1", "Library/GPO_FLAG", "GPO");
 				objective1.FlagRenderer.sprite = Resourcer.GetSprite("#Game/Flag_Blue.png", (uint) 0);
 				objective1.FlagRenderer.enabled = false;
-				objective2 = Zone._41517650("GPO2", "Library/GPO_FLAG", "GPO");
+				objective2 = Zone.AddElement("GPO2", "Library/GPO_FLAG", "GPO");
 				objective2.FlagRenderer.sprite = Resourcer.GetSprite("#Game/Flag_Green.png", (uint) 0);
 				objective2.FlagRenderer.enabled = false;
 			}
@@ -1848,7 +1848,7 @@ public partial class GameController : MonoBehaviour
 			missionStatusText.text = string.Empty;
 			if (state == 3)
 			{
-				particles._14058502();
+				particles.ClearEffects();
 				smokeTimes = new List<float>();
 				killTimes = new Dictionary<int , float>();
 				ClearUnits();
@@ -2144,13 +2144,13 @@ public partial class GameController : MonoBehaviour
 			}
 			else if (kind == 101)
 			{
-				particles._23631794("FX/Explosion_101", position, Vector3.zero, 1f);
-				AudioSystem._99494378("Audio/Explosions/Explosion_100", volume, 0.01f);
+				particles.SpawnEffect("FX/Explosion_101", position, Vector3.zero, 1f);
+				AudioSystem.PlayEffect("Audio/Explosions/Explosion_100", volume, 0.01f);
 			}
 			else
 			{
-				particles._23631794("FX/Explosion_" + kind, position, Vector3.zero, 1f);
-				AudioSystem._99494378("Audio/Explosions/Explosion_" + kind, volume, 0.01f);
+				particles.SpawnEffect("FX/Explosion_" + kind, position, Vector3.zero, 1f);
+				AudioSystem.PlayEffect("Audio/Explosions/Explosion_" + kind, volume, 0.01f);
 			}
 		}
 	}
@@ -2174,7 +2174,7 @@ public partial class GameController : MonoBehaviour
 		}
 		if (killer == gameStream._96900986 && victim != gameStream._96900986)
 		{
-			AudioSystem._99494378("Audio/Events/kill_event", 1f, 0.01f);
+			AudioSystem.PlayEffect("Audio/Events/kill_event", 1f, 0.01f);
 		}
 		if (IsSoloMode())
 		{
@@ -2206,7 +2206,7 @@ public partial class GameController : MonoBehaviour
 		{
 			unit = new RASO();
 			unit.UnitId = unitId;
-			unit.Element = Zone._41517650("ASO" + unitId, "Character", "RASO");
+			unit.Element = Zone.AddElement("ASO" + unitId, "Character", "RASO");
 			if (unit.Element == null)
 			{
 				return false;
@@ -2218,7 +2218,7 @@ public partial class GameController : MonoBehaviour
 			if (volume > 0)
 			{
 				lastFootstep = UnityEngine.Random.Range(0, footstepSoundCount);
-				AudioSystem._99494378("Audio/ASO/Footsteps_Outside/step_" + lastFootstep, volume, 0.01f);
+				AudioSystem.PlayEffect("Audio/ASO/Footsteps_Outside/step_" + lastFootstep, volume, 0.01f);
 			}
 		}
 		unit.LastUpdateFrame = frameCounter;
@@ -2343,7 +2343,7 @@ public partial class GameController : MonoBehaviour
 			{
 				SelectClass(string.Empty + character);
 			}
-			LocalPlayer.Element = Zone._41517650("IASO", "Character", "IASO");
+			LocalPlayer.Element = Zone.AddElement("IASO", "Character", "IASO");
 			if (LocalPlayer.Element == null)
 			{
 				LocalPlayer = null;
@@ -2353,11 +2353,11 @@ public partial class GameController : MonoBehaviour
 			LocalPlayer.SpawnId = spawnId;
 			LocalPlayer.Position = position;
 			LocalPlayer.Element.Root.localPosition = LocalPlayer.Position;
-			Zone._72066808(LocalPlayer.Position, true);
+			Zone.SetFocus(LocalPlayer.Position, true);
 			LocalPlayer.Angle = 0;
 			SetUnitVisibility(LocalPlayer.Element, 0);
 			lastFootstep = UnityEngine.Random.Range(0, footstepSoundCount);
-			AudioSystem._99494378("Audio/ASO/Footsteps_Outside/step_" + lastFootstep, 1f, 0.01f);
+			AudioSystem.PlayEffect("Audio/ASO/Footsteps_Outside/step_" + lastFootstep, 1f, 0.01f);
 			if (weaponSlot < 1 || weaponSlot > 2)
 			{
 				weaponSlot = 1;
@@ -2441,7 +2441,7 @@ public partial class GameController : MonoBehaviour
 				MusicStarted = true;
 				if (GAME.UserSettings["m_off"] != "1")
 				{
-					AudioSystem._11194179("GM", "Audio/music_enter", 1u, 0.1f);
+					AudioSystem.PlayClip("GM", "Audio/music_enter", 1u, 0.1f);
 				}
 			}
 			if (gameMode == 3)
@@ -2464,7 +2464,7 @@ public partial class GameController : MonoBehaviour
 		LocalPlayer.WeaponLock = weaponLock;
 		if (IsOnlineGame && health > LocalPlayer.Health)
 		{
-			AudioSystem._99494378("Audio/Events/health_increase", 1f, 1f);
+			AudioSystem.PlayEffect("Audio/Events/health_increase", 1f, 1f);
 		}
 		LocalPlayer.Health = health;
 		SetTeamAndHealth(team, health);
@@ -2557,7 +2557,7 @@ public partial class GameController : MonoBehaviour
 				LocalPlayer.SpawnId = spawnId;
 				LocalPlayer.Position = position;
 				LocalPlayer.Element.Root.localPosition = LocalPlayer.Position;
-				Zone._72066808(LocalPlayer.Position, true);
+				Zone.SetFocus(LocalPlayer.Position, true);
 			}
 		}
 		// serverPosition anchors the maxMoveDistance check in UpdateLocalPlayer.
@@ -2588,7 +2588,7 @@ public partial class GameController : MonoBehaviour
 				LocalPlayer.SecondaryAmmo = LocalPlayer.SecondaryCapacity;
 			}
 		}
-		AudioSystem._99494378("Audio/ASO/reload_end", 1f, 0.01f);
+		AudioSystem.PlayEffect("Audio/ASO/reload_end", 1f, 0.01f);
 		LocalPlayer.ReloadId = -1;
 		RefreshAmmo();
 	}
@@ -2639,7 +2639,7 @@ public partial class GameController : MonoBehaviour
 			volume = GetSoundVolume(position, 0.5f);
 			if (volume > 0)
 			{
-				AudioSystem._99494378("Audio/Events/place_mine", volume, 0.01f);
+				AudioSystem.PlayEffect("Audio/Events/place_mine", volume, 0.01f);
 			}
 		}
 		else
@@ -2649,7 +2649,7 @@ public partial class GameController : MonoBehaviour
 		GameObject pickup = Resourcer.GetGameObject("Library/" + resource, true);
 		pickups[kind][pickupId] = pickup;
 		Transform pickupTransform = pickup.transform;
-		pickupTransform.parent = Zone._25221842;
+		pickupTransform.parent = Zone.ContentRoot;
 		pickupTransform.localScale = new Vector3(100, 100, 100);
 		pickupTransform.localPosition = position;
 		SpriteRenderer pickupRenderer = (pickup.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer);
@@ -2677,7 +2677,7 @@ public partial class GameController : MonoBehaviour
 			float volume = GetSoundVolume(pickup.transform.localPosition, 0.5f);
 			if (volume > 0)
 			{
-				AudioSystem._99494378("Audio/Events/pick_up_box", volume, 0.01f);
+				AudioSystem.PlayEffect("Audio/Events/pick_up_box", volume, 0.01f);
 			}
 		}
 		else if (kind == 1)
@@ -2804,13 +2804,13 @@ public partial class GameController : MonoBehaviour
 			// The room number comes from whichever room trigger lies under the player's world
 			// position. It is parsed from a parent object named "ROOM_n" and is sent as 0 when the
 			// player is outside.
-			Collider2D roomTrigger = Physics2D.OverlapPoint(Zone.transform.TransformPoint(LocalPlayer.Position + (Vector2) Zone._25221842.localPosition), roomTriggerMask);
+			Collider2D roomTrigger = Physics2D.OverlapPoint(Zone.transform.TransformPoint(LocalPlayer.Position + (Vector2) Zone.ContentRoot.localPosition), roomTriggerMask);
 			if (roomTrigger)
 			{
 				string roomName = (roomTrigger.transform.parent as Transform).name;
 				if (roomName.StartsWith("ROOM_"))
 				{
-					high = Encode._11730358(roomName.Substring(5));
+					high = Encode.FirstNumber(roomName.Substring(5));
 				}
 			}
 			data.Add(((byte) high));
@@ -2934,7 +2934,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		Zone.enabled = true;
-		Zone._72066808((levelSize * 0.5f), true);
+		Zone.SetFocus((levelSize * 0.5f), true);
 	}
 	
 	private void ClearUnits ()
@@ -2965,8 +2965,8 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		RASO unit = RemoteUnits[unitId];
-		overlay._23056401(unitId);
-		Zone._70329845(unit.Element);
+		overlay.RemoveLabel(unitId);
+		Zone.RemoveElement(unit.Element);
 		RemoteUnits.Remove(unitId);
 	}
 	
@@ -2976,8 +2976,8 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		overlay._23056401(LocalPlayer.UnitId);
-		Zone._70329845(LocalPlayer.Element);
+		overlay.RemoveLabel(LocalPlayer.UnitId);
+		Zone.RemoveElement(LocalPlayer.Element);
 		LocalPlayer = null;
 		SetHudVisible(false);
 	}
@@ -3053,11 +3053,11 @@ public partial class GameController : MonoBehaviour
 				{
 					ownTeam = false;
 				}
-				overlay._51346511(unitId, playerNames[unitId][1], position, ownTeam);
+				overlay.ShowLabel(unitId, playerNames[unitId][1], position, ownTeam);
 				return;
 			}
 		}
-		overlay._23056401(unitId);
+		overlay.RemoveLabel(unitId);
 	}
 	
 	/// <summary>
@@ -3112,7 +3112,7 @@ public partial class GameController : MonoBehaviour
 		Transform unitTransform = element.Root;
 		float speedFactor = 1f;
 		Transform zoneTransform = (Zone as Component).transform;
-		Vector2 zoneOffset = Zone._25221842.localPosition;
+		Vector2 zoneOffset = Zone.ContentRoot.localPosition;
 		float zoneScale = zoneTransform.lossyScale.x;
 		Vector2 position = LocalPlayer.Position;
 		Vector2 worldPosition = zoneTransform.TransformPoint((position + zoneOffset));
@@ -3131,18 +3131,18 @@ public partial class GameController : MonoBehaviour
 			}
 			else if (LocalPlayer.EquipmentActivationTime <= 0)
 			{
-				aiming = joystick._28274370;
-				if (joystick._45738870 > 0.3f)
+				aiming = joystick.Held;
+				if (joystick.Deflection > 0.3f)
 				{
 					// Joystick input below 0.3 gives no movement. From there speed rises linearly:
 					// 0.5 at 0.3 and full speed from 0.5 up. The factor is then scaled by 1.5
 					// (capped at 1) for the animation and footstep rate.
-					speedFactor = 0.5f + (joystick._45738870 - 0.3f) * 2.5f;
+					speedFactor = 0.5f + (joystick.Deflection - 0.3f) * 2.5f;
 					if (speedFactor > 1f)
 					{
 						speedFactor = 1f;
 					}
-					Vector2 direction = joystick._77934535;
+					Vector2 direction = joystick.Direction;
 					Vector2 target = position + direction * Time.smoothDeltaTime * moveSpeed * speedFactor;
 					speedFactor = speedFactor * 1.5f;
 					if (speedFactor > 1f)
@@ -3229,7 +3229,7 @@ public partial class GameController : MonoBehaviour
 						}
 					}
 				}
-				float aimAngle = joystick._07498619;
+				float aimAngle = joystick.Angle;
 				if (fireButton.PressStateEvent > 0)
 				{
 					Vector2 dragNormal = fireButton.DragOffset.normalized;
@@ -3237,7 +3237,7 @@ public partial class GameController : MonoBehaviour
 					// While the fire button is dragged, the sideways part of the drag turns the
 					// aim by dragTurnSpeed degrees per unit. The result is wrapped back into
 					// 0..360.
-					float turn = fireButton.DragOffset.magnitude * Vector2.Dot(joystick._77934535, dragNormal);
+					float turn = fireButton.DragOffset.magnitude * Vector2.Dot(joystick.Direction, dragNormal);
 					aimAngle -= turn * dragTurnSpeed;
 					if (aimAngle < 0)
 					{
@@ -3267,7 +3267,7 @@ public partial class GameController : MonoBehaviour
 							string candidateName = (candidate as Component).name;
 							if (candidateName.StartsWith("ASO"))
 							{
-								int unitId = Encode._11730358(candidateName.Substring(3));
+								int unitId = Encode.FirstNumber(candidateName.Substring(3));
 								if (RemoteUnits.ContainsKey(unitId))
 								{
 									RASO unit = RemoteUnits[unitId];
@@ -3324,7 +3324,7 @@ public partial class GameController : MonoBehaviour
 			indoors = 1;
 		}
 		AnimateUnit(true, element, LocalPlayer.Team, LocalPlayer.Character, LocalPlayer.WeaponSlot, LocalPlayer.PrimaryId, LocalPlayer.PrimaryMod, LocalPlayer.Primary, LocalPlayer.SecondaryId, LocalPlayer.SecondaryMod, LocalPlayer.Secondary, LocalPlayer.Angle, LocalPlayer.Position, LocalPlayer.Throwing, indoors, speedFactor);
-		Zone._72066808(unitTransform.localPosition, false);
+		Zone.SetFocus(unitTransform.localPosition, false);
 		if (gameMode == 3)
 		{
 			if (objective1Carrier == LocalPlayer.UnitId)
@@ -3446,7 +3446,7 @@ public partial class GameController : MonoBehaviour
 							rotorAngles.z = - shotAngle;
 							rotor.localEulerAngles = rotorAngles;
 							Transform zoneTransform = (Zone as Component).transform;
-							Vector2 zoneOffset = Zone._25221842.localPosition;
+							Vector2 zoneOffset = Zone.ContentRoot.localPosition;
 							float zoneScale = zoneTransform.lossyScale.x;
 							Vector2 direction = rotor.up.normalized;
 							float castLength = maxShotDistance * zoneScale;
@@ -3637,7 +3637,7 @@ public partial class GameController : MonoBehaviour
 				}
 				if (volume > 0)
 				{
-					AudioSystem._99494378("Audio/ASO/throw_grenade", volume, 0.01f);
+					AudioSystem.PlayEffect("Audio/ASO/throw_grenade", volume, 0.01f);
 				}
 				if (! animator.IsVisible())
 				{
@@ -3646,7 +3646,7 @@ public partial class GameController : MonoBehaviour
 					changed = true;
 				}
 				animator.FrameRate = actionFrameRate;
-				index = (int) Mathf.Abs(Encode._83447431(angle / 45f));
+				index = (int) Mathf.Abs(Encode.Round(angle / 45f));
 				animation = "Throw_" + index;
 				animator.PlayAnimation(animation, 0, 1);
 			}
@@ -3684,7 +3684,7 @@ public partial class GameController : MonoBehaviour
 					}
 					if (volume > 0)
 					{
-						AudioSystem._99494378("Audio/ASO/switch_weapon", volume, 0.01f);
+						AudioSystem.PlayEffect("Audio/ASO/switch_weapon", volume, 0.01f);
 					}
 				}
 			}
@@ -3702,7 +3702,7 @@ public partial class GameController : MonoBehaviour
 					element.IdleFrame = -1;
 				}
 			}
-			if (! Zone._47987479(unitTransform.localPosition))
+			if (! Zone.IsInView(unitTransform.localPosition))
 			{
 				animator.SetVisible(false);
 				element.Visible = false;
@@ -3717,12 +3717,12 @@ public partial class GameController : MonoBehaviour
 				}
 				if (switchFrame >= 0)
 				{
-					index = (int) Mathf.Abs(Encode._83447431(angle / 10f));
+					index = (int) Mathf.Abs(Encode.Round(angle / 10f));
 					animation = "Switch_" + index;
 				}
 				else if (walking)
 				{
-					index = (int) Mathf.Abs(Encode._83447431(angle / 10f));
+					index = (int) Mathf.Abs(Encode.Round(angle / 10f));
 					animation = "Walk_" + index;
 					if (Time.time - element.FootstepTime > footstepInterval / speedFactor)
 					{
@@ -3749,11 +3749,11 @@ public partial class GameController : MonoBehaviour
 							lastFootstep = step;
 							if (indoors > 0)
 							{
-								AudioSystem._99494378("Audio/ASO/Footsteps_Inside/step_" + step, volume, 0.01f);
+								AudioSystem.PlayEffect("Audio/ASO/Footsteps_Inside/step_" + step, volume, 0.01f);
 							}
 							else
 							{
-								AudioSystem._99494378("Audio/ASO/Footsteps_Outside/step_" + step, volume, 0.01f);
+								AudioSystem.PlayEffect("Audio/ASO/Footsteps_Outside/step_" + step, volume, 0.01f);
 							}
 						}
 					}
@@ -3761,7 +3761,7 @@ public partial class GameController : MonoBehaviour
 				else
 				{
 					animation = "Idle";
-					idleFrame = (int) Mathf.Abs(Encode._83447431(angle / 7.5f));
+					idleFrame = (int) Mathf.Abs(Encode.Round(angle / 7.5f));
 				}
 				if (element.CurrentAnimation != animation)
 				{
@@ -3836,7 +3836,7 @@ public partial class GameController : MonoBehaviour
 		// always 1, and it reaches zero at hearingDistance. The factor scales the distance before
 		// the test, so a factor of 0.5 makes a sound carry twice as far. For example, at 2000
 		// units with factor 1 the volume is 1 - sqrt(2000)/sqrt(3400), about 0.23.
-		float volume = Vector2.Distance(Zone._08658303(), position) * factor;
+		float volume = Vector2.Distance(Zone.GetFocus(), position) * factor;
 		if (volume < fullVolumeDistance)
 		{
 			return 1f;
@@ -3852,7 +3852,7 @@ public partial class GameController : MonoBehaviour
 		// Shots use a fixed 500-unit full-volume radius and fade out at maxShotDistance instead of
 		// hearingDistance, so gunfire carries much farther than footsteps. At 2000 units this
 		// gives 1 - sqrt(2000)/sqrt(8000) = 0.5.
-		float volume = Vector2.Distance(Zone._08658303(), position);
+		float volume = Vector2.Distance(Zone.GetFocus(), position);
 		if (volume < 500)
 		{
 			return 1f;
@@ -4081,7 +4081,7 @@ public partial class GameController : MonoBehaviour
 		float aimAngle = player.Angle;
 		float hitDistance = maxShotDistance;
 		Transform zoneTransform = (Zone as Component).transform;
-		Vector2 zoneOffset = Zone._25221842.localPosition;
+		Vector2 zoneOffset = Zone.ContentRoot.localPosition;
 		float zoneScale = zoneTransform.lossyScale.x;
 		Transform rotor = element.Rotor;
 		Vector2 origin = (element.Root.localPosition + rotor.localPosition / zoneScale + (Vector3) zoneOffset);
@@ -4133,7 +4133,7 @@ public partial class GameController : MonoBehaviour
 						hitPoint = Vector2.zero;
 						if (hitName.StartsWith("ASO"))
 						{
-							hitUnit = Encode._11730358(hitName.Substring(3));
+							hitUnit = Encode.FirstNumber(hitName.Substring(3));
 							break;
 						}
 					}
@@ -4169,7 +4169,7 @@ public partial class GameController : MonoBehaviour
 											hitPoint = Vector2.zero;
 											if (hitName.StartsWith("ASO"))
 											{
-												hitUnit = Encode._11730358(hitName.Substring(3));
+												hitUnit = Encode.FirstNumber(hitName.Substring(3));
 												break;
 											}
 										}
@@ -4327,7 +4327,7 @@ public partial class GameController : MonoBehaviour
 		player.Throwing = true;
 		Vector2 landing = Vector2.zero;
 		Transform zoneTransform = (Zone as Component).transform;
-		Vector2 zoneOffset = Zone._25221842.localPosition;
+		Vector2 zoneOffset = Zone.ContentRoot.localPosition;
 		float zoneScale = zoneTransform.lossyScale.x;
 		Vector2 direction = element.Rotor.up.normalized;
 		float distance = default(float);
@@ -4362,7 +4362,7 @@ public partial class GameController : MonoBehaviour
 					{
 						if (hitName.StartsWith("ASO"))
 						{
-							int unitId = Encode._11730358(hitName.Substring(3));
+							int unitId = Encode.FirstNumber(hitName.Substring(3));
 							if (RemoteUnits.ContainsKey(unitId))
 							{
 								if (playerTeam == RemoteUnits[unitId].Team)
@@ -4591,7 +4591,7 @@ public partial class GameController : MonoBehaviour
 		{
 			streamSimulator._74369023(player.WeaponSlot, player.ReloadId);
 		}
-		AudioSystem._99494378("Audio/ASO/reload_start", 1f, 0.01f);
+		AudioSystem.PlayEffect("Audio/ASO/reload_start", 1f, 0.01f);
 		RefreshAmmo();
 	}
 	
@@ -4637,11 +4637,11 @@ public partial class GameController : MonoBehaviour
 			{
 				if (silenced)
 				{
-					AudioSystem._99494378("Audio/Shots/Silencer_" + element.ShotWeapon._89811802, volume, 0.01f);
+					AudioSystem.PlayEffect("Audio/Shots/Silencer_" + element.ShotWeapon._89811802, volume, 0.01f);
 				}
 				else
 				{
-					AudioSystem._99494378("Audio/Shots/" + element.ShotWeapon.p, volume, 0.01f);
+					AudioSystem.PlayEffect("Audio/Shots/" + element.ShotWeapon.p, volume, 0.01f);
 				}
 				if (volume > 0.5f)
 				{
@@ -4650,7 +4650,7 @@ public partial class GameController : MonoBehaviour
 					{
 						effectName = element.ShotWeapon._03995366;
 					}
-					ParticleSystemElement effect = particles._23631794("FX/" + effectName, muzzlePosition, new Vector3(0, 0, - element.ShotAngle), 1f);
+					ParticleSystemElement effect = particles.SpawnEffect("FX/" + effectName, muzzlePosition, new Vector3(0, 0, - element.ShotAngle), 1f);
 					// The muzzle effect is placed in rotor space and then moved back to its own
 					// parent, so it keeps a world position instead of following the rotor.
 					Transform effectParent = effect.ct.parent;
@@ -4684,12 +4684,12 @@ public partial class GameController : MonoBehaviour
 				{
 					if (UnityEngine.Random.Range(0, 10) < 2)
 					{
-						particles._23124901("FX/ShotRay_Suppressor", 1200, - element.ShotAngle, muzzlePosition, rayLength, 700, 15000);
+						particles.SpawnTracer("FX/ShotRay_Suppressor", 1200, - element.ShotAngle, muzzlePosition, rayLength, 700, 15000);
 					}
 				}
 				else
 				{
-					particles._23124901("FX/ShotRay", 600, - element.ShotAngle, muzzlePosition, rayLength, 900, 15000);
+					particles.SpawnTracer("FX/ShotRay", 600, - element.ShotAngle, muzzlePosition, rayLength, 900, 15000);
 				}
 			}
 		}
@@ -4702,7 +4702,7 @@ public partial class GameController : MonoBehaviour
 		int index = 0;
 		while (index < keyCount)
 		{
-			Zone._70329845(killBodies[keys[index]]);
+			Zone.RemoveElement(killBodies[keys[index]]);
 			index++;
 		}
 		killBodies = new Dictionary<string , ZoneElement>();
@@ -4719,13 +4719,13 @@ public partial class GameController : MonoBehaviour
 			ZoneElement body = killBodies[keys[index]];
 			// A body that the zone no longer holds is just dropped from the table. A live body is
 			// removed after killBodyLifetime seconds.
-			if (Zone._64778585(body))
+			if (Zone.HasElement(body))
 			{
 				if (now - body.StartTime < killBodyLifetime)
 				{
 					continue;
 				}
-				Zone._70329845(keys[index]);
+				Zone.RemoveElement(keys[index]);
 			}
 			killBodies.Remove(keys[index]);
 		}
@@ -4749,7 +4749,7 @@ public partial class GameController : MonoBehaviour
 			killBodyIndex = 0;
 		}
 		string bodyName = "KILL" + killBodyIndex;
-		ZoneElement body = Zone._41517650(bodyName, "KilledCharacter", "KILL");
+		ZoneElement body = Zone.AddElement(bodyName, "KilledCharacter", "KILL");
 		if (body == null)
 		{
 			return;
@@ -4778,7 +4778,7 @@ public partial class GameController : MonoBehaviour
 			angle -= 360f;
 		}
 		body.Renderer.flipX = (angle < 0);
-		int direction = (int) Mathf.Abs(Encode._83447431(angle / 45f));
+		int direction = (int) Mathf.Abs(Encode.Round(angle / 45f));
 		body.Animator.PlayAnimation("Death_" + direction, 0, 1);
 		PlayBodyFall(position, isLocal);
 	}
@@ -4790,7 +4790,7 @@ public partial class GameController : MonoBehaviour
 		int index = 0;
 		while (index < keyCount)
 		{
-			Zone._70329845(grenadeTrails[keys[index]]);
+			Zone.RemoveElement(grenadeTrails[keys[index]]);
 			index++;
 		}
 		grenadeTrails = new Dictionary<string , ZoneElement>();
@@ -4812,7 +4812,7 @@ public partial class GameController : MonoBehaviour
 			grenadeTrailIndex = 0;
 		}
 		string trailName = "TWG" + grenadeTrailIndex;
-		ZoneElement trail = Zone._41517650(trailName, "FX/ThrowGrenade", "TWG");
+		ZoneElement trail = Zone.AddElement(trailName, "FX/ThrowGrenade", "TWG");
 		if (trail == null)
 		{
 			return;
@@ -4848,7 +4848,7 @@ public partial class GameController : MonoBehaviour
 				trail.Timer = trail.Timer + Time.smoothDeltaTime * grenadeTrailSpeed;
 				if (trail.Timer > 1)
 				{
-					Zone._70329845(trail);
+					Zone.RemoveElement(trail);
 					grenadeTrails.Remove(keys[index]);
 				}
 				else
@@ -5010,7 +5010,7 @@ public partial class GameController : MonoBehaviour
 		{
 			chatMessage = chatMessages[messageCount - 1];
 			chatMessages.RemoveAt(messageCount - 1);
-			Resourcer.CacheGameObject(chatMessage._18560075);
+			Resourcer.CacheGameObject(chatMessage.LineObject);
 		}
 	}
 	
@@ -5020,7 +5020,7 @@ public partial class GameController : MonoBehaviour
 		int index = 0;
 		while (index < messageCount)
 		{
-			Resourcer.CacheGameObject(chatMessages[index]._18560075);
+			Resourcer.CacheGameObject(chatMessages[index].LineObject);
 			index++;
 		}
 		chatMessages = new List<ChatMessage>();
@@ -5036,9 +5036,9 @@ public partial class GameController : MonoBehaviour
 			int lastIndex = chatMessages.Count - 1;
 			if (lastIndex >= 0)
 			{
-				if (now - chatMessages[lastIndex]._28091367 > chatMessageLifetime)
+				if (now - chatMessages[lastIndex].CreationTime > chatMessageLifetime)
 				{
-					Resourcer.CacheGameObject(chatMessages[lastIndex]._18560075);
+					Resourcer.CacheGameObject(chatMessages[lastIndex].LineObject);
 					chatMessages.RemoveAt(lastIndex);
 				}
 			}
@@ -5111,9 +5111,9 @@ public partial class GameController : MonoBehaviour
 	
 	private void LoadLevel ()
 	{
-		particles._14058502();
+		particles.ClearEffects();
 		ClearPickups();
-		Zone._87857949();
+		Zone.ClearElements();
 		ClearKillBodies();
 		ClearGrenadeTrails();
 		smokeTimes = new List<float>();
@@ -5125,10 +5125,10 @@ public partial class GameController : MonoBehaviour
 		twoTeamsStatManager.RemoveAllItems();
 		twoTeamsStatManager.SyncList();
 		twoTeamsStatList.Sync(true);
-		overlay._83005328();
-		Zone._77935142();
+		overlay.ClearLabels();
+		Zone.DestroyLevel();
 		roofRenderers = null;
-		GameObject levelObject = Zone._26332685("Levels/Level_" + levelId);
+		GameObject levelObject = Zone.LoadLevel("Levels/Level_" + levelId);
 		if (! levelObject)
 		{
 			return;
@@ -5193,7 +5193,7 @@ public partial class GameController : MonoBehaviour
 			}
 			index++;
 		}
-		Zone._95691478(levelSize);
+		Zone.SetLevelSize(levelSize);
 	}
 	
 	private void PlayBodyFall (Vector2 position, bool isLocal)
@@ -5207,7 +5207,7 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		AudioSystem._99494378("Audio/ASO/bodyfall_" + UnityEngine.Random.Range(0, bodyfallSoundCount), volume, 0.1f);
+		AudioSystem.PlayEffect("Audio/ASO/bodyfall_" + UnityEngine.Random.Range(0, bodyfallSoundCount), volume, 0.1f);
 		// At most maxDamageSounds damage cries play within any 0.5-second window.
 		if (Time.time - damageSoundTime < 0.5f)
 		{
@@ -5228,17 +5228,17 @@ public partial class GameController : MonoBehaviour
 			sound = UnityEngine.Random.Range(0, damageSoundCount) + 1;
 		}
 		lastDamageSound = sound;
-		AudioSystem._99494378("Audio/ASO/Damage/Damage_" + sound, volume, 1f);
+		AudioSystem.PlayEffect("Audio/ASO/Damage/Damage_" + sound, volume, 1f);
 	}
 	
 	private void PlayImpact (Vector2 position, int impactType, float shotDistance)
 	{
-		float listenerDistance = Vector2.Distance(position, Zone._08658303());
+		float listenerDistance = Vector2.Distance(position, Zone.GetFocus());
 		if (listenerDistance < 2500)
 		{
 			if (UnityEngine.Random.Range(0, 10) < 5)
 			{
-				AudioSystem._99494378("Audio/Impacts/ricochet_" + (UnityEngine.Random.Range(0, ricochetSoundCount) + 1), 1f, 0.01f);
+				AudioSystem.PlayEffect("Audio/Impacts/ricochet_" + (UnityEngine.Random.Range(0, ricochetSoundCount) + 1), 1f, 0.01f);
 			}
 		}
 		float volume = GetSoundVolume(position, 1f);
@@ -5265,7 +5265,7 @@ public partial class GameController : MonoBehaviour
 				sound = UnityEngine.Random.Range(0, impactSoundCount) + 1;
 			}
 			lastImpactSound = sound;
-			AudioSystem._99494378("Audio/Impacts/impact_" + sound, volume, 0.01f);
+			AudioSystem.PlayEffect("Audio/Impacts/impact_" + sound, volume, 0.01f);
 		}
 		if (listenerDistance < 5000)
 		{
@@ -5273,7 +5273,7 @@ public partial class GameController : MonoBehaviour
 			// from the listener.
 			if (shotDistance > 300)
 			{
-				particles._23631794("FX/Impact_" + impactType, position, Vector3.zero, 1f);
+				particles.SpawnEffect("FX/Impact_" + impactType, position, Vector3.zero, 1f);
 			}
 		}
 	}

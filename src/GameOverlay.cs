@@ -10,15 +10,15 @@ public class GameOverlay : MonoBehaviour {
 	SpriteZone zone = null;
 	Dictionary<int, Text> labels = new Dictionary<int, Text>();
 
-	public void _23908117(SpriteZone z) { zone = z; }
+	public void SetZone(SpriteZone z) { zone = z; }
 
-	public void _83005328() {
+	public void ClearLabels() {
 		foreach(Text label in labels.Values) Destroy(label.gameObject);
 		labels = new Dictionary<int, Text>();
 	}
 
 	/// <summary>Shows or moves a unit's label; own team in green, others in red.</summary>
-	public void _51346511(int unitId, string name, Vector2 zonePos, bool ownTeam) {
+	public void ShowLabel(int unitId, string name, Vector2 zonePos, bool ownTeam) {
 		if(!labels.ContainsKey(unitId)) {
 			GameObject labelObject = new GameObject("Label_" + unitId);
 			labelObject.transform.SetParent(transform);
@@ -27,10 +27,10 @@ public class GameOverlay : MonoBehaviour {
 		Text text = labels[unitId];
 		text.text = name;
 		text.color = ownTeam ? new Color(0, 1, 0, 1) : new Color(1, 0, 0, 1);
-		text.transform.localPosition = (zonePos - zone._08658303()) * (1f / SpriteZone.UnitsPerPixel);
+		text.transform.localPosition = (zonePos - zone.GetFocus()) * (1f / SpriteZone.UnitsPerPixel);
 	}
 
-	public void _23056401(int unitId) {
+	public void RemoveLabel(int unitId) {
 		if(!labels.ContainsKey(unitId)) return;
 		Destroy(labels[unitId].gameObject);
 		labels.Remove(unitId);

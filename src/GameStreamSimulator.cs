@@ -155,7 +155,7 @@ public class GameStreamSimulator : MonoBehaviour
 		int room = 0;
 		if (roomTrigger)
 		{
-			room = Encode._11730358(roomTrigger.transform.parent.name);
+			room = Encode.FirstNumber(roomTrigger.transform.parent.name);
 		}
 		ClassInfo info = spawnClassInfo;
 		controller.UpdatePlayerUnit(0, spawnClass, 1, info.primary_weaperon, info.primary_mode, info.secondary_weaperon, info.secondary_mode, info.enable, grenadeCount, 0, health, room, 1, position);
@@ -299,12 +299,12 @@ public class GameStreamSimulator : MonoBehaviour
 	private Vector3 ToWorld (Vector2 position)
 	{
 		SpriteZone zone = _01205523.Zone;
-		return zone.transform.TransformPoint(position + (Vector2) zone._25221842.localPosition);
+		return zone.transform.TransformPoint(position + (Vector2) zone.ContentRoot.localPosition);
 	}
 	
 	private Vector2 ToLevel (Vector3 world)
 	{
 		SpriteZone zone = _01205523.Zone;
-		return (Vector2) zone.transform.InverseTransformPoint(world) - (Vector2) zone._25221842.localPosition;
+		return (Vector2) zone.transform.InverseTransformPoint(world) - (Vector2) zone.ContentRoot.localPosition;
 	}
 }

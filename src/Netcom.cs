@@ -52,7 +52,7 @@ public static class Netcom {
 	/// Resolves host and port to an endpoint. An address literal is taken as it is, IPv4 or IPv6;
 	/// a name takes its first address.
 	/// </summary>
-	public static System.Net.EndPoint _47228278(string host, int port) {
+	public static System.Net.EndPoint ResolveEndPoint(string host, int port) {
 		System.Net.IPAddress address;
 		if(!System.Net.IPAddress.TryParse(host, out address)) address = System.Net.Dns.GetHostAddresses(host)[0];
 		return new System.Net.IPEndPoint(address, port);

@@ -10,12 +10,12 @@ public class ParticleSystemGenerator : MonoBehaviour {
 
 	List<ParticleSystemElement> effects = new List<ParticleSystemElement>();
 
-	public void _14058502() {
+	public void ClearEffects() {
 		foreach(ParticleSystemElement effect in effects) Remove(effect);
 		effects = new List<ParticleSystemElement>();
 	}
 
-	public ParticleSystemElement _23631794(string resource, Vector2 pos, Vector3 euler, float scale) {
+	public ParticleSystemElement SpawnEffect(string resource, Vector2 pos, Vector3 euler, float scale) {
 		ParticleSystemElement effect = new ParticleSystemElement();
 		GameObject instance = Resourcer.GetGameObject(resource, true);
 		effect.blank = !instance;
@@ -31,8 +31,8 @@ public class ParticleSystemGenerator : MonoBehaviour {
 	}
 
 	/// <summary>The tracer's widths, length and speed only shape art there is none of.</summary>
-	public void _23124901(string resource, int a, float angle, Vector2 origin, float length, int b, int c) {
-		_23631794(resource, origin, new Vector3(0, 0, angle), 1f);
+	public void SpawnTracer(string resource, int a, float angle, Vector2 origin, float length, int b, int c) {
+		SpawnEffect(resource, origin, new Vector3(0, 0, angle), 1f);
 	}
 
 	void Remove(ParticleSystemElement effect) {

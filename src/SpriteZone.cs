@@ -25,7 +25,7 @@ public class SpriteZone : MonoBehaviour {
 	Vector2 target = Vector2.zero;
 
 	/// <summary>The content root: the child "Content", made when missing.</summary>
-	public Transform _25221842 {
+	public Transform ContentRoot {
 		get {
 			if(!content) content = transform.Find("Content");
 			if(!content) {
@@ -36,18 +36,18 @@ public class SpriteZone : MonoBehaviour {
 		}
 	}
 
-	public void _35082620(ElementSetupCb cb) { setup = cb; }
+	public void SetSetupCallback(ElementSetupCb cb) { setup = cb; }
 
 	/// <summary>
 	/// Makes the element "name" from the prefab, replacing any of that name; null when the prefab
 	/// is missing.
 	/// </summary>
-	public ZoneElement _41517650(string name, string resource, string kind) {
-		_70329845(name);
+	public ZoneElement AddElement(string name, string resource, string kind) {
+		RemoveElement(name);
 		GameObject instance = Resourcer.GetGameObject(resource, true);
 		if(!instance) return null;
 		instance.name = name;
-		instance.transform.SetParent(_25221842);
+		instance.transform.SetParent(ContentRoot);
 		instance.transform.localPosition = Vector3.zero;
 		ZoneElement element = Register(instance.transform, kind);
 		element.Rigidbody = (Rigidbody2D)instance.GetComponent(typeof(Rigidbody2D));
@@ -65,29 +65,29 @@ public class SpriteZone : MonoBehaviour {
 		return element;
 	}
 
-	public void _70329845(string name) {
-		if(elements.ContainsKey(name)) _70329845(elements[name]);
+	public void RemoveElement(string name) {
+		if(elements.ContainsKey(name)) RemoveElement(elements[name]);
 	}
 
-	public void _70329845(ZoneElement e) {
-		if(!_64778585(e)) return;
+	public void RemoveElement(ZoneElement e) {
+		if(!HasElement(e)) return;
 		elements.Remove(e.Root.gameObject.name);
 		Resourcer.CacheGameObject(e.Root.gameObject);
 	}
 
-	public bool _64778585(ZoneElement e) {
+	public bool HasElement(ZoneElement e) {
 		return e != null && e.Root && elements.ContainsKey(e.Root.gameObject.name) && elements[e.Root.gameObject.name] == e;
 	}
 
-	public void _87857949() {
-		foreach(ZoneElement e in new List<ZoneElement>(elements.Values)) _70329845(e);
+	public void ClearElements() {
+		foreach(ZoneElement e in new List<ZoneElement>(elements.Values)) RemoveElement(e);
 	}
 
 	/// <summary>Instantiates the level under the content root; its children reach the setup callback.</summary>
-	public GameObject _26332685(string resource) {
+	public GameObject LoadLevel(string resource) {
 		level = Resourcer.GetGameObject(resource, false);
 		if(!level) return null;
-		level.transform.SetParent(_25221842);
+		level.transform.SetParent(ContentRoot);
 		int count = level.transform.childCount;
 		for(int i = 0; i < count; i ++) {
 			Transform child = level.transform.GetChild(i);
@@ -97,26 +97,26 @@ public class SpriteZone : MonoBehaviour {
 		return level;
 	}
 
-	public void _77935142() {
+	public void DestroyLevel() {
 		if(level) Destroy(level);
 		level = null;
 	}
 
-	public void _95691478(Vector2 levelSize) { size = levelSize; }
+	public void SetLevelSize(Vector2 levelSize) { size = levelSize; }
 
 	/// <summary>Sets the view focus; snap jumps there, otherwise Update follows it.</summary>
-	public void _72066808(Vector2 pos, bool snap) {
+	public void SetFocus(Vector2 pos, bool snap) {
 		target = Clamp(pos);
 		if(snap) focus = target;
 	}
 
-	public Vector2 _08658303() { return focus; }
+	public Vector2 GetFocus() { return focus; }
 
-	public bool _47987479(Vector2 pos) {
+	public bool IsInView(Vector2 pos) {
 		return Mathf.Abs(pos.x - focus.x) <= Screen.width * UnitsPerPixel * 0.5f && Mathf.Abs(pos.y - focus.y) <= Screen.height * UnitsPerPixel * 0.5f;
 	}
 
-	public void _90926405() {
+	public void ResetFocus() {
 		focus = Vector2.zero;
 		target = Vector2.zero;
 	}

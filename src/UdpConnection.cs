@@ -54,7 +54,7 @@ internal class UdpConnection {
 		ReceiveStopped = false;
 		
 		try {
-			remoteEndPoint = Netcom._47228278(host, port) as System.Net.EndPoint;
+			remoteEndPoint = Netcom.ResolveEndPoint(host, port) as System.Net.EndPoint;
 			
 			// The local endpoint uses the remote endpoint's address family, because a socket can
 			// only bind to an address of its own family. Port 0 lets the system pick a free port
@@ -109,7 +109,7 @@ internal class UdpConnection {
 					byte[] signed = new byte[length + keyLength];
 					payload.CopyTo(signed, 0);
 					ReceiveKey.CopyTo(signed, length);
-					byte[] hash = Encode._70588219(signed);
+					byte[] hash = Encode.SHA1(signed);
 					
 					for (int index = 0; index < ReceiveKeyLength; index++) if (receiveBuffer[index] != hash[index]) {
 						payload = null;
@@ -151,7 +151,7 @@ internal class UdpConnection {
 			byte[] signed = new byte[length + keyLength];
 			data.CopyTo(signed, 0);
 			SendKey.CopyTo(signed, length);
-			byte[] hash = Encode._70588219(signed);
+			byte[] hash = Encode.SHA1(signed);
 			byte[] packet = new byte[length + SendKeyLength];
 			
 			for (int index = 0; index < SendKeyLength; index++) packet[index] = hash[index];

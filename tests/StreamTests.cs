@@ -105,7 +105,7 @@ public class StreamTests : System.IDisposable {
 		Scene.StickOff();
 		EngineLoop.RunSeconds(2.1f);
 		Assert.Equal(1, controller.GameState);
-		int seconds = (int) Encode._83447431(sim._82104342 - sim._86525546);
+		int seconds = (int) Encode.Round(sim._82104342 - sim._86525546);
 		Assert.InRange(seconds, 2, 3);
 		Assert.Equal("hidden False", Scene.Print("GameStats_MissionComplete"));
 		Assert.Equal(Locale.Get("res_time").Replace("[A]", "00:0" + seconds) + "\n<color=#ffe157ff>" + Locale.Get("res_new_best_time") + "</color>", Scene.Print("MissionComplete_Time"));

@@ -56,29 +56,29 @@ public class WidgetTests {
 		Joystick stick = JoystickComponent.Get("Joystick");
 
 		stick.OnPointerDown(Pointer(0, 0));
-		Assert.True(stick._28274370);
-		Assert.Equal(0f, stick._45738870);
+		Assert.True(stick.Held);
+		Assert.Equal(0f, stick.Deflection);
 		// 20 pixels of a 100 pixel radius stays inside the 0.3 dead zone that moves nobody.
 		stick.OnDrag(Pointer(20, 0));
-		Assert.Equal(0.2f, stick._45738870, 3);
-		Assert.Equal(90f, stick._07498619, 3);
+		Assert.Equal(0.2f, stick.Deflection, 3);
+		Assert.Equal(90f, stick.Angle, 3);
 		stick.OnDrag(Pointer(-300, 0));
-		Assert.Equal(1f, stick._45738870);
-		Assert.Equal(270f, stick._07498619, 3);
-		Assert.Equal(-1f, stick._77934535.x, 3);
+		Assert.Equal(1f, stick.Deflection);
+		Assert.Equal(270f, stick.Angle, 3);
+		Assert.Equal(-1f, stick.Direction.x, 3);
 		stick.OnDrag(Pointer(0, -50));
-		Assert.Equal(0.5f, stick._45738870, 3);
-		Assert.Equal(180f, stick._07498619, 3);
+		Assert.Equal(0.5f, stick.Deflection, 3);
+		Assert.Equal(180f, stick.Angle, 3);
 		stick.OnPointerUp(Pointer(0, -50));
-		Assert.False(stick._28274370);
-		Assert.Equal(0f, stick._45738870);
-		Assert.Equal(180f, stick._07498619, 3);
+		Assert.False(stick.Held);
+		Assert.Equal(0f, stick.Deflection);
+		Assert.Equal(180f, stick.Angle, 3);
 
 		stick.OnPointerDown(Pointer(30, 30));
-		Assert.Equal(45f, stick._07498619, 3);
-		stick._88454523();
-		Assert.False(stick._28274370);
-		Assert.Equal(0f, stick._45738870);
+		Assert.Equal(45f, stick.Angle, 3);
+		stick.Release();
+		Assert.False(stick.Held);
+		Assert.Equal(0f, stick.Deflection);
 	}
 
 	[Fact]

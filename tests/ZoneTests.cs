@@ -10,7 +10,7 @@ public class ZoneTests {
 		unit.AddComponent(typeof(SpriteRenderer));
 		Resources.Register("Character", unit);
 		SpriteZone zone = (SpriteZone)new GameObject("SpriteZone").AddComponent(typeof(SpriteZone));
-		zone._35082620(e => seen.Add(e));
+		zone.SetSetupCallback(e => seen.Add(e));
 		return zone;
 	}
 
@@ -19,39 +19,39 @@ public class ZoneTests {
 		List<ZoneElement> seen = new List<ZoneElement>();
 		SpriteZone zone = NewZone(seen);
 
-		ZoneElement first = zone._41517650("ASO5", "Character", "RASO");
+		ZoneElement first = zone.AddElement("ASO5", "Character", "RASO");
 		Assert.Same(first, seen[0]);
 		Assert.Equal("RASO", first.Kind);
-		Assert.Same(zone._25221842, first.Root.parent);
+		Assert.Same(zone.ContentRoot, first.Root.parent);
 		Assert.Equal("ASO5", first.Root.gameObject.name);
 		Assert.True(first.Renderer);
 
 		// The same name replaces: the old element is no longer held, one object stays.
-		ZoneElement second = zone._41517650("ASO5", "Character", "RASO");
-		Assert.False(zone._64778585(first));
-		Assert.True(zone._64778585(second));
-		Assert.Equal(1, zone._25221842.childCount);
+		ZoneElement second = zone.AddElement("ASO5", "Character", "RASO");
+		Assert.False(zone.HasElement(first));
+		Assert.True(zone.HasElement(second));
+		Assert.Equal(1, zone.ContentRoot.childCount);
 
 		// Removing the old element again leaves the new one alone.
-		zone._70329845(first);
-		Assert.True(zone._64778585(second));
+		zone.RemoveElement(first);
+		Assert.True(zone.HasElement(second));
 
-		zone._70329845("ASO5");
-		Assert.False(zone._64778585(second));
-		Assert.Equal(0, zone._25221842.childCount);
+		zone.RemoveElement("ASO5");
+		Assert.False(zone.HasElement(second));
+		Assert.Equal(0, zone.ContentRoot.childCount);
 
-		ZoneElement body = zone._41517650("KILL1", "Character", "KILL");
-		zone._70329845(body);
-		Assert.False(zone._64778585(body));
+		ZoneElement body = zone.AddElement("KILL1", "Character", "KILL");
+		zone.RemoveElement(body);
+		Assert.False(zone.HasElement(body));
 
-		Assert.Null(zone._41517650("GPO1", "Library/Missing", "GPO"));
+		Assert.Null(zone.AddElement("GPO1", "Library/Missing", "GPO"));
 
-		ZoneElement a = zone._41517650("A", "Character", "TWG");
-		ZoneElement b = zone._41517650("B", "Character", "TWG");
-		zone._87857949();
-		Assert.False(zone._64778585(a));
-		Assert.False(zone._64778585(b));
-		Assert.Equal(0, zone._25221842.childCount);
+		ZoneElement a = zone.AddElement("A", "Character", "TWG");
+		ZoneElement b = zone.AddElement("B", "Character", "TWG");
+		zone.ClearElements();
+		Assert.False(zone.HasElement(a));
+		Assert.False(zone.HasElement(b));
+		Assert.Equal(0, zone.ContentRoot.childCount);
 	}
 
 	[Fact]
@@ -65,15 +65,15 @@ public class ZoneTests {
 		wall.transform.SetParent(levelPrefab.transform);
 		Resources.Register("Levels/Level_1", levelPrefab);
 
-		GameObject level = zone._26332685("Levels/Level_1");
-		Assert.Same(zone._25221842, level.transform.parent);
+		GameObject level = zone.LoadLevel("Levels/Level_1");
+		Assert.Same(zone.ContentRoot, level.transform.parent);
 		Assert.Equal(new[] { "0_Floor", "12_Wall" }, seen.ConvertAll(e => e.Kind));
 		Assert.Same(level.transform, seen[1].Root.parent);
 		Assert.Null(seen[0].Renderer);
 		Assert.True(seen[1].Renderer);
 		Assert.Same(zone, seen[1].Zone);
 
-		Assert.Null(zone._26332685("Levels/Level_404"));
+		Assert.Null(zone.LoadLevel("Levels/Level_404"));
 	}
 
 	[Fact]
