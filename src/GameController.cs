@@ -232,10 +232,10 @@ public partial class GameController : MonoBehaviour
 		levelMask = 1 << LayerMask.NameToLayer("LevelObjects");
 		roomTriggerMask = 1 << LayerMask.NameToLayer("RoomTrigger");
 		gameStream = gameObject.AddComponent(typeof(GameStream)) as GameStream;
-		gameStream._01205523 = this;
+		gameStream.Controller = this;
 		streamSimulator = gameObject.AddComponent(typeof(GameStreamSimulator)) as GameStreamSimulator;
-		streamSimulator._01205523 = this;
-		streamSimulator._06856992 = gameStream;
+		streamSimulator.Controller = this;
+		streamSimulator.Stream = gameStream;
 		particles = ParticleSystemGeneratorComponent.Get("SpriteZoneEffects");
 		joystick = JoystickComponent.Get("Joystick");
 		GameObject zoneObject = Stage.FindChild(gameObject, "SpriteZone");
@@ -523,8 +523,8 @@ public partial class GameController : MonoBehaviour
 		twoTeamsStatList.Sync(true);
 		earnedStars = 0;
 		earnedStarsPanel.SetClosed(0f);
-		gameStream._36503565();
-		streamSimulator._36503565();
+		gameStream.Leave();
+		streamSimulator.Leave();
 		overlay.ClearLabels();
 	}
 	
@@ -548,11 +548,11 @@ public partial class GameController : MonoBehaviour
 		UpdateRoofs();
 		if (IsOnlineGame)
 		{
-			gameStream._01557440();
+			gameStream.Tick();
 		}
 		else
 		{
-			streamSimulator._01557440();
+			streamSimulator.Tick();
 		}
 		// Rounding Time.time means kill bodies are checked about once per second.
 		int second = (int) Mathf.Round(Time.time);
@@ -762,7 +762,7 @@ public partial class GameController : MonoBehaviour
 		int seconds = 0;
 		if (IsOnlineGame)
 		{
-			seconds = gameEndTime - gameStream._37457774;
+			seconds = gameEndTime - gameStream.ServerTime;
 			if (seconds < 0 || GameState != 3)
 			{
 				seconds = 0;
@@ -776,11 +776,11 @@ public partial class GameController : MonoBehaviour
 		}
 		else if (GameState == 3)
 		{
-			seconds = (int) Encode.Round(Time.time - streamSimulator._86525546);
+			seconds = (int) Encode.Round(Time.time - streamSimulator.StartTime);
 		}
 		else if (GameState == 2)
 		{
-			seconds = (int) Encode.Round(streamSimulator._82104342 - streamSimulator._86525546);
+			seconds = (int) Encode.Round(streamSimulator.EndTime - streamSimulator.StartTime);
 		}
 		if (seconds == 0)
 		{
@@ -803,8 +803,8 @@ public partial class GameController : MonoBehaviour
 	{
 		if (action == "quit")
 		{
-			gameStream._36503565();
-			streamSimulator._36503565();
+			gameStream.Leave();
+			streamSimulator.Leave();
 			Global.LOCK = false;
 			GAME.ChangeState(6);
 		}
@@ -862,7 +862,7 @@ public partial class GameController : MonoBehaviour
 			}
 			if (IsOnlineGame)
 			{
-				string gameId = string.Empty + gameStream._76170710;
+				string gameId = string.Empty + gameStream.GameId;
 				gameIdInput.text = gameId;
 				// Ids longer than 18 characters are shortened to 15 plus an ellipsis for the
 				// label. The input field keeps the full id for copying.
@@ -970,23 +970,23 @@ public partial class GameController : MonoBehaviour
 			{
 				return;
 			}
-			if (streamSimulator._49068260)
+			if (streamSimulator.Won)
 			{
 				missionFailedFitter.SetHidden(true);
 				missionCompleteFitter.SetHidden(false);
-				int totalSeconds = (int) Encode.Round(streamSimulator._82104342 - streamSimulator._86525546);
+				int totalSeconds = (int) Encode.Round(streamSimulator.EndTime - streamSimulator.StartTime);
 				int secondPart = totalSeconds % 60;
 				int minutePart = (totalSeconds - secondPart) / 60;
 				string minutesText = ("" + minutePart).PadLeft(2, "0"[0]);
 				string secondsText = ("" + secondPart).PadLeft(2, "0"[0]);
 				string timeText = Locale.Get("res_time").Replace("[A]", minutesText + ":" + secondsText);
-				int bestTime = GAME.GetMissionValue(streamSimulator._14429216, streamSimulator._48779700);
+				int bestTime = GAME.GetMissionValue(streamSimulator.MissionRow, streamSimulator.MissionColumn);
 				// A best time of 0 or less means none has been recorded yet, so any finish counts
 				// as a new best.
 				if (totalSeconds < bestTime || bestTime < 1)
 				{
 					timeText = timeText + "\n" + "<color=#ffe157ff>" + Locale.Get("res_new_best_time") + "</color>";
-					GAME.SetMissionValue(streamSimulator._14429216, streamSimulator._48779700, totalSeconds);
+					GAME.SetMissionValue(streamSimulator.MissionRow, streamSimulator.MissionColumn, totalSeconds);
 				}
 				else
 				{
@@ -997,7 +997,7 @@ public partial class GameController : MonoBehaviour
 					timeText = timeText + "\n" + "<color=#a59affff>" + Locale.Get("res_best_time").Replace("[A]", minutesText + ":" + secondsText) + "</color>";
 				}
 				missionTimeText.text = timeText;
-				missionScoreText.text = Locale.Get("res_score").Replace("[A]", string.Empty + streamSimulator._36065584);
+				missionScoreText.text = Locale.Get("res_score").Replace("[A]", string.Empty + streamSimulator.Score);
 				if (GAME.UserSettings["m_off"] != "1")
 				{
 					AudioSystem.PlayEffect("Audio/music_winner", 1f, 0);
@@ -1028,12 +1028,12 @@ public partial class GameController : MonoBehaviour
 	{
 		// When the simulator restarts the mission, the player stays in the match. Otherwise the
 		// player leaves to state 6.
-		if (streamSimulator._76576808(false))
+		if (streamSimulator.Join(false))
 		{
 			return;
 		}
-		gameStream._36503565();
-		streamSimulator._36503565();
+		gameStream.Leave();
+		streamSimulator.Leave();
 		Global.LOCK = false;
 		GAME.ChangeState(6);
 	}
@@ -1301,7 +1301,7 @@ public partial class GameController : MonoBehaviour
 			int[] row = rows[index];
 			string[] names = playerNames.ContainsKey(row[0]) ? playerNames[row[0]] : new string[] {string.Empty, "Player"};
 			texts = new string[] {names[1], names[0], string.Empty + row[1], string.Empty + row[2], string.Empty + row[3]};
-			color = (row[0] == gameStream._96900986) ? statColorA : ((index % 2 == 0) ? statColorB : statColorC);
+			color = (row[0] == gameStream.PlayerId) ? statColorA : ((index % 2 == 0) ? statColorB : statColorC);
 		}
 		string[] fields = {"Name", "Rank", "Score", "Kills", "Deaths"};
 		for (int field = 0; field < fields.Length; field++)
@@ -1665,7 +1665,7 @@ public partial class GameController : MonoBehaviour
 			{
 				IsOnlineGame = false;
 				RefreshChatControls();
-				if (streamSimulator._76576808(true))
+				if (streamSimulator.Join(true))
 				{
 					return;
 				}
@@ -1684,7 +1684,7 @@ public partial class GameController : MonoBehaviour
 					{
 						chatOn = 1;
 					}
-					gameStream._76576808(server, chatOn);
+					gameStream.Join(server, chatOn);
 					return;
 				}
 				else if (findAttempts < maxFindAttempts)
@@ -1701,8 +1701,8 @@ public partial class GameController : MonoBehaviour
 				}
 			}
 		}
-		gameStream._36503565();
-		streamSimulator._36503565();
+		gameStream.Leave();
+		streamSimulator.Leave();
 		Global.LOCK = false;
 		GAME.ChangeState(6);
 	}
@@ -1832,8 +1832,8 @@ public partial class GameController : MonoBehaviour
 				// match screen instead of waiting to reconnect.
 				if (state == -1 && lastFrameEpoch > 0 && Environment.EpochTime() - lastFrameEpoch > 60)
 				{
-					gameStream._36503565();
-					streamSimulator._36503565();
+					gameStream.Leave();
+					streamSimulator.Leave();
 					Global.LOCK = false;
 					GAME.ChangeState(6);
 					return true;
@@ -2172,7 +2172,7 @@ public partial class GameController : MonoBehaviour
 			angle = RemoteUnits[victim].Angle;
 			RemoveRemoteUnit(victim);
 		}
-		if (killer == gameStream._96900986 && victim != gameStream._96900986)
+		if (killer == gameStream.PlayerId && victim != gameStream.PlayerId)
 		{
 			AudioSystem.PlayEffect("Audio/Events/kill_event", 1f, 0.01f);
 		}
@@ -2235,13 +2235,13 @@ public partial class GameController : MonoBehaviour
 			unit.Weapon = GAME.GetWeapon(character, weaponSlot, weaponId);
 			if (unit.WeaponMod == 1)
 			{
-				unit.ModType = unit.Weapon._87311001;
-				unit.ModValue = unit.Weapon._63661001;
+				unit.ModType = unit.Weapon.mod1Type;
+				unit.ModValue = unit.Weapon.mod1Value;
 			}
 			else if (unit.WeaponMod == 2)
 			{
-				unit.ModType = unit.Weapon._87311002;
-				unit.ModValue = unit.Weapon._63661002;
+				unit.ModType = unit.Weapon.mod2Type;
+				unit.ModValue = unit.Weapon.mod2Value;
 			}
 			else
 			{
@@ -2325,9 +2325,9 @@ public partial class GameController : MonoBehaviour
 	
 	virtual public void UpdatePlayerUnit (int team, int character, int weaponSlot, int primaryId, int primaryMod, int secondaryId, int secondaryMod, int equipment, int grenades, int weaponLock, int health, int room, int spawnId, Vector2 position)
 	{
-		if (! playerNames.ContainsKey(gameStream._96900986) && unknownPlayerId == 0)
+		if (! playerNames.ContainsKey(gameStream.PlayerId) && unknownPlayerId == 0)
 		{
-			unknownPlayerId = gameStream._96900986;
+			unknownPlayerId = gameStream.PlayerId;
 		}
 		playerUpdated = true;
 		// The local unit is created only on a spawn with spawnId of 0 or more. Magazines start
@@ -2349,7 +2349,7 @@ public partial class GameController : MonoBehaviour
 				LocalPlayer = null;
 				return;
 			}
-			LocalPlayer.UnitId = gameStream._96900986;
+			LocalPlayer.UnitId = gameStream.PlayerId;
 			LocalPlayer.SpawnId = spawnId;
 			LocalPlayer.Position = position;
 			LocalPlayer.Element.Root.localPosition = LocalPlayer.Position;
@@ -2385,47 +2385,47 @@ public partial class GameController : MonoBehaviour
 			}
 			if (LocalPlayer.WeaponMod == 1)
 			{
-				LocalPlayer.ModType = LocalPlayer.Weapon._87311001;
-				LocalPlayer.ModValue = LocalPlayer.Weapon._63661001;
+				LocalPlayer.ModType = LocalPlayer.Weapon.mod1Type;
+				LocalPlayer.ModValue = LocalPlayer.Weapon.mod1Value;
 			}
 			else if (LocalPlayer.WeaponMod == 2)
 			{
-				LocalPlayer.ModType = LocalPlayer.Weapon._87311002;
-				LocalPlayer.ModValue = LocalPlayer.Weapon._63661002;
+				LocalPlayer.ModType = LocalPlayer.Weapon.mod2Type;
+				LocalPlayer.ModValue = LocalPlayer.Weapon.mod2Value;
 			}
 			else
 			{
 				LocalPlayer.ModType = 0;
 				LocalPlayer.ModValue = 0;
 			}
-			LocalPlayer.PrimaryCapacity = LocalPlayer.Primary._46989245;
+			LocalPlayer.PrimaryCapacity = LocalPlayer.Primary.magazine;
 			if (LocalPlayer.PrimaryMod == 1)
 			{
-				if (LocalPlayer.Primary._87311001 == 1)
+				if (LocalPlayer.Primary.mod1Type == 1)
 				{
-					LocalPlayer.PrimaryCapacity = LocalPlayer.PrimaryCapacity + LocalPlayer.Primary._63661001;
+					LocalPlayer.PrimaryCapacity = LocalPlayer.PrimaryCapacity + LocalPlayer.Primary.mod1Value;
 				}
 			}
 			else if (LocalPlayer.PrimaryMod == 2)
 			{
-				if (LocalPlayer.Primary._87311002 == 1)
+				if (LocalPlayer.Primary.mod2Type == 1)
 				{
-					LocalPlayer.PrimaryCapacity = LocalPlayer.PrimaryCapacity + LocalPlayer.Primary._63661002;
+					LocalPlayer.PrimaryCapacity = LocalPlayer.PrimaryCapacity + LocalPlayer.Primary.mod2Value;
 				}
 			}
-			LocalPlayer.SecondaryCapacity = LocalPlayer.Secondary._46989245;
+			LocalPlayer.SecondaryCapacity = LocalPlayer.Secondary.magazine;
 			if (LocalPlayer.SecondaryMod == 1)
 			{
-				if (LocalPlayer.Secondary._87311001 == 1)
+				if (LocalPlayer.Secondary.mod1Type == 1)
 				{
-					LocalPlayer.SecondaryCapacity = LocalPlayer.SecondaryCapacity + LocalPlayer.Secondary._63661001;
+					LocalPlayer.SecondaryCapacity = LocalPlayer.SecondaryCapacity + LocalPlayer.Secondary.mod1Value;
 				}
 			}
 			else if (LocalPlayer.SecondaryMod == 2)
 			{
-				if (LocalPlayer.Secondary._87311002 == 1)
+				if (LocalPlayer.Secondary.mod2Type == 1)
 				{
-					LocalPlayer.SecondaryCapacity = LocalPlayer.SecondaryCapacity + LocalPlayer.Secondary._63661002;
+					LocalPlayer.SecondaryCapacity = LocalPlayer.SecondaryCapacity + LocalPlayer.Secondary.mod2Value;
 				}
 			}
 			LocalPlayer.PrimaryAmmo = LocalPlayer.PrimaryCapacity;
@@ -2527,13 +2527,13 @@ public partial class GameController : MonoBehaviour
 			}
 			if (LocalPlayer.WeaponMod == 1)
 			{
-				LocalPlayer.ModType = LocalPlayer.Weapon._87311001;
-				LocalPlayer.ModValue = LocalPlayer.Weapon._63661001;
+				LocalPlayer.ModType = LocalPlayer.Weapon.mod1Type;
+				LocalPlayer.ModValue = LocalPlayer.Weapon.mod1Value;
 			}
 			else if (LocalPlayer.WeaponMod == 2)
 			{
-				LocalPlayer.ModType = LocalPlayer.Weapon._87311002;
-				LocalPlayer.ModValue = LocalPlayer.Weapon._63661002;
+				LocalPlayer.ModType = LocalPlayer.Weapon.mod2Type;
+				LocalPlayer.ModValue = LocalPlayer.Weapon.mod2Value;
 			}
 			else
 			{
@@ -2609,7 +2609,7 @@ public partial class GameController : MonoBehaviour
 		{
 			// The player's own pickups and those of teammates use the "2" look. Other players'
 			// pickups use the "1" look.
-			if (gameStream._96900986 == owner)
+			if (gameStream.PlayerId == owner)
 			{
 				resource = "PO_Health2";
 			}
@@ -2624,7 +2624,7 @@ public partial class GameController : MonoBehaviour
 		}
 		else if (kind == 1)
 		{
-			if (gameStream._96900986 == owner)
+			if (gameStream.PlayerId == owner)
 			{
 				resource = "PO_Landmine2";
 			}
@@ -2734,7 +2734,7 @@ public partial class GameController : MonoBehaviour
 			Vector2 minePosition = mine.Value.transform.localPosition;
 			// Mines are reported within 700 units unless a wall lies in between. The first match
 			// wins, not the nearest.
-			if (Vector2.Distance(position, minePosition) < maxDistance && ! streamSimulator._38044915(position, minePosition))
+			if (Vector2.Distance(position, minePosition) < maxDistance && ! streamSimulator.IsWallBetween(position, minePosition))
 			{
 				return mine.Key;
 			}
@@ -3414,7 +3414,7 @@ public partial class GameController : MonoBehaviour
 				// A queued remote shot turns the unit to face its angle only when it differs from
 				// the current rotor angle by more than the weapon's spread.
 				float turn = Mathf.DeltaAngle(shotAngle, - rotor.localEulerAngles.z);
-				if (Mathf.Abs(turn) > shotWeapon._38679819)
+				if (Mathf.Abs(turn) > shotWeapon.spread)
 				{
 					angle = element.ShotQueue[0][1];
 				}
@@ -3425,12 +3425,12 @@ public partial class GameController : MonoBehaviour
 					float shotDistance = element.ShotQueue[0][2];
 					Vector2 hitPoint = new Vector2(element.ShotQueue[0][3], element.ShotQueue[0][4]);
 					element.ShotQueue.RemoveAt(0);
-					element.Timer = Time.time + shotWeapon._52119441 * 0.0009f;
+					element.Timer = Time.time + shotWeapon.fireDelay * 0.0009f;
 					if (shotDistance > 0)
 					{
 						if (hitPoint.magnitude > 0)
 						{
-							PlayImpact(hitPoint, shotWeapon._14224508, shotDistance);
+							PlayImpact(hitPoint, shotWeapon.impact, shotDistance);
 						}
 					}
 					else
@@ -3492,7 +3492,7 @@ public partial class GameController : MonoBehaviour
 							{
 								if (hitPoint.magnitude > 0)
 								{
-									PlayImpact(hitPoint, shotWeapon._14224508, shotDistance);
+									PlayImpact(hitPoint, shotWeapon.impact, shotDistance);
 								}
 							}
 						}
@@ -3901,7 +3901,7 @@ public partial class GameController : MonoBehaviour
 		{
 			command.Add(10 + shotCount);
 		}
-		int commandId = gameStream._74525912("shot");
+		int commandId = gameStream.NextId("shot");
 		command.Add(commandId);
 		int index = 0;
 		while (index < shotCount)
@@ -3977,7 +3977,7 @@ public partial class GameController : MonoBehaviour
 		{
 			command.Add(21);
 		}
-		int commandId = gameStream._74525912("shot");
+		int commandId = gameStream.NextId("shot");
 		command.Add(commandId);
 		int encodedAngle = (int) (angle * 0.7085f);
 		if (encodedAngle < 0)
@@ -4021,7 +4021,7 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		int fireDelay = player.Weapon._52119441;
+		int fireDelay = player.Weapon.fireDelay;
 		// Modification type 5 shortens the fire delay by its value. Type 4 on a semi-automatic
 		// weapon arms one extra follow-up shot, counted in FollowUpShots, which fires without waiting
 		// for another press.
@@ -4032,7 +4032,7 @@ public partial class GameController : MonoBehaviour
 		if (player.FollowUpShots > 0)
 		{
 			player.FollowUpShots = player.FollowUpShots - 1;
-			fireDelay += player.Weapon._52119441;
+			fireDelay += player.Weapon.fireDelay;
 		}
 		else
 		{
@@ -4041,7 +4041,7 @@ public partial class GameController : MonoBehaviour
 			{
 				return;
 			}
-			if (! player.Weapon._23966572)
+			if (! player.Weapon.automatic)
 			{
 				if (fireState != 2)
 				{
@@ -4087,9 +4087,9 @@ public partial class GameController : MonoBehaviour
 		Vector2 origin = (element.Root.localPosition + rotor.localPosition / zoneScale + (Vector3) zoneOffset);
 		origin = zoneTransform.TransformPoint(origin);
 		float shotAngle = aimAngle;
-		int pellets = player.Weapon._43548835;
-		int spread = player.Weapon._38679819;
-		float range = player.Weapon._24721784 * zoneScale;
+		int pellets = player.Weapon.pellets;
+		int spread = player.Weapon.spread;
+		float range = player.Weapon.range * zoneScale;
 		float probeLength = wallProbeDistance * zoneScale;
 		Vector2 hitPoint = Vector2.zero;
 		int pellet = 0;
@@ -4189,7 +4189,7 @@ public partial class GameController : MonoBehaviour
 		{
 			if (hitUnit > 0)
 			{
-				streamSimulator._72083836(hitUnit, hitDistance);
+				streamSimulator.ShotHitBot(hitUnit, hitDistance);
 			}
 		}
 		else if (hitUnit > 0)
@@ -4236,7 +4236,7 @@ public partial class GameController : MonoBehaviour
 			player.ReloadId = -1;
 			if (! IsOnlineGame)
 			{
-				streamSimulator._70027217();
+				streamSimulator.CancelReload();
 			}
 		}
 		player.FollowUpShots = 0;
@@ -4256,13 +4256,13 @@ public partial class GameController : MonoBehaviour
 		}
 		if (player.WeaponMod == 1)
 		{
-			player.ModType = player.Weapon._87311001;
-			player.ModValue = player.Weapon._63661001;
+			player.ModType = player.Weapon.mod1Type;
+			player.ModValue = player.Weapon.mod1Value;
 		}
 		else if (player.WeaponMod == 2)
 		{
-			player.ModType = player.Weapon._87311002;
-			player.ModValue = player.Weapon._63661002;
+			player.ModType = player.Weapon.mod2Type;
+			player.ModValue = player.Weapon.mod2Value;
 		}
 		else
 		{
@@ -4446,7 +4446,7 @@ public partial class GameController : MonoBehaviour
 		{
 			command.Add(23);
 		}
-		int commandId = gameStream._74525912("grenade");
+		int commandId = gameStream.NextId("grenade");
 		command.Add(commandId);
 		int high = (int) landing.x;
 		int low = (int) (high % 256);
@@ -4526,7 +4526,7 @@ public partial class GameController : MonoBehaviour
 			falloff = Vector2.Distance(position, unit.Position);
 			if (falloff < radius)
 			{
-				if (! streamSimulator._38044915(position, unit.Position))
+				if (! streamSimulator.IsWallBetween(position, unit.Position))
 				{
 					falloff = 1 - falloff / (radius * 1f);
 					if (falloff > 0.5f)
@@ -4537,7 +4537,7 @@ public partial class GameController : MonoBehaviour
 					{
 						damage = 100 * falloff * damageFactor;
 					}
-					streamSimulator._87627265(unitId, (int) Mathf.Round(damage * damageScale));
+					streamSimulator.BlastHitBot(unitId, (int) Mathf.Round(damage * damageScale));
 				}
 			}
 			index++;
@@ -4586,10 +4586,10 @@ public partial class GameController : MonoBehaviour
 		player.ReloadStartTime = Time.unscaledTime;
 		// The reload id ties FinishReload to this reload. A stale finish with another id is
 		// ignored.
-		player.ReloadId = gameStream._74525912("reload");
+		player.ReloadId = gameStream.NextId("reload");
 		if (! IsOnlineGame)
 		{
-			streamSimulator._74369023(player.WeaponSlot, player.ReloadId);
+			streamSimulator.StartReload(player.WeaponSlot, player.ReloadId);
 		}
 		AudioSystem.PlayEffect("Audio/ASO/reload_start", 1f, 0.01f);
 		RefreshAmmo();
@@ -4614,16 +4614,16 @@ public partial class GameController : MonoBehaviour
 			int modification = 0;
 			if (element.ShotMod == 1)
 			{
-				modification = element.ShotWeapon._87311001;
+				modification = element.ShotWeapon.mod1Type;
 			}
 			else if (element.ShotMod == 2)
 			{
-				modification = element.ShotWeapon._87311002;
+				modification = element.ShotWeapon.mod2Type;
 			}
 			// Modification type 3 is a silencer. It uses quieter falloff and silenced clips, and
 			// shows a tracer ray only on about 20% of shots.
 			bool silenced = (modification == 3);
-			bool multiShot = (element.ShotWeapon._43548835 > 1);
+			bool multiShot = (element.ShotWeapon.pellets > 1);
 			float volume = default(float);
 			if (silenced)
 			{
@@ -4637,7 +4637,7 @@ public partial class GameController : MonoBehaviour
 			{
 				if (silenced)
 				{
-					AudioSystem.PlayEffect("Audio/Shots/Silencer_" + element.ShotWeapon._89811802, volume, 0.01f);
+					AudioSystem.PlayEffect("Audio/Shots/Silencer_" + element.ShotWeapon.silencerSound, volume, 0.01f);
 				}
 				else
 				{
@@ -4646,9 +4646,9 @@ public partial class GameController : MonoBehaviour
 				if (volume > 0.5f)
 				{
 					string effectName = "Shot_1";
-					if (element.ShotWeapon._03995366 != string.Empty)
+					if (element.ShotWeapon.shotEffect != string.Empty)
 					{
-						effectName = element.ShotWeapon._03995366;
+						effectName = element.ShotWeapon.shotEffect;
 					}
 					ParticleSystemElement effect = particles.SpawnEffect("FX/" + effectName, muzzlePosition, new Vector3(0, 0, - element.ShotAngle), 1f);
 					// The muzzle effect is placed in rotor space and then moved back to its own
@@ -4658,9 +4658,9 @@ public partial class GameController : MonoBehaviour
 					effect.ct.localPosition = new Vector3(0, 3.6f, 0);
 					effect.ct.localEulerAngles = Vector3.zero;
 					effect.ct.parent = effectParent;
-					element.Muzzle.localPosition = element.ShotWeapon._00185259;
-					element.Muzzle.localScale = element.ShotWeapon._74437196;
-					if (UnityEngine.Random.Range(0, 1f) < element.ShotWeapon._45594317)
+					element.Muzzle.localPosition = element.ShotWeapon.muzzlePosition;
+					element.Muzzle.localScale = element.ShotWeapon.muzzleScale;
+					if (UnityEngine.Random.Range(0, 1f) < element.ShotWeapon.flashChance)
 					{
 						if (! element.MuzzleShown)
 						{
@@ -4920,7 +4920,7 @@ public partial class GameController : MonoBehaviour
 			{
 				LocalPlayer.EquipmentActivationTime = 0;
 				// Offline, equipment 6 is used up only when the simulator refuses it.
-				if (! streamSimulator._48459489())
+				if (! streamSimulator.LayMine())
 				{
 					LocalPlayer.Equipment = 0;
 				}
@@ -4982,7 +4982,7 @@ public partial class GameController : MonoBehaviour
 			return;
 		}
 		// At most two chat messages can wait to be sent, and each is encoded as UTF-16.
-		outgoingMessages[gameStream._74525912("message")] = System.Text.Encoding.Unicode.GetBytes(message);
+		outgoingMessages[gameStream.NextId("message")] = System.Text.Encoding.Unicode.GetBytes(message);
 	}
 	
 	virtual public void AddChatMessage (int playerId, int channel, string message)

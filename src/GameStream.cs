@@ -58,10 +58,10 @@ using UnityEngine;
 
 public class GameStream : MonoBehaviour
 {
-	public GameController _01205523 = null;
-	public int _96900986 = 0;
-	public string _76170710 = string.Empty;
-	public int _37457774 = 0;
+	public GameController Controller = null;
+	public int PlayerId = 0;
+	public string GameId = string.Empty;
+	public int ServerTime = 0;
 	private UdpConnection link = null;
 	private byte[] hello = null;
 	private bool answered = false;
@@ -75,23 +75,23 @@ public class GameStream : MonoBehaviour
 	private byte[] data = null;
 	private int at = 0;
 	
-	public virtual void _76576808 (string server, int chatOn)
+	public virtual void Join (string server, int chatOn)
 	{
-		_36503565();
+		Leave();
 		int split = server.LastIndexOf(":"[0]);
 		ConnectionSettings target = new ConnectionSettings();
 		target._1 = server.Substring(0, split);
 		target._2 = Encode.AF2I(server.Substring(split + 1));
-		byte[] key = System.Text.Encoding.UTF8.GetBytes(_01205523.GetPlayerKey());
+		byte[] key = System.Text.Encoding.UTF8.GetBytes(Controller.GetPlayerKey());
 		List<byte> message = new List<byte>();
 		message.Add(1);
 		message.Add((byte) chatOn);
-		message.AddRange(System.Text.Encoding.UTF8.GetBytes(_01205523.GetUserName()));
+		message.AddRange(System.Text.Encoding.UTF8.GetBytes(Controller.GetUserName()));
 		hello = message.ToArray();
 		answered = false;
 		lostState = 0;
-		_96900986 = 0;
-		_76170710 = string.Empty;
+		PlayerId = 0;
+		GameId = string.Empty;
 		lastReceiveTime = Time.unscaledTime;
 		link = new UdpConnection();
 		link.ChannelName = "game";
@@ -104,7 +104,7 @@ public class GameStream : MonoBehaviour
 		link.Open();
 	}
 	
-	public virtual void _36503565 ()
+	public virtual void Leave ()
 	{
 		if (link != null)
 		{
@@ -113,7 +113,7 @@ public class GameStream : MonoBehaviour
 		}
 	}
 	
-	public virtual void _01557440 ()
+	public virtual void Tick ()
 	{
 		UdpConnection current = link;
 		int count = 0;
@@ -133,7 +133,7 @@ public class GameStream : MonoBehaviour
 			// -1 once, then -2, -3 ... one step per timeout, so each differs from the state before.
 			lastReceiveTime = Time.unscaledTime;
 			lostState--;
-			_01205523.TrySetGameState(lostState);
+			Controller.TrySetGameState(lostState);
 			return;
 		}
 		if (Time.unscaledTime - lastSendTime >= sendInterval)
@@ -147,7 +147,7 @@ public class GameStream : MonoBehaviour
 			{
 				List<byte> packet = new List<byte>();
 				packet.Add(2);
-				_01205523.WriteNetworkState(packet);
+				Controller.WriteNetworkState(packet);
 				link.Send(packet.ToArray());
 			}
 		}
@@ -156,11 +156,11 @@ public class GameStream : MonoBehaviour
 	/// <summary>
 	/// Ids cycle 1..255 per kind and skip ids of shot and grenade commands still pending.
 	/// </summary>
-	public virtual int _74525912 (string kind)
+	public virtual int NextId (string kind)
 	{
 		int id = 0;
 		lastIds.TryGetValue(kind, out id);
-		IASO player = _01205523.LocalPlayer;
+		IASO player = Controller.LocalPlayer;
 		do
 		{
 			id = id % 255 + 1;
@@ -184,7 +184,7 @@ public class GameStream : MonoBehaviour
 			answered = true;
 			data = payload;
 			at = 0;
-			_37457774 = I32();
+			ServerTime = I32();
 			ApplyRecords();
 		}
 	}
@@ -194,14 +194,14 @@ public class GameStream : MonoBehaviour
 	/// </summary>
 	private void ApplyRecords ()
 	{
-		GameController controller = _01205523;
+		GameController controller = Controller;
 		while (at < data.Length)
 		{
 			int tag = U8();
 			if (tag == 1)
 			{
-				_96900986 = U8();
-				_76170710 = Text(System.Text.Encoding.UTF8);
+				PlayerId = U8();
+				GameId = Text(System.Text.Encoding.UTF8);
 			}
 			else if (tag == 2)
 			{

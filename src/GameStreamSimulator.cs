@@ -24,14 +24,14 @@ public class GameStreamSimulator : MonoBehaviour
 		public float nextShot;
 	}
 	
-	public GameController _01205523 = null;
-	public GameStream _06856992 = null;
-	public float _86525546 = 0f;
-	public float _82104342 = 0f;
-	public bool _49068260 = false;
-	public int _14429216 = 0;
-	public int _48779700 = 0;
-	public int _36065584 = 0;
+	public GameController Controller = null;
+	public GameStream Stream = null;
+	public float StartTime = 0f;
+	public float EndTime = 0f;
+	public bool Won = false;
+	public int MissionRow = 0;
+	public int MissionColumn = 0;
+	public int Score = 0;
 	private int phase = 0;
 	private List<Bot> bots = new List<Bot>();
 	private Checkpoints checkpoints = null;
@@ -57,35 +57,35 @@ public class GameStreamSimulator : MonoBehaviour
 	/// first: a new mission from GAME.QueueState; otherwise the same one again (Replay). The round
 	/// starts on the next tick, outside the ChangeState(7) that calls this.
 	/// </summary>
-	public virtual bool _76576808 (bool first)
+	public virtual bool Join (bool first)
 	{
 		Game game = Global.GAME as Game;
 		if (first)
 		{
-			_14429216 = (game.QueueState - 1) / game.MissionColumnCount + 1;
-			_48779700 = (game.QueueState - 1) % game.MissionColumnCount + 1;
+			MissionRow = (game.QueueState - 1) / game.MissionColumnCount + 1;
+			MissionColumn = (game.QueueState - 1) % game.MissionColumnCount + 1;
 		}
-		_06856992._96900986 = 1;
-		_36503565();
+		Stream.PlayerId = 1;
+		Leave();
 		phase = 1;
-		return _14429216 <= game.MissionRowCount;
+		return MissionRow <= game.MissionRowCount;
 	}
 	
-	public virtual void _36503565 ()
+	public virtual void Leave ()
 	{
 		phase = 0;
 		bots = new List<Bot>();
 		reloadId = -1;
 	}
 	
-	public virtual void _01557440 ()
+	public virtual void Tick ()
 	{
-		GameController controller = _01205523;
+		GameController controller = Controller;
 		if (phase == 1)
 		{
 			phase = 2;
 			controller.TrySetGameState(3);
-			controller.SetMode(0, 1, _14429216);
+			controller.SetMode(0, 1, MissionRow);
 		}
 		if (phase == 2 && controller.SelectedClass > 0)
 		{
@@ -95,7 +95,7 @@ public class GameStreamSimulator : MonoBehaviour
 		{
 			Play();
 		}
-		else if (phase == 4 && Time.time - _82104342 > resultDelay)
+		else if (phase == 4 && Time.time - EndTime > resultDelay)
 		{
 			phase = 0;
 			controller.TrySetGameState(1);
@@ -105,18 +105,18 @@ public class GameStreamSimulator : MonoBehaviour
 	private void Spawn ()
 	{
 		Game game = Global.GAME as Game;
-		checkpoints = _01205523.CurrentLevel.gameObject.GetComponentsInChildren(typeof(Checkpoints), true)[0] as Checkpoints;
+		checkpoints = Controller.CurrentLevel.gameObject.GetComponentsInChildren(typeof(Checkpoints), true)[0] as Checkpoints;
 		checkpoints.Build();
 		List<CircleCollider2D> nodes = Stage.Get_CircleCollider2Ds(checkpoints.gameObject).FindAll(node => node.name.Split('#').Length == 2);
 		spawnPosition = ToLevel(nodes[0].transform.position);
-		spawnClass = _01205523.SelectedClass;
-		spawnClassInfo = _01205523.SelectedClassInfo;
-		for (int index = 0; index < _48779700; index++)
+		spawnClass = Controller.SelectedClass;
+		spawnClassInfo = Controller.SelectedClassInfo;
+		for (int index = 0; index < MissionColumn; index++)
 		{
 			Bot bot = new Bot();
 			bot.id = index + 2;
 			bot.character = index % 4 + 1;
-			bot.weaponId = _48779700 - 1;
+			bot.weaponId = MissionColumn - 1;
 			bot.weapon = game.GetWeapon(bot.character, 1, bot.weaponId);
 			bot.node = nodes[(index + 1) % nodes.Count];
 			bot.position = ToLevel(bot.node.transform.position);
@@ -125,9 +125,9 @@ public class GameStreamSimulator : MonoBehaviour
 		health = 100;
 		mines = 3;
 		reloadId = -1;
-		_36065584 = 0;
-		_49068260 = false;
-		_86525546 = Time.time;
+		Score = 0;
+		Won = false;
+		StartTime = Time.time;
 		phase = 3;
 	}
 	
@@ -138,7 +138,7 @@ public class GameStreamSimulator : MonoBehaviour
 	/// </summary>
 	private void Play ()
 	{
-		GameController controller = _01205523;
+		GameController controller = Controller;
 		controller.ResetFrameState();
 		if (reloadId >= 0 && Time.time >= reloadEnd)
 		{
@@ -162,7 +162,7 @@ public class GameStreamSimulator : MonoBehaviour
 		foreach (Bot bot in bots)
 		{
 			Vector2 offset = position - bot.position;
-			bool sees = player != null && offset.magnitude <= bot.weapon._24721784 && ! _38044915(bot.position, position);
+			bool sees = player != null && offset.magnitude <= bot.weapon.range && ! IsWallBetween(bot.position, position);
 			if (sees)
 			{
 				bot.angle = Mathf.Atan2(offset.x, offset.y) * Mathf.Rad2Deg;
@@ -193,12 +193,12 @@ public class GameStreamSimulator : MonoBehaviour
 			controller.UpdateRemoteUnit(bot.id, 0, bot.character, 1, bot.weaponId, 0, 0, bot.angle, bot.position, 0);
 			if (sees && Time.time >= bot.nextShot)
 			{
-				bot.nextShot = Time.time + bot.weapon._52119441 * 0.001f;
+				bot.nextShot = Time.time + bot.weapon.fireDelay * 0.001f;
 				controller.QueueAsoEvent(bot.id, 1, bot.angle);
-				for (int pellet = 0; pellet < bot.weapon._43548835; pellet++)
+				for (int pellet = 0; pellet < bot.weapon.pellets; pellet++)
 				{
 					// A pellet hits when it passes within hitRadius of the player.
-					float miss = Random.Range(-1f, 1f) * (bot.weapon._38679819 + botAimError);
+					float miss = Random.Range(-1f, 1f) * (bot.weapon.spread + botAimError);
 					if (Mathf.Abs(miss) * Mathf.Deg2Rad * offset.magnitude < hitRadius)
 					{
 						health -= bot.weapon.damage;
@@ -218,13 +218,13 @@ public class GameStreamSimulator : MonoBehaviour
 		}
 		if (health <= 0)
 		{
-			controller.HandleKill(_06856992._96900986, killer, spawnClass, 0, position);
+			controller.HandleKill(Stream.PlayerId, killer, spawnClass, 0, position);
 		}
 		controller.UpdateRemoteUnits();
 		if (health <= 0 || bots.Count == 0)
 		{
-			_49068260 = health > 0;
-			_82104342 = Time.time;
+			Won = health > 0;
+			EndTime = Time.time;
 			phase = 4;
 			controller.TrySetGameState(2);
 		}
@@ -243,34 +243,34 @@ public class GameStreamSimulator : MonoBehaviour
 			return;
 		}
 		bots.Remove(bot);
-		_36065584 += 100;
-		_01205523.HandleKill(unitId, _06856992._96900986, bot.character, 0, bot.position);
+		Score += 100;
+		Controller.HandleKill(unitId, Stream.PlayerId, bot.character, 0, bot.position);
 	}
 	
 	/// <summary>
 	/// The player's shot hit bot unitId: the current weapon's damage, whatever the distance (the
 	/// ray already stopped at the weapon's range).
 	/// </summary>
-	public virtual void _72083836 (int unitId, float distance)
+	public virtual void ShotHitBot (int unitId, float distance)
 	{
-		DamageBot(unitId, _01205523.LocalPlayer.Weapon.damage);
+		DamageBot(unitId, Controller.LocalPlayer.Weapon.damage);
 	}
 	
-	public virtual void _87627265 (int unitId, int damage)
+	public virtual void BlastHitBot (int unitId, int damage)
 	{
 		DamageBot(unitId, damage);
 	}
 	
-	public virtual void _74369023 (int weaponSlot, int id)
+	public virtual void StartReload (int weaponSlot, int id)
 	{
-		IASO player = _01205523.LocalPlayer;
+		IASO player = Controller.LocalPlayer;
 		WeaponData weapon = (weaponSlot == 2) ? player.Secondary : player.Primary;
 		reloadSlot = weaponSlot;
 		reloadId = id;
 		reloadEnd = Time.time + weapon.reload * 0.001f;
 	}
 	
-	public virtual void _70027217 ()
+	public virtual void CancelReload ()
 	{
 		reloadId = -1;
 	}
@@ -278,18 +278,18 @@ public class GameStreamSimulator : MonoBehaviour
 	/// <summary>
 	/// Equipment 6 lays a landmine at the player; the player keeps it while mines remain (3).
 	/// </summary>
-	public virtual bool _48459489 ()
+	public virtual bool LayMine ()
 	{
 		mines--;
 		mineId++;
-		_01205523.SpawnPickup(1, mineId, _06856992._96900986, _01205523.LocalPlayer.Position, 0);
+		Controller.SpawnPickup(1, mineId, Stream.PlayerId, Controller.LocalPlayer.Position, 0);
 		return mines > 0;
 	}
 	
 	/// <summary>
 	/// True when a wall (layer LevelObjects) lies between the level points a and b.
 	/// </summary>
-	public virtual bool _38044915 (Vector2 a, Vector2 b)
+	public virtual bool IsWallBetween (Vector2 a, Vector2 b)
 	{
 		Vector2 from = ToWorld(a);
 		Vector2 line = (Vector2) ToWorld(b) - from;
@@ -298,13 +298,13 @@ public class GameStreamSimulator : MonoBehaviour
 	
 	private Vector3 ToWorld (Vector2 position)
 	{
-		SpriteZone zone = _01205523.Zone;
+		SpriteZone zone = Controller.Zone;
 		return zone.transform.TransformPoint(position + (Vector2) zone.ContentRoot.localPosition);
 	}
 	
 	private Vector2 ToLevel (Vector3 world)
 	{
-		SpriteZone zone = _01205523.Zone;
+		SpriteZone zone = Controller.Zone;
 		return (Vector2) zone.transform.InverseTransformPoint(world) - (Vector2) zone.ContentRoot.localPosition;
 	}
 }

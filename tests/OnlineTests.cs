@@ -128,7 +128,7 @@ public class OnlineTests : IDisposable {
 		Run(3, () => controller.LocalPlayer != null);
 	}
 
-	int ClientId => ((GameStream) controller.GetComponent(typeof(GameStream)))._96900986;
+	int ClientId => ((GameStream) controller.GetComponent(typeof(GameStream))).PlayerId;
 
 	static List<string> Texts(string under, string name = null) {
 		List<string> texts = new List<string>();

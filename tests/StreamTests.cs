@@ -99,13 +99,13 @@ public class StreamTests : System.IDisposable {
 		RunUntil(() => controller.GameState == 2, 4);
 		Assert.InRange(controller.LocalPlayer.Position.x, 4700, 5500);
 		Assert.Empty(controller.RemoteUnits);
-		Assert.True(sim._49068260);
-		Assert.Equal(100, sim._36065584);
+		Assert.True(sim.Won);
+		Assert.Equal(100, sim.Score);
 		Scene.Release("ActFire");
 		Scene.StickOff();
 		EngineLoop.RunSeconds(2.1f);
 		Assert.Equal(1, controller.GameState);
-		int seconds = (int) Encode.Round(sim._82104342 - sim._86525546);
+		int seconds = (int) Encode.Round(sim.EndTime - sim.StartTime);
 		Assert.InRange(seconds, 2, 3);
 		Assert.Equal("hidden False", Scene.Print("GameStats_MissionComplete"));
 		Assert.Equal(Locale.Get("res_time").Replace("[A]", "00:0" + seconds) + "\n<color=#ffe157ff>" + Locale.Get("res_new_best_time") + "</color>", Scene.Print("MissionComplete_Time"));
@@ -130,7 +130,7 @@ public class StreamTests : System.IDisposable {
 		Scene.StickOff();
 		RunUntil(() => controller.GameState == 2, 15);
 		Assert.Null(controller.LocalPlayer);
-		Assert.False(sim._49068260);
+		Assert.False(sim.Won);
 		EngineLoop.RunSeconds(2.1f);
 		Assert.Equal(1, controller.GameState);
 		Assert.Equal("hidden False", Scene.Print("GameStats_MissionFailed"));
@@ -214,7 +214,7 @@ public class StreamTests : System.IDisposable {
 		}
 		Assert.NotNull(controller.LocalPlayer);
 		Assert.True(controller.RemoteUnits.ContainsKey(5));
-		Assert.Equal(0, sim._36065584);
+		Assert.Equal(0, sim.Score);
 		Assert.Empty(EngineLoop.Errors);
 	}
 
@@ -226,7 +226,7 @@ public class StreamTests : System.IDisposable {
 		EngineLoop.RunSeconds(0.7f);
 		Assert.NotNull(controller.LocalPlayer);
 		Assert.Equal(new[] { 2, 4 }, new List<int>(controller.RemoteUnits.Keys).ToArray());
-		Assert.Equal(100, sim._36065584);
+		Assert.Equal(100, sim.Score);
 		Assert.Empty(EngineLoop.Errors);
 	}
 
@@ -283,7 +283,7 @@ public class StreamTests : System.IDisposable {
 		Send(1, 7, 2, (byte) 'g', (byte) '1', 2, 0, 0, 238, 96, 1, 1, 3, 0, 3);
 		Scene.Tap("GameClassItem_1");
 		GameStream stream = (GameStream) controller.GetComponent(typeof(GameStream));
-		Assert.Equal((8, 3, 7, "g1"), (game.CurrentState, controller.GameState, stream._96900986, stream._76170710));
+		Assert.Equal((8, 3, 7, "g1"), (game.CurrentState, controller.GameState, stream.PlayerId, stream.GameId));
 		Assert.True(((AudioSource) GameObject.Find("Ambient").GetComponent(typeof(AudioSource))).isPlaying);
 		Assert.Equal(new byte[] { 2, 9, 1, 0, 0, 0 }, Receive(p => p.Length > 1 && p[1] == 9)[..6]);
 

@@ -71,7 +71,7 @@ public class GameServer {
 	}
 
 	/// <summary>
-	/// The server clock, ms: GameStream's _37457774 and SetMode's end time.
+	/// The server clock, ms: GameStream's ServerTime and SetMode's end time.
 	/// </summary>
 	int Now => (int) clock.ElapsedMilliseconds;
 
