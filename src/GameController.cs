@@ -329,7 +329,7 @@ public partial class GameController : MonoBehaviour
 		int slot = 1;
 		while (slot <= slotCount)
 		{
-			(classButtons["GameClassItem_" + slot] as Component).gameObject.SetActive(true);
+			classButtons["GameClassItem_" + slot].gameObject.SetActive(true);
 			classButtons["GameClassItem_" + slot].AssignClickCallback(SelectClass, "" + slot);
 			classTexts["GameClassName_" + slot].text = string.Empty;
 			slot++;
@@ -340,12 +340,12 @@ public partial class GameController : MonoBehaviour
 		missionCompleteFitter = UIFitterComponent.Get("GameStats_MissionComplete");
 		missionCompleteFitter.SetHidden(false);
 		UIButtonComponent.AssignClickCallback("MissionComplete_Replay", ReplayMission, string.Empty);
-		missionTimeText = Stage.Find_TextObject((missionCompleteFitter as Component).gameObject, "MissionComplete_Time", string.Empty);
+		missionTimeText = Stage.Find_TextObject(missionCompleteFitter.gameObject, "MissionComplete_Time", string.Empty);
 		missionTimeText.text = string.Empty;
-		missionScoreText = Stage.Find_TextObject((missionCompleteFitter as Component).gameObject, "MissionComplete_Score", string.Empty);
+		missionScoreText = Stage.Find_TextObject(missionCompleteFitter.gameObject, "MissionComplete_Score", string.Empty);
 		missionScoreText.text = string.Empty;
 		oneTeamStatList = UIListComponent.Get("StatList_1Team");
-		oneTeamStatManager = oneTeamStatList.Managers["group"] as UIListManager;
+		oneTeamStatManager = oneTeamStatList.Managers["group"];
 		oneTeamStatManager.SetItemResource("UI/StatItem_T1");
 		oneTeamStatManager.SetItemSetupCallback(SetupOneTeamStatItem);
 		oneTeamStatManager.Optimized = false;
@@ -354,7 +354,7 @@ public partial class GameController : MonoBehaviour
 		oneTeamStatManager.SyncList();
 		oneTeamStatList.Sync(true);
 		twoTeamsStatList = UIListComponent.Get("StatList_2Teams");
-		twoTeamsStatManager = twoTeamsStatList.Managers["group"] as UIListManager;
+		twoTeamsStatManager = twoTeamsStatList.Managers["group"];
 		twoTeamsStatManager.SetItemResource("UI/StatItem_T2");
 		twoTeamsStatManager.SetItemSetupCallback(SetupTwoTeamsStatItem);
 		twoTeamsStatManager.Optimized = false;
@@ -381,7 +381,7 @@ public partial class GameController : MonoBehaviour
 		statsPlayers2Text.text = string.Empty;
 		earnedStarsPanel = UIPanelComponent.Get("EarnedStars");
 		earnedStarsPanel.SetClosed(0f);
-		GameObject starsButton = Stage.FindChild((earnedStarsPanel as Component).gameObject, "EarnedStarsButton");
+		GameObject starsButton = Stage.FindChild(earnedStarsPanel.gameObject, "EarnedStarsButton");
 		UIButtonComponent.AssignClickCallback(starsButton, HideEarnedStars, string.Empty);
 		earnedStarsText = Stage.Find_TextObject(starsButton, "EarnedStarsValue", string.Empty);
 		fireButton = UIButtonComponent.Get("ActFire");
@@ -622,10 +622,10 @@ public partial class GameController : MonoBehaviour
 			// therefore see the two teams swapped.
 			if (playerTeam == 1)
 			{
-				UIETCAlphaComponent.SetSprite(team1ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 0));
-				UIETCAlphaComponent.SetSprite(team1PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 1));
-				UIETCAlphaComponent.SetSprite(team2ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 4));
-				UIETCAlphaComponent.SetSprite(team2PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 5));
+				UIETCAlphaComponent.SetSprite(team1ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 0));
+				UIETCAlphaComponent.SetSprite(team1PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 1));
+				UIETCAlphaComponent.SetSprite(team2ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 4));
+				UIETCAlphaComponent.SetSprite(team2PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 5));
 				team1ScoreText.text = "" + team1Score;
 				team1PlayersText.text = "" + team1Players;
 				team2ScoreText.text = "" + team2Score;
@@ -633,10 +633,10 @@ public partial class GameController : MonoBehaviour
 			}
 			else if (playerTeam == 2)
 			{
-				UIETCAlphaComponent.SetSprite(team1ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 2));
-				UIETCAlphaComponent.SetSprite(team1PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 3));
-				UIETCAlphaComponent.SetSprite(team2ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 4));
-				UIETCAlphaComponent.SetSprite(team2PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 5));
+				UIETCAlphaComponent.SetSprite(team1ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 2));
+				UIETCAlphaComponent.SetSprite(team1PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 3));
+				UIETCAlphaComponent.SetSprite(team2ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 4));
+				UIETCAlphaComponent.SetSprite(team2PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 5));
 				team1ScoreText.text = "" + team2Score;
 				team1PlayersText.text = "" + team2Players;
 				team2ScoreText.text = "" + team1Score;
@@ -644,10 +644,10 @@ public partial class GameController : MonoBehaviour
 			}
 			else
 			{
-				UIETCAlphaComponent.SetSprite(team1ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 0));
-				UIETCAlphaComponent.SetSprite(team1PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 1));
-				UIETCAlphaComponent.SetSprite(team2ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 2));
-				UIETCAlphaComponent.SetSprite(team2PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", (uint) 3));
+				UIETCAlphaComponent.SetSprite(team1ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 0));
+				UIETCAlphaComponent.SetSprite(team1PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 1));
+				UIETCAlphaComponent.SetSprite(team2ScoreImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 2));
+				UIETCAlphaComponent.SetSprite(team2PlayersImage, Resourcer.GetSprite("#FullRect/UI/Game_Colors.png", 3));
 				team1ScoreText.text = "" + team1Score;
 				team1PlayersText.text = "" + team1Players;
 				team2ScoreText.text = "" + team2Score;
@@ -722,13 +722,13 @@ public partial class GameController : MonoBehaviour
 				if (ammoLineCapacity != 64f)
 				{
 					ammoLineCapacity = 64f;
-					ammoLine.sprite = Resourcer.GetSprite("UI/Sprites/Controls_AmmoLine64", (uint) 0);
+					ammoLine.sprite = Resourcer.GetSprite("UI/Sprites/Controls_AmmoLine64", 0);
 				}
 			}
 			else if (ammoLineCapacity != 32f)
 			{
 				ammoLineCapacity = 32f;
-				ammoLine.sprite = Resourcer.GetSprite("UI/Sprites/Controls_AmmoLine32", (uint) 0);
+				ammoLine.sprite = Resourcer.GetSprite("UI/Sprites/Controls_AmmoLine32", 0);
 			}
 			// The ammo bar is a 32-round or 64-round strip. Weapons with more than 30 rounds use
 			// the 64 strip, so the bar fills in proportion to that size.
@@ -924,7 +924,7 @@ public partial class GameController : MonoBehaviour
 		int slot = 1;
 		while (slot <= slotCount)
 		{
-			GameObject item = (classButtons[("GameClassItem_" + slot)] as Component).gameObject;
+			GameObject item = classButtons[("GameClassItem_" + slot)].gameObject;
 			if (slot <= unlocked)
 			{
 				item.SetActive(true);
@@ -934,7 +934,7 @@ public partial class GameController : MonoBehaviour
 				if (info != null)
 				{
 					className = info.name;
-					UIETCAlphaComponent.SetSprite(classImages["GameClassWeapon_" + slot], Resourcer.GetSprite(("#FullRect/Classes/ClassWeapon_" + slot) + "W" + (info.primary_weaperon + 1) + ".png", (uint) 0));
+					UIETCAlphaComponent.SetSprite(classImages["GameClassWeapon_" + slot], Resourcer.GetSprite(("#FullRect/Classes/ClassWeapon_" + slot) + "W" + (info.primary_weaperon + 1) + ".png", 0));
 				}
 				if (className.Length < 1)
 				{
@@ -1327,11 +1327,11 @@ public partial class GameController : MonoBehaviour
 				}
 				if (playerTeam == state1)
 				{
-					UIETCAlphaComponent.SetSprite(bombStatusImage, Resourcer.GetSprite("#FullRect/UI/BombStatus.png", (uint) 0));
+					UIETCAlphaComponent.SetSprite(bombStatusImage, Resourcer.GetSprite("#FullRect/UI/BombStatus.png", 0));
 				}
 				else
 				{
-					UIETCAlphaComponent.SetSprite(bombStatusImage, Resourcer.GetSprite("#FullRect/UI/BombStatus.png", (uint) 1));
+					UIETCAlphaComponent.SetSprite(bombStatusImage, Resourcer.GetSprite("#FullRect/UI/BombStatus.png", 1));
 				}
 				bombStatusImage.enabled = true;
 				if (state1 == 1)
@@ -1580,7 +1580,7 @@ public partial class GameController : MonoBehaviour
 	/// </summary>
 	public virtual void SetupZoneElement (ZoneElement element)
 	{
-		GameObject elementObject = (element.Root as Component).gameObject;
+		GameObject elementObject = element.Root.gameObject;
 		string kind = element.Kind;
 		if (kind == "IASO" || kind == "RASO" || kind == "KILL")
 		{
@@ -1597,7 +1597,7 @@ public partial class GameController : MonoBehaviour
 				GameObject rotorObject = Stage.FindChild(elementObject, "rotor");
 				element.Rotor = rotorObject.transform;
 				(rotorObject.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer).enabled = (kind == "IASO");
-				GameObject muzzleObject = Stage.FindChild((element.Rotor as Component).gameObject, "muzzle");
+				GameObject muzzleObject = Stage.FindChild(element.Rotor.gameObject, "muzzle");
 				element.Muzzle = muzzleObject.transform;
 				element.MuzzleRenderer = muzzleObject.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer;
 				element.MuzzleRenderer.enabled = false;
@@ -1781,10 +1781,10 @@ public partial class GameController : MonoBehaviour
 			else if (gameMode == 4)
 			{
 				objective1 = Zone.AddElement("GPO1", "Library/GPO_FLAG", "GPO");
-				objective1.FlagRenderer.sprite = Resourcer.GetSprite("#Game/Flag_Blue.png", (uint) 0);
+				objective1.FlagRenderer.sprite = Resourcer.GetSprite("#Game/Flag_Blue.png", 0);
 				objective1.FlagRenderer.enabled = false;
 				objective2 = Zone.AddElement("GPO2", "Library/GPO_FLAG", "GPO");
-				objective2.FlagRenderer.sprite = Resourcer.GetSprite("#Game/Flag_Green.png", (uint) 0);
+				objective2.FlagRenderer.sprite = Resourcer.GetSprite("#Game/Flag_Green.png", 0);
 				objective2.FlagRenderer.enabled = false;
 			}
 		}
@@ -2791,12 +2791,12 @@ public partial class GameController : MonoBehaviour
 			// as 19 and 136, because 19 * 256 + 136 = 5000. This only round-trips for non-negative
 			// values below 65536.
 			high = (int) LocalPlayer.Position.x;
-			low = (int) (high % 256);
+			low = high % 256;
 			high = (high - low) / 256;
 			data.Add(((byte) high));
 			data.Add(((byte) low));
 			high = (int) LocalPlayer.Position.y;
-			low = (int) (high % 256);
+			low = high % 256;
 			high = (high - low) / 256;
 			data.Add(((byte) high));
 			data.Add(((byte) low));
@@ -2807,7 +2807,7 @@ public partial class GameController : MonoBehaviour
 			Collider2D roomTrigger = Physics2D.OverlapPoint(Zone.transform.TransformPoint(LocalPlayer.Position + (Vector2) Zone.ContentRoot.localPosition), roomTriggerMask);
 			if (roomTrigger)
 			{
-				string roomName = (roomTrigger.transform.parent as Transform).name;
+				string roomName = roomTrigger.transform.parent.name;
 				if (roomName.StartsWith("ROOM_"))
 				{
 					high = Encode.FirstNumber(roomName.Substring(5));
@@ -2883,13 +2883,13 @@ public partial class GameController : MonoBehaviour
 				}
 				else
 				{
-					data.Add(((byte) 27));
+					data.Add(27);
 				}
 			}
 		}
 		else if (SelectedClass > 0)
 		{
-			data.Add(((byte) 9));
+			data.Add(9);
 			data.Add(((byte) ClassStats[0]));
 			data.Add(((byte) ClassStats[1]));
 			data.Add(((byte) ClassStats[2]));
@@ -2897,11 +2897,11 @@ public partial class GameController : MonoBehaviour
 		}
 		if (statsRequested)
 		{
-			data.Add(((byte) 8));
+			data.Add(8);
 		}
 		if (unknownPlayerId > 0)
 		{
-			data.Add(((byte) 7));
+			data.Add(7);
 			data.Add(((byte) unknownPlayerId));
 			unknownPlayerId = 0;
 		}
@@ -2912,7 +2912,7 @@ public partial class GameController : MonoBehaviour
 			keys = new List<int>(outgoingMessages.Keys);
 			key = keys[0];
 			low = outgoingMessages[key].Length;
-			data.Add(((byte) 5));
+			data.Add(5);
 			// The length byte counts the payload plus three bytes of header. A message longer than
 			// 252 bytes would wrap this byte, because the cast to byte keeps only the low 8 bits.
 			data.Add(((byte) (low + 3)));
@@ -3011,7 +3011,7 @@ public partial class GameController : MonoBehaviour
 				if (! element.IconRenderer.enabled)
 				{
 					element.IconRenderer.enabled = true;
-					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/BombIcon.png", (uint) 0);
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/BombIcon.png", 0);
 				}
 			}
 			else if (element.IconRenderer.enabled)
@@ -3026,7 +3026,7 @@ public partial class GameController : MonoBehaviour
 				if (! element.IconRenderer.enabled)
 				{
 					element.IconRenderer.enabled = true;
-					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Blue.png", (uint) 0);
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Blue.png", 0);
 				}
 			}
 			else if (objective2Carrier == unitId)
@@ -3034,7 +3034,7 @@ public partial class GameController : MonoBehaviour
 				if (! element.IconRenderer.enabled)
 				{
 					element.IconRenderer.enabled = true;
-					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Green.png", (uint) 0);
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Green.png", 0);
 				}
 			}
 			else if (element.IconRenderer.enabled)
@@ -3111,7 +3111,7 @@ public partial class GameController : MonoBehaviour
 		ZoneElement element = LocalPlayer.Element;
 		Transform unitTransform = element.Root;
 		float speedFactor = 1f;
-		Transform zoneTransform = (Zone as Component).transform;
+		Transform zoneTransform = Zone.transform;
 		Vector2 zoneOffset = Zone.ContentRoot.localPosition;
 		float zoneScale = zoneTransform.lossyScale.x;
 		Vector2 position = LocalPlayer.Position;
@@ -3264,7 +3264,7 @@ public partial class GameController : MonoBehaviour
 						for (index = 0; index < count; index++)
 						{
 							Collider2D candidate = candidates[index];
-							string candidateName = (candidate as Component).name;
+							string candidateName = candidate.name;
 							if (candidateName.StartsWith("ASO"))
 							{
 								int unitId = Encode.FirstNumber(candidateName.Substring(3));
@@ -3275,7 +3275,7 @@ public partial class GameController : MonoBehaviour
 									{
 										if (unit.Visibility != 2)
 										{
-											Vector3 offset = (candidate as Component).transform.localPosition - (Vector3) position;
+											Vector3 offset = candidate.transform.localPosition - (Vector3) position;
 											if (offset.magnitude > autoAimRange)
 											{
 												continue;
@@ -3332,7 +3332,7 @@ public partial class GameController : MonoBehaviour
 				if (! element.IconRenderer.enabled)
 				{
 					element.IconRenderer.enabled = true;
-					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/BombIcon.png", (uint) 0);
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/BombIcon.png", 0);
 				}
 			}
 			else if (element.IconRenderer.enabled)
@@ -3347,7 +3347,7 @@ public partial class GameController : MonoBehaviour
 				if (! element.IconRenderer.enabled)
 				{
 					element.IconRenderer.enabled = true;
-					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Blue.png", (uint) 0);
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Blue.png", 0);
 				}
 			}
 			else if (objective2Carrier == LocalPlayer.UnitId)
@@ -3355,7 +3355,7 @@ public partial class GameController : MonoBehaviour
 				if (! element.IconRenderer.enabled)
 				{
 					element.IconRenderer.enabled = true;
-					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Green.png", (uint) 0);
+					element.IconRenderer.sprite = Resourcer.GetSprite("#Game/FlagIcon_Green.png", 0);
 				}
 			}
 			else if (element.IconRenderer.enabled)
@@ -3445,13 +3445,13 @@ public partial class GameController : MonoBehaviour
 							Vector3 rotorAngles = rotor.localEulerAngles;
 							rotorAngles.z = - shotAngle;
 							rotor.localEulerAngles = rotorAngles;
-							Transform zoneTransform = (Zone as Component).transform;
+							Transform zoneTransform = Zone.transform;
 							Vector2 zoneOffset = Zone.ContentRoot.localPosition;
 							float zoneScale = zoneTransform.lossyScale.x;
 							Vector2 direction = rotor.up.normalized;
 							float castLength = maxShotDistance * zoneScale;
 							Vector2 origin = zoneTransform.TransformPoint(element.Root.localPosition + rotor.localPosition / zoneScale + (Vector3) zoneOffset);
-							GameObject unitObject = (element.Root as Component).gameObject;
+							GameObject unitObject = element.Root.gameObject;
 							int unitLayer = unitObject.layer;
 							// The shooter is moved to the player layer for the duration of the
 							// cast. shotMask doesn't include that layer, so the ray can't hit the
@@ -3463,11 +3463,11 @@ public partial class GameController : MonoBehaviour
 							RaycastHit2D hit = Physics2D.Raycast(origin, direction, castLength, shotMask);
 							if (hit.collider)
 							{
-								hitPoint = (Vector2) (zoneTransform.InverseTransformPoint(hit.point) - (Vector3) zoneOffset);
+								hitPoint = zoneTransform.InverseTransformPoint(hit.point) - (Vector3) zoneOffset;
 								shotDistance = Vector2.Distance(origin, hit.point) / zoneScale;
 								if (shotDistance <= maxShotDistance)
 								{
-									int hitLayer = (hit.collider as Component).gameObject.layer;
+									int hitLayer = hit.collider.gameObject.layer;
 									if (hitLayer == remoteLayer || hitLayer == playerLayer)
 									{
 										hitPoint = Vector2.zero;
@@ -4080,7 +4080,7 @@ public partial class GameController : MonoBehaviour
 		int hitUnit = 0;
 		float aimAngle = player.Angle;
 		float hitDistance = maxShotDistance;
-		Transform zoneTransform = (Zone as Component).transform;
+		Transform zoneTransform = Zone.transform;
 		Vector2 zoneOffset = Zone.ContentRoot.localPosition;
 		float zoneScale = zoneTransform.lossyScale.x;
 		Transform rotor = element.Rotor;
@@ -4115,7 +4115,7 @@ public partial class GameController : MonoBehaviour
 			RaycastHit2D hit = Physics2D.Raycast(origin, direction, range, shotMask);
 			if (hit.collider)
 			{
-				hitPoint = (Vector2) (zoneTransform.InverseTransformPoint(hit.point) - (Vector3) zoneOffset);
+				hitPoint = zoneTransform.InverseTransformPoint(hit.point) - (Vector3) zoneOffset;
 				hitDistance = Vector2.Distance(origin, hit.point) / zoneScale;
 				if (hitDistance > maxShotDistance)
 				{
@@ -4124,8 +4124,8 @@ public partial class GameController : MonoBehaviour
 				}
 				else
 				{
-					string hitName = (hit.collider as Component).name;
-					int hitLayer = (hit.collider as Component).gameObject.layer;
+					string hitName = hit.collider.name;
+					int hitLayer = hit.collider.gameObject.layer;
 					// A hit on a remote unit named "ASO<id>" ends the pellet loop. Only the first
 					// unit hit is reported.
 					if (hitLayer == remoteLayer)
@@ -4153,7 +4153,7 @@ public partial class GameController : MonoBehaviour
 								hit = Physics2D.Raycast(probe, direction, range, shotMask);
 								if (hit.collider)
 								{
-									hitPoint = (Vector2) (zoneTransform.InverseTransformPoint(hit.point) - (Vector3) zoneOffset);
+									hitPoint = zoneTransform.InverseTransformPoint(hit.point) - (Vector3) zoneOffset;
 									hitDistance = Vector2.Distance(origin, hit.point) / zoneScale;
 									if (hitDistance > maxShotDistance)
 									{
@@ -4162,8 +4162,8 @@ public partial class GameController : MonoBehaviour
 									}
 									else
 									{
-										hitName = (hit.collider as Component).name;
-										hitLayer = (hit.collider as Component).gameObject.layer;
+										hitName = hit.collider.name;
+										hitLayer = hit.collider.gameObject.layer;
 										if (hitLayer == remoteLayer)
 										{
 											hitPoint = Vector2.zero;
@@ -4326,7 +4326,7 @@ public partial class GameController : MonoBehaviour
 		ZoneElement element = player.Element;
 		player.Throwing = true;
 		Vector2 landing = Vector2.zero;
-		Transform zoneTransform = (Zone as Component).transform;
+		Transform zoneTransform = Zone.transform;
 		Vector2 zoneOffset = Zone.ContentRoot.localPosition;
 		float zoneScale = zoneTransform.lossyScale.x;
 		Vector2 direction = element.Rotor.up.normalized;
@@ -4356,8 +4356,8 @@ public partial class GameController : MonoBehaviour
 				hit = hits[index];
 				if (hit.collider)
 				{
-					string hitName = (hit.collider as Component).name;
-					int hitLayer = (hit.collider as Component).gameObject.layer;
+					string hitName = hit.collider.name;
+					int hitLayer = hit.collider.gameObject.layer;
 					if (hitLayer == remoteLayer)
 					{
 						if (hitName.StartsWith("ASO"))
@@ -4449,12 +4449,12 @@ public partial class GameController : MonoBehaviour
 		int commandId = gameStream.NextId("grenade");
 		command.Add(commandId);
 		int high = (int) landing.x;
-		int low = (int) (high % 256);
+		int low = high % 256;
 		high = (high - low) / 256;
 		command.Add(high);
 		command.Add(low);
 		high = (int) landing.y;
-		low = (int) (high % 256);
+		low = high % 256;
 		high = (high - low) / 256;
 		command.Add(high);
 		command.Add(low);
@@ -4605,7 +4605,7 @@ public partial class GameController : MonoBehaviour
 		if (element.ShotPending)
 		{
 			element.ShotPending = false;
-			Transform zoneTransform = (Zone as Component).transform;
+			Transform zoneTransform = Zone.transform;
 			Vector2 muzzlePosition = (element.Root.localPosition + element.Rotor.localPosition / zoneTransform.lossyScale.x);
 			if (element.ShotWeapon == null)
 			{
@@ -4654,7 +4654,7 @@ public partial class GameController : MonoBehaviour
 					// The muzzle effect is placed in rotor space and then moved back to its own
 					// parent, so it keeps a world position instead of following the rotor.
 					Transform effectParent = effect.ct.parent;
-					effect.ct.parent = (element.Rotor as Transform);
+					effect.ct.parent = element.Rotor;
 					effect.ct.localPosition = new Vector3(0, 3.6f, 0);
 					effect.ct.localEulerAngles = Vector3.zero;
 					effect.ct.parent = effectParent;
@@ -4878,12 +4878,12 @@ public partial class GameController : MonoBehaviour
 		if (equipment == 3)
 		{
 			equipmentButtonImage.enabled = true;
-			equipmentButtonImage.sprite = Resourcer.GetSprite("UI/Sprites/Controls_ExtraButtons", (uint) 2);
+			equipmentButtonImage.sprite = Resourcer.GetSprite("UI/Sprites/Controls_ExtraButtons", 2);
 		}
 		else if (equipment == 6)
 		{
 			equipmentButtonImage.enabled = true;
-			equipmentButtonImage.sprite = Resourcer.GetSprite("UI/Sprites/Controls_ExtraButtons", (uint) 3);
+			equipmentButtonImage.sprite = Resourcer.GetSprite("UI/Sprites/Controls_ExtraButtons", 3);
 		}
 		else
 		{
@@ -5071,7 +5071,7 @@ public partial class GameController : MonoBehaviour
 		{
 			// Roof renderers are looked up once per room and cached. The room's trigger is moved
 			// onto the room-trigger layer, so the overlap test in WriteNetworkState can find it.
-			GameObject roomObject = Stage.FindChild((CurrentLevel as Component).gameObject, "ROOM_" + room);
+			GameObject roomObject = Stage.FindChild(CurrentLevel.gameObject, "ROOM_" + room);
 			if (! roomObject)
 			{
 				return;
@@ -5181,10 +5181,10 @@ public partial class GameController : MonoBehaviour
 			}
 			else
 			{
-				Vector3 soundPosition = (source as Component).transform.localPosition;
+				Vector3 soundPosition = source.transform.localPosition;
 				// Ambient sources are moved far back on z and made fully 3D.
 				soundPosition.z = - 20000;
-				(source as Component).transform.localPosition = soundPosition;
+				source.transform.localPosition = soundPosition;
 				source.spatialBlend = 1f;
 				source.loop = true;
 				source.playOnAwake = true;

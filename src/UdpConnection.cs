@@ -54,13 +54,13 @@ internal class UdpConnection {
 		ReceiveStopped = false;
 		
 		try {
-			remoteEndPoint = Netcom.ResolveEndPoint(host, port) as System.Net.EndPoint;
+			remoteEndPoint = Netcom.ResolveEndPoint(host, port);
 			
 			// The local endpoint uses the remote endpoint's address family, because a socket can
 			// only bind to an address of its own family. Port 0 lets the system pick a free port
 			// unless BindToPort asks for the target port.
-			if (remoteEndPoint.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6) if (BindToPort) localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, port) as System.Net.EndPoint; else localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, 0) as System.Net.EndPoint;
-			else if (BindToPort) localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Any, port) as System.Net.EndPoint; else localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0) as System.Net.EndPoint;
+			if (remoteEndPoint.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6) if (BindToPort) localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, port); else localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, 0);
+			else if (BindToPort) localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Any, port); else localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
 			
 			UdpSocket = new System.Net.Sockets.Socket(remoteEndPoint.AddressFamily, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
 			UdpSocket.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, 1);
