@@ -327,7 +327,6 @@ public class Game : MonoBehaviour
 		if(! Application.isPlaying) yield break;
 
 		GameObject DPI = GameObject.Find("CanvasDPI");
-		GameObject cgo = null;
 
 		camera_main = Camera.main;
 		camera_main_background_color = camera_main.backgroundColor;
@@ -400,8 +399,7 @@ public class Game : MonoBehaviour
 
 		/** Controller 3D **/
 		
-		cgo = GameObject.Find("GameController");
-		gameController = (GameController) cgo.GetComponent(typeof(GameController));
+		gameController = (GameController) GameObject.Find("GameController").GetComponent(typeof(GameController));
 		StartCoroutine(gameController.RunStartup());
 
 		yield return null;
@@ -502,8 +500,6 @@ public class Game : MonoBehaviour
 			QueueState = 0;
 		}
 
-		Dictionary<string, string> pdata = null;
-
 		Environment.UpdateScreenSizeInFrames = 1;
 
 		// The old section is stopped 1.5 s later so its panel can animate out first.
@@ -537,7 +533,7 @@ public class Game : MonoBehaviour
 			section_standby.SetMode(1);
 			section_standby.StartController();
 
-			pdata = new Dictionary<string, string>();
+			Dictionary<string, string> pdata = new Dictionary<string, string>();
 			pdata["c"] = "start";
 			SendRequest(pdata, null);
 		}
@@ -701,9 +697,7 @@ public class Game : MonoBehaviour
 
 	public int GetLevelForTime(int g_packets)
 	{
-		int g_stars = MillisToSeconds(g_packets);
-
-		return FindLevelIndex(g_stars);
+		return FindLevelIndex(MillisToSeconds(g_packets));
 	}
 
 	/// <summary>
@@ -892,8 +886,6 @@ public class Game : MonoBehaviour
 		packet_last = Time.unscaledTime;
 		packet_last_current = Environment.EpochTime();
 
-		string rp;
-
 		// A null payload means the request failed: from the start handshake go to reconnect, in
 		// the lobby just refresh the online count.
 		if(data == null)
@@ -934,8 +926,7 @@ public class Game : MonoBehaviour
 				{
 					NeedsSave = true;
 
-					rp = data["apc"];
-					if(rp == "ok")
+					if(data["apc"] == "ok")
 					{
 						UserSettings["apc"] = "";
 						NeedsSave = true;

@@ -2043,7 +2043,6 @@ public partial class GameController : MonoBehaviour
 	virtual public void UpdateRemoteUnits ()
 	{
 		RefreshGameTimer();
-		RASO unit = null;
 		List<int> unitIds = new List<int>(RemoteUnits.Keys);
 		int unitCount = unitIds.Count;
 		int index = 0;
@@ -2054,7 +2053,7 @@ public partial class GameController : MonoBehaviour
 			// a death body at its last position.
 			if (RemoteUnits[unitId].LastUpdateFrame != frameCounter)
 			{
-				unit = RemoteUnits[unitId];
+				RASO unit = RemoteUnits[unitId];
 				int character = unit.Character;
 				Vector2 position = unit.Position;
 				float angle = unit.Angle;
@@ -2603,7 +2602,6 @@ public partial class GameController : MonoBehaviour
 		{
 			return;
 		}
-		float volume = default(float);
 		string resource = string.Empty;
 		if (kind == 0)
 		{
@@ -2636,7 +2634,7 @@ public partial class GameController : MonoBehaviour
 			{
 				resource = "PO_Landmine1";
 			}
-			volume = GetSoundVolume(position, 0.5f);
+			float volume = GetSoundVolume(position, 0.5f);
 			if (volume > 0)
 			{
 				AudioSystem.PlayEffect("Audio/Events/place_mine", volume, 0.01f);

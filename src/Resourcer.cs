@@ -66,8 +66,7 @@ public static class Resourcer {
 		ResetAudioLibrary();
 		
 		foreach(KeyValuePair<string, UnityEngine.AssetBundle> entry in Assets) {
-			UnityEngine.AssetBundle bundle = entry.Value;
-			bundle.Unload(true);
+			entry.Value.Unload(true);
 		}
 		
 		Assets = new Dictionary<string, UnityEngine.AssetBundle>();
@@ -188,8 +187,7 @@ public static class Resourcer {
 		
 		if (!CacheData.ContainsKey(key)) CacheData[key] = new List<UnityEngine.GameObject>();
 		CacheData[key].Add(gameobject);
-		UnityEngine.Transform objectTransform = gameobject.transform;
-		objectTransform.SetParent(CacheContainerTransform);
+		gameobject.transform.SetParent(CacheContainerTransform);
 	}
 	
 	private static void ResetSpriteLibrary()  {

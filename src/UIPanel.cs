@@ -101,7 +101,6 @@ public class UIPanel : MonoBehaviour {
 	public virtual void UpdateMaskedContent() {
 		int i;
 		int l;
-		IClippable clippable = null;
 		if(ComponentMask) {
 			l = Masked.Count;
 			for(i = 0; i < l; i ++) ComponentMask.RemoveClippable(Masked[i]);
@@ -111,7 +110,7 @@ public class UIPanel : MonoBehaviour {
 			Component[] components = MaskForContainer.GetComponentsInChildren(typeof(IClippable), true);
 			l = components.Length;
 			for(i = 0; i < l; i ++) {
-				clippable = components[i] as IClippable;
+				IClippable clippable = components[i] as IClippable;
 				ComponentMask.AddClippable(clippable);
 				Masked.Add(clippable);
 			}
@@ -201,7 +200,7 @@ public class UIPanel : MonoBehaviour {
 			if(direction == UIPanelDirections.Up) {
 				AnimatedBorderRectTransform.anchorMin = Vector2.zero;
 				AnimatedBorderRectTransform.anchorMax = new Vector2(1, 0);
-				AnimatedBorderRectTransform.pivot = new Vector2(0, 0);
+				AnimatedBorderRectTransform.pivot = Vector2.zero;
 				AnimatedBorderRectTransform.sizeDelta = new Vector2(AnimatedBorderRectTransform.sizeDelta.x, 0);
 			} else if(direction == UIPanelDirections.Down) {
 				AnimatedBorderRectTransform.anchorMin = new Vector2(0, 1);
@@ -214,7 +213,7 @@ public class UIPanel : MonoBehaviour {
 				AnimatedBorderRectTransform.pivot = new Vector2(1, 1);
 				AnimatedBorderRectTransform.sizeDelta = new Vector2(0, AnimatedBorderRectTransform.sizeDelta.y);
 			} else if(direction == UIPanelDirections.Right) {
-				AnimatedBorderRectTransform.anchorMin = new Vector2(0, 0);
+				AnimatedBorderRectTransform.anchorMin = Vector2.zero;
 				AnimatedBorderRectTransform.anchorMax = new Vector2(0, 1);
 				AnimatedBorderRectTransform.pivot = new Vector2(0, 1);
 				AnimatedBorderRectTransform.sizeDelta = new Vector2(0, AnimatedBorderRectTransform.sizeDelta.y);
@@ -424,11 +423,9 @@ public class UIPanel : MonoBehaviour {
 				if((direction == UIPanelDirections.Up) || (direction == UIPanelDirections.Down)) {
 					// Border thickness grows linearly with Position up to AnimatedBorderMax scaled
 					// by the physical screen scale, and is zero at rest.
-					float x = (AnimatedBorderMax * Environment.PhysicalScreenScale) * Position;
-					AnimatedBorderRectTransform.sizeDelta = new Vector2(AnimatedBorderRectTransform.sizeDelta.x, x);
+					AnimatedBorderRectTransform.sizeDelta = new Vector2(AnimatedBorderRectTransform.sizeDelta.x, (AnimatedBorderMax * Environment.PhysicalScreenScale) * Position);
 				} else if((direction == UIPanelDirections.Left) || (direction == UIPanelDirections.Right)) {
-					float y = (AnimatedBorderMax * Environment.PhysicalScreenScale) * Position;
-					AnimatedBorderRectTransform.sizeDelta = new Vector2(y, AnimatedBorderRectTransform.sizeDelta.y);
+					AnimatedBorderRectTransform.sizeDelta = new Vector2((AnimatedBorderMax * Environment.PhysicalScreenScale) * Position, AnimatedBorderRectTransform.sizeDelta.y);
 				}
 			} else AnimatedBorderRectTransform.sizeDelta = Vector2.zero;
 		}
