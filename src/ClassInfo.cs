@@ -11,5 +11,5 @@ public class ClassInfo {
 	public int primary_mode;
 	public int secondary_weaperon;
 	public int secondary_mode;
-	public int enable;
+	public int equipment;
 }

@@ -20,7 +20,7 @@ public class Game : MonoBehaviour
 
 	public string GATEWAY_URL = "https://www.gateway.example/client/gateway.php";
 
-	private float NETWORK_UNAUTHORIZED_INTERVAL = 90f;
+	private float NETWORK_RESYNC_INTERVAL = 90f;
 	
 	public string UserId = "";
 	public string ProjectAccount = "";
@@ -36,7 +36,7 @@ public class Game : MonoBehaviour
 
 	public bool NeedsSave = false;
 
-	public float LastActivityTime = 0;
+	public float LastSaveCheckTime = 0;
 
 	public int MissionRowCount = 4;
 	public int MissionColumnCount = 5;
@@ -51,10 +51,10 @@ public class Game : MonoBehaviour
 
 	public bool InterstitialActive = false;
 
-	private float CHECK_MASTER_SUBSCRIPTION_LAST = 0;
+	private float INTERSTITIAL_CHECK_LAST = 0;
 
-	private int CHECK_MASTER_SUBSCRIPTION_EPOCH = 0;
-	private int CHECK_MASTER_SUBSCRIPTION_ATTEMPTS = 0;
+	private int INTERSTITIAL_EPOCH = 0;
+	private int INTERSTITIAL_COUNT = 0;
 
 	public int TeamSize = 4;
 	public int SlotCount = 4;
@@ -87,7 +87,7 @@ public class Game : MonoBehaviour
 	AudioSource aGM;
 
 	bool packet_process = false;
-	float NETWORK_RECEIVE_LAST = 0f;
+	float NETWORK_CHECK_LAST = 0f;
 	float packet_last = 0f;
 	int packet_last_current = 0;
 	int pause_epoch = 0;
@@ -119,11 +119,11 @@ public class Game : MonoBehaviour
 
 	float frame_time = 0f;
 
-	Coroutine screenCaptureCoroutine;
+	Coroutine stopPreviousStateCoroutine;
 
 	public int CurrentState = 0;
 
-	private int bmode = 0;
+	private int previousState = 0;
 
 	bool Pay_Lock = false;
 	int Pay_Type = 0;
@@ -167,31 +167,31 @@ public class Game : MonoBehaviour
 	public void UpdateAdTimer()
 	{
 		// packet_MAD_MAX starts at 0, so no ad is prepared until the server sends "mad_max".
-		if(CHECK_MASTER_SUBSCRIPTION_ATTEMPTS >= packet_MAD_MAX)
+		if(INTERSTITIAL_COUNT >= packet_MAD_MAX)
 		{
 			return;
 		}
 
 		// Polled every frame but checked at most once a second of unscaled time.
-		if((Time.unscaledTime - CHECK_MASTER_SUBSCRIPTION_LAST) < 1f)
+		if((Time.unscaledTime - INTERSTITIAL_CHECK_LAST) < 1f)
 		{
 			return;
 		}
-		CHECK_MASTER_SUBSCRIPTION_LAST = Time.unscaledTime;
+		INTERSTITIAL_CHECK_LAST = Time.unscaledTime;
 
 		int ems = Environment.EpochTime();
 
-		if(CHECK_MASTER_SUBSCRIPTION_EPOCH == 0)
+		if(INTERSTITIAL_EPOCH == 0)
 		{
 			// The first call only sets a baseline, backdated so the first interstitial comes
 			// packet_MAD_INIT_DELAY seconds from now instead of packet_MAD_DELAY. Example: delay
 			// 300, init 60, now 1000 gives epoch 760, so it fires once now passes 1060.
-			CHECK_MASTER_SUBSCRIPTION_EPOCH = ems - packet_MAD_DELAY + packet_MAD_INIT_DELAY;
+			INTERSTITIAL_EPOCH = ems - packet_MAD_DELAY + packet_MAD_INIT_DELAY;
 		}
-		else if((ems - CHECK_MASTER_SUBSCRIPTION_EPOCH) > packet_MAD_DELAY)
+		else if((ems - INTERSTITIAL_EPOCH) > packet_MAD_DELAY)
 		{
-			CHECK_MASTER_SUBSCRIPTION_EPOCH = ems;
-			CHECK_MASTER_SUBSCRIPTION_ATTEMPTS++;
+			INTERSTITIAL_EPOCH = ems;
+			INTERSTITIAL_COUNT++;
 
 			SendToGameObject("ADMOB_Prepare_Interstitial");
 		}
@@ -299,7 +299,7 @@ public class Game : MonoBehaviour
 
 		UserSettings = Storage.s["user"];
 		NeedsSave = false;
-		LastActivityTime = 0;
+		LastSaveCheckTime = 0;
 
 		/** Язык **/
 
@@ -431,9 +431,9 @@ public class Game : MonoBehaviour
 	{
 		if(CurrentState == 6)
 		{
-			if((Time.unscaledTime - NETWORK_RECEIVE_LAST) > 0.5f)
+			if((Time.unscaledTime - NETWORK_CHECK_LAST) > 0.5f)
 			{
-				NETWORK_RECEIVE_LAST = Time.unscaledTime;
+				NETWORK_CHECK_LAST = Time.unscaledTime;
 
 				int ems = Environment.EpochTime();
 
@@ -442,7 +442,7 @@ public class Game : MonoBehaviour
 
 				// Either clock is checked, so a lag in frame time or a wall-clock jump (e.g. after
 				// sleep) forces a resync after 90 s without traffic.
-				if(unscaled_passed > NETWORK_UNAUTHORIZED_INTERVAL || timestamp_passed > NETWORK_UNAUTHORIZED_INTERVAL)
+				if(unscaled_passed > NETWORK_RESYNC_INTERVAL || timestamp_passed > NETWORK_RESYNC_INTERVAL)
 				{
 					TrySync();
 				}
@@ -460,38 +460,38 @@ public class Game : MonoBehaviour
 		frame_time = Time.unscaledTime;
 
 		// User settings are written at most every 5 seconds of unscaled time while dirty.
-		if((frame_time - LastActivityTime) > user_write_delay)
+		if((frame_time - LastSaveCheckTime) > user_write_delay)
 		{
-			LastActivityTime = frame_time;
+			LastSaveCheckTime = frame_time;
 			SaveUserIfDirty();
 		}
 	}
 
-	public void ChangeState(int ref_mode)
+	public void ChangeState(int newState)
 	{
 		// Repeats and changes under the global lock (set while a purchase is open) are ignored.
-		if(CurrentState == ref_mode) return;
+		if(CurrentState == newState) return;
 		if(Global.LOCK == true) return;
 
 		// Queueing for a match needs a non-empty server list unless a queue is already running.
-		if(ref_mode == 7 && QueueState == 0)
+		if(newState == 7 && QueueState == 0)
 		{
 			if(ServerQueue == null) return;
 			if(ServerQueue.Count < 1) return;
 		}
 
 		// A state change before the last one finished tearing down: stop that teardown now, while
-		// bmode still names the section it was for, so two sections never run at once.
-		if(screenCaptureCoroutine != null)
+		// previousState still names the section it was for, so two sections never run at once.
+		if(stopPreviousStateCoroutine != null)
 		{
-			StopCoroutine(screenCaptureCoroutine);
-			screenCaptureCoroutine = null;
+			StopCoroutine(stopPreviousStateCoroutine);
+			stopPreviousStateCoroutine = null;
 
 			StopPreviousState();
 		}
 
-		bmode = CurrentState;
-		CurrentState = ref_mode;
+		previousState = CurrentState;
+		CurrentState = newState;
 
 		// Leaving match states drops any queue.
 		if(CurrentState < 7)
@@ -503,31 +503,31 @@ public class Game : MonoBehaviour
 		Environment.UpdateScreenSizeInFrames = 1;
 
 		// The old section is stopped 1.5 s later so its panel can animate out first.
-		screenCaptureCoroutine = StartCoroutine(DelayedStopPreviousState(1.5f));
+		stopPreviousStateCoroutine = StartCoroutine(DelayedStopPreviousState(1.5f));
 
-		if(bmode == 0) StartCoroutine(Camera_Background(true, 0.5f));
+		if(previousState == 0) StartCoroutine(Camera_Background(true, 0.5f));
 
-		if(ref_mode == 1)
+		if(newState == 1)
 		{
 			panel_reconnect.SetOpen(0);
 			section_reconnect.StartController();
 		}
 		else panel_reconnect.SetClosed(0);
 
-		if(ref_mode == 2)
+		if(newState == 2)
 		{
 			panel_update.SetOpen(0);
 			section_update.StartController();
 		}
 		else panel_update.SetClosed(0);
 
-		if(ref_mode == 3)
+		if(newState == 3)
 		{
 			panel_standby.SetOpen(0);
 			section_standby.SetMode(2);
 			section_standby.StartController();
 		}
-		else if(ref_mode == 4)
+		else if(newState == 4)
 		{
 			panel_standby.SetOpen(0);
 			section_standby.SetMode(1);
@@ -537,25 +537,25 @@ public class Game : MonoBehaviour
 			pdata["c"] = "start";
 			SendRequest(pdata, null);
 		}
-		else if(ref_mode == 7)
+		else if(newState == 7)
 		{
 			panel_standby.Open();
 			section_standby.SetMode(1);
 			section_standby.StartController();
 		}
-		else if(ref_mode < 4) panel_standby.SetClosed(0);
+		else if(newState < 4) panel_standby.SetClosed(0);
 		else panel_standby.Close();
 
-		if(ref_mode == 5)
+		if(newState == 5)
 		{
 			panel_registration.SetOpen(0);
 			section_registration.StartController();
 		}
-		else if(ref_mode == 6) panel_registration.Close();
+		else if(newState == 6) panel_registration.Close();
 		else panel_registration.SetClosed(0);
 
 		// Only the lobby plays lobby music; the asset unload frees match assets on return.
-		if(ref_mode == 6)
+		if(newState == 6)
 		{
 			AudioSystem.Fade("LM", 1.5f);
 
@@ -563,7 +563,7 @@ public class Game : MonoBehaviour
 		}
 		else AudioSystem.FadeOut("LM", 1.5f);
 
-		if(ref_mode > 6)
+		if(newState > 6)
 		{
 			aGM.Stop();
 			aGM.clip = null;
@@ -571,24 +571,24 @@ public class Game : MonoBehaviour
 		}
 		else AudioSystem.FadeOut("GM", 0.5f);
 
-		if(ref_mode == 6)
+		if(newState == 6)
 		{
-			if(bmode < 6) panel_home.SetOpen(0);
+			if(previousState < 6) panel_home.SetOpen(0);
 			else panel_home.Open();
 
 			section_home.StartController();
 		}
-		else if(ref_mode > 7) panel_home.Close();
+		else if(newState > 7) panel_home.Close();
 		else panel_home.SetClosed(0);
 
 		// The 3D controller starts only on entering 7+ from the lobby or below, and closes when
 		// leaving 7+.
-		if(ref_mode >= 7 && bmode <= 6)
+		if(newState >= 7 && previousState <= 6)
 		{
 			ControllerTick = 0;
 			gameController.StartController();
 		}
-		else if(bmode > 6 && ref_mode < 7)
+		else if(previousState > 6 && newState < 7)
 		{
 			gameController.CloseController();
 		}
@@ -608,16 +608,16 @@ public class Game : MonoBehaviour
 	public void StopPreviousState()
 	{
 		// States 3, 4 and 7 all use the standby section.
-		if(bmode == 3 || bmode == 4 || bmode == 7)
+		if(previousState == 3 || previousState == 4 || previousState == 7)
 		{
 			section_standby.StopController();
 		}
 
-		if(bmode == 1) section_reconnect.StopController();
-		else if(bmode == 2) section_update.StopController();
-		else if(bmode == 5) section_registration.StopController();
-		else if(bmode == 6) section_home.StopController();
-		else if(bmode >= 7 && CurrentState <= 6)
+		if(previousState == 1) section_reconnect.StopController();
+		else if(previousState == 2) section_update.StopController();
+		else if(previousState == 5) section_registration.StopController();
+		else if(previousState == 6) section_home.StopController();
+		else if(previousState >= 7 && CurrentState <= 6)
 		{
 			gameController.StopController();
 
@@ -632,7 +632,7 @@ public class Game : MonoBehaviour
 			aGM.clip = null;
 		}
 
-		screenCaptureCoroutine = null;
+		stopPreviousStateCoroutine = null;
 	}
 
 	public void ApplyAudioSettings()
@@ -661,12 +661,12 @@ public class Game : MonoBehaviour
     	// another user's key.
     	if(Session["userid"].Length != 24 || Session["userid"] != UserId) return;
 
-		LastActivityTime = Time.unscaledTime;
+		LastSaveCheckTime = Time.unscaledTime;
 		// NeedsSave stays set if the write fails, so the next tick retries.
 		if(Storage.Save("user", UserId)) NeedsSave = false;
     }
 
-	private IEnumerator Camera_Background(bool mod, float time)
+	private IEnumerator Camera_Background(bool show, float time)
 	{
 		if(time > 0)
 		{
@@ -675,7 +675,7 @@ public class Game : MonoBehaviour
 
 		if(!camera_main) yield break;
 
-		if(mod == true)
+		if(show == true)
 		{
 			camera_main.cullingMask = -1;
 			camera_main.backgroundColor = camera_main_background_color;
@@ -690,28 +690,28 @@ public class Game : MonoBehaviour
 	/// <summary>
 	/// Milliseconds to whole seconds, rounded down. Example: 2999 gives 2.
 	/// </summary>
-	public int MillisToSeconds(int g_packets)
+	public int MillisToSeconds(int millis)
 	{
-		return (int) Mathf.Round(Mathf.Floor(g_packets * 0.001f));
+		return (int) Mathf.Round(Mathf.Floor(millis * 0.001f));
 	}
 
-	public int GetLevelForTime(int g_packets)
+	public int GetLevelForTime(int millis)
 	{
-		return FindLevelIndex(MillisToSeconds(g_packets));
+		return FindLevelIndex(MillisToSeconds(millis));
 	}
 
 	/// <summary>
-	/// Index of the first cost above g_stars, or the list count (18) if none. Example: 7 gives 5,
+	/// Index of the first cost above seconds, or the list count (18) if none. Example: 7 gives 5,
 	/// since 5 &lt; 7 &lt; 10.
 	/// </summary>
-	public int FindLevelIndex(int g_stars)
+	public int FindLevelIndex(int seconds)
 	{
 		int costs = this.game_costs.Count;
 		int i;
 
 		for(i=0;  i<costs;   i++)
 		{
-			if(g_stars < this.game_costs[i])
+			if(seconds < this.game_costs[i])
 			{
 				return i;
 			}
@@ -721,26 +721,26 @@ public class Game : MonoBehaviour
 	}
 
 	/// <summary>
-	/// q_cost is 1-based; out of range gives 0. Example: 6 gives 10.
+	/// level is 1-based; out of range gives 0. Example: 6 gives 10.
 	/// </summary>
-	public int GetLevelThreshold(int q_cost)
+	public int GetLevelThreshold(int level)
 	{
-		q_cost--;
+		level--;
 
-		if(q_cost >= 0)
+		if(level >= 0)
 		{
-			if(q_cost < game_costs.Count)
+			if(level < game_costs.Count)
 			{
-				return this.game_costs[q_cost];
+				return this.game_costs[level];
 			}
 		}
 
 		return 0;
 	}
 
-	public int GetLevelThresholdMillis(int q_cost)
+	public int GetLevelThresholdMillis(int level)
 	{
-		return GetLevelThreshold(q_cost) * 1000;
+		return GetLevelThreshold(level) * 1000;
 	}
 
 	/// <summary>
@@ -800,14 +800,14 @@ public class Game : MonoBehaviour
 	/// <summary>
 	/// Row and column are 1-based.
 	/// </summary>
-	public int GetMissionValue(int t_team, int t_col)
+	public int GetMissionValue(int row, int column)
 	{
-		return MissionTable[t_team-1][t_col-1];
+		return MissionTable[row-1][column-1];
 	}
 
-	public void SetMissionValue(int t_team, int t_col, int t_val)
+	public void SetMissionValue(int row, int column, int value)
 	{
-		MissionTable[t_team-1][t_col-1] = t_val;
+		MissionTable[row-1][column-1] = value;
 		UserSettings["ams"] = maketS();
 
 		NeedsSave = true;
@@ -1106,7 +1106,7 @@ public class Game : MonoBehaviour
 			else if(i == 2) r.primary_mode = Encode.AF2I(data);
 			else if(i == 3) r.secondary_weaperon = Encode.AF2I(data);
 			else if(i == 4) r.secondary_mode = Encode.AF2I(data);
-			else if(i == 5) r.enable = Encode.AF2I(data);
+			else if(i == 5) r.equipment = Encode.AF2I(data);
 		}
 
 		// Weapon index is kept in 0..4 (five per class table) and mode in 0..2; anything else
@@ -1139,7 +1139,7 @@ public class Game : MonoBehaviour
 		UserSettings["s"+position+"pm"] = ""+profile.primary_mode;
 		UserSettings["s"+position+"sw"] = ""+profile.secondary_weaperon;
 		UserSettings["s"+position+"sm"] = ""+profile.secondary_mode;
-		UserSettings["s"+position+"e"] = ""+profile.enable;
+		UserSettings["s"+position+"e"] = ""+profile.equipment;
 
 		NeedsSave = true;
 		SaveUserIfDirty();

@@ -890,7 +890,7 @@ public partial class GameController : MonoBehaviour
 				// Class stats are packed into one byte each: base value plus 12 or 15 times the
 				// second field. They must stay at or below 255 to survive the byte cast in
 				// WriteNetworkState.
-				ClassStats[0] = SelectedClassInfo.profile + 12 * SelectedClassInfo.enable;
+				ClassStats[0] = SelectedClassInfo.profile + 12 * SelectedClassInfo.equipment;
 				ClassStats[1] = SelectedClassInfo.primary_weaperon + 15 * SelectedClassInfo.primary_mode;
 				ClassStats[2] = SelectedClassInfo.secondary_weaperon + 15 * SelectedClassInfo.secondary_mode;
 				CloseClasses();
@@ -2719,7 +2719,7 @@ public partial class GameController : MonoBehaviour
 		pickups = new Dictionary<int , Dictionary<int , GameObject>>();
 	}
 	
-	virtual public int FindNearestPickup (Vector2 position)
+	virtual public int FindMineInReach (Vector2 position)
 	{
 		if (! pickups.ContainsKey(1))
 		{
