@@ -7,9 +7,9 @@ public class ClassInfo {
 	/// <summary>"" when the slot has no name; its Length is read.</summary>
 	public string name = "";
 	/// <summary>Weapon index 0..4 and mode 0..2 of each slot.</summary>
-	public int primary_weaperon;
+	public int primary_weapon;
 	public int primary_mode;
-	public int secondary_weaperon;
+	public int secondary_weapon;
 	public int secondary_mode;
 	public int equipment;
 }

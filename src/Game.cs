@@ -1102,19 +1102,19 @@ public class Game : MonoBehaviour
 			else continue;
 
 			if(i == 0) r.name = data;
-			else if(i == 1) r.primary_weaperon = Encode.AF2I(data);
+			else if(i == 1) r.primary_weapon = Encode.AF2I(data);
 			else if(i == 2) r.primary_mode = Encode.AF2I(data);
-			else if(i == 3) r.secondary_weaperon = Encode.AF2I(data);
+			else if(i == 3) r.secondary_weapon = Encode.AF2I(data);
 			else if(i == 4) r.secondary_mode = Encode.AF2I(data);
 			else if(i == 5) r.equipment = Encode.AF2I(data);
 		}
 
 		// Weapon index is kept in 0..4 (five per class table) and mode in 0..2; anything else
 		// becomes 0.
-		if(r.primary_weaperon < 0 || r.primary_weaperon > 4) r.primary_weaperon = 0;
+		if(r.primary_weapon < 0 || r.primary_weapon > 4) r.primary_weapon = 0;
 		if(r.primary_mode < 0 || r.primary_mode > 2) r.primary_mode = 0;
 
-		if(r.secondary_weaperon < 0 || r.secondary_weaperon > 4) r.secondary_weaperon = 0;
+		if(r.secondary_weapon < 0 || r.secondary_weapon > 4) r.secondary_weapon = 0;
 		if(r.secondary_mode < 0 || r.secondary_mode > 2) r.secondary_mode = 0;
 
 		return r;
@@ -1125,19 +1125,19 @@ public class Game : MonoBehaviour
 		int position = profile.profile;
 		if(position < 1 || position > SlotCount) return;
 
-		if(profile.primary_weaperon < 0 || profile.primary_weaperon > 4) profile.primary_weaperon = 0;
+		if(profile.primary_weapon < 0 || profile.primary_weapon > 4) profile.primary_weapon = 0;
 		if(profile.primary_mode < 0 || profile.primary_mode > 2) profile.primary_mode = 0;
 
-		if(profile.secondary_weaperon < 0 || profile.secondary_weaperon > 4) profile.secondary_weaperon = 0;
+		if(profile.secondary_weapon < 0 || profile.secondary_weapon > 4) profile.secondary_weapon = 0;
 		if(profile.secondary_mode < 0 || profile.secondary_mode > 2) profile.secondary_mode = 0;
 
 		// Names are cut to 15 chars.
 		if(profile.name.Length > 15) profile.name = profile.name.Substring(0, 15);
 
 		UserSettings["s"+position+"n"] = profile.name;
-		UserSettings["s"+position+"pw"] = ""+profile.primary_weaperon;
+		UserSettings["s"+position+"pw"] = ""+profile.primary_weapon;
 		UserSettings["s"+position+"pm"] = ""+profile.primary_mode;
-		UserSettings["s"+position+"sw"] = ""+profile.secondary_weaperon;
+		UserSettings["s"+position+"sw"] = ""+profile.secondary_weapon;
 		UserSettings["s"+position+"sm"] = ""+profile.secondary_mode;
 		UserSettings["s"+position+"e"] = ""+profile.equipment;
 

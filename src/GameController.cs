@@ -891,8 +891,8 @@ public partial class GameController : MonoBehaviour
 				// second field. They must stay at or below 255 to survive the byte cast in
 				// WriteNetworkState.
 				ClassStats[0] = SelectedClassInfo.profile + 12 * SelectedClassInfo.equipment;
-				ClassStats[1] = SelectedClassInfo.primary_weaperon + 15 * SelectedClassInfo.primary_mode;
-				ClassStats[2] = SelectedClassInfo.secondary_weaperon + 15 * SelectedClassInfo.secondary_mode;
+				ClassStats[1] = SelectedClassInfo.primary_weapon + 15 * SelectedClassInfo.primary_mode;
+				ClassStats[2] = SelectedClassInfo.secondary_weapon + 15 * SelectedClassInfo.secondary_mode;
 				CloseClasses();
 				AudioSystem.PlayEffect("Audio/weapon", 1f, 0.1f);
 			}
@@ -934,7 +934,7 @@ public partial class GameController : MonoBehaviour
 				if (info != null)
 				{
 					className = info.name;
-					UIETCAlphaComponent.SetSprite(classImages["GameClassWeapon_" + slot], Resourcer.GetSprite(("#FullRect/Classes/ClassWeapon_" + slot) + "W" + (info.primary_weaperon + 1) + ".png", 0));
+					UIETCAlphaComponent.SetSprite(classImages["GameClassWeapon_" + slot], Resourcer.GetSprite(("#FullRect/Classes/ClassWeapon_" + slot) + "W" + (info.primary_weapon + 1) + ".png", 0));
 				}
 				if (className.Length < 1)
 				{

@@ -158,7 +158,7 @@ public class GameStreamSimulator : MonoBehaviour
 			room = Encode.FirstNumber(roomTrigger.transform.parent.name);
 		}
 		ClassInfo info = spawnClassInfo;
-		controller.UpdatePlayerUnit(0, spawnClass, 1, info.primary_weaperon, info.primary_mode, info.secondary_weaperon, info.secondary_mode, info.equipment, grenadeCount, 0, health, room, 1, position);
+		controller.UpdatePlayerUnit(0, spawnClass, 1, info.primary_weapon, info.primary_mode, info.secondary_weapon, info.secondary_mode, info.equipment, grenadeCount, 0, health, room, 1, position);
 		foreach (Bot bot in bots)
 		{
 			Vector2 offset = position - bot.position;

@@ -135,9 +135,9 @@ public class GameTests : System.IDisposable {
 	[Fact]
 	public void SlotsAreSavedClampedAndKeptAcrossRuns() {
 		Start(Account());
-		game.SaveSlot(new ClassInfo { profile = 2, name = "A name longer than 15", primary_weaperon = 7, primary_mode = 1, secondary_weaperon = 3, secondary_mode = 5, equipment = 1 });
+		game.SaveSlot(new ClassInfo { profile = 2, name = "A name longer than 15", primary_weapon = 7, primary_mode = 1, secondary_weapon = 3, secondary_mode = 5, equipment = 1 });
 		ClassInfo slot = game.LoadSlot(2);
-		Assert.Equal(("A name longer t", 0, 1, 3, 0, 1), (slot.name, slot.primary_weaperon, slot.primary_mode, slot.secondary_weaperon, slot.secondary_mode, slot.equipment));
+		Assert.Equal(("A name longer t", 0, 1, 3, 0, 1), (slot.name, slot.primary_weapon, slot.primary_mode, slot.secondary_weapon, slot.secondary_mode, slot.equipment));
 		Assert.Equal("", game.GetSlotName(3));
 		Assert.Equal("", game.LoadSlot(3).name);
 		Assert.Null(game.LoadSlot(0));
